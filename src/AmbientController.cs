@@ -1,0 +1,77 @@
+using UnityEngine;
+using UnityEngine.Audio;
+
+/// <summary>
+/// Maps camera regions, wind and rain onto ambient mixer snapshots and volumes.
+/// </summary>
+public class AmbientController : Controller
+{
+    public enum Region { Default, Forest, Castle };
+
+    public AudioMixer ambientMixer;
+    [EnumDict(typeof(Region))]
+    public AudioMixerSnapshot[] snapshots;
+
+    public BlenderState3 forestState;
+
+    public AudioSource[] ambientEmitters;
+
+    float[] _weights;
+    bool _weightUpdated = false;
+
+    BlenderStateFader _forestFader;
+
+    public override void Init()
+    {
+        // Initialize region weights
+        _weights = new float[System.Enum.GetNames(typeof(Region)).Length];
+
+        _forestFader = Controllers.blender.AddState(forestState, 0, 1, 1);
+
+        foreach (AudioSource emitter in ambientEmitters)
+        {
+            // Each emitter is instantiated as a copy at the origin under the object tagged
+            // AmbientEmitters.
+            AudioSource emitterInstance = Object.Instantiate(emitter);
+            emitterInstance.transform.SetParent(Require.UniqueGameObjectWithTag("AmbientEmitters").transform);
+            emitterInstance.transform.position = Vector3.zero;
+        }
+    }
+
+    public void SetRegionWeight(Region region, float weight)
+    {
+        // Keeps the largest weight reported since the last LateUpdate, so overlapping regions of
+        // the same kind do not override each other.
+        _weights[(int) region] = Mathf.Max(_weights[(int) region], weight);
+        _weightUpdated = true;
+    }
+
+    void LateUpdate()
+    {
+        // Apply Wind
+        float amount1 = 1f - 0.5f * (1 - Mathf.Abs(Controllers.windController.WindSpeedCapped()));
+        // Linear amount to decibels; the 0.0001 floor keeps Log10 finite (about -80 dB at zero).
+        // Example: 0.5 gives about -6 dB.
+        float volume = 20 * Mathf.Log10(amount1 + 0.0001f);
+        ambientMixer.SetFloat("WindVol", volume);
+        ambientMixer.SetFloat("ForestWindVol", volume);
+
+        // Apply Rain
+        float amount2 = Controllers.blender.state.rain.value;
+        volume = 20 * Mathf.Log10(amount2 + 0.0001f);
+        ambientMixer.SetFloat("RainVol", volume);
+
+        // Change mixer snapshot if needed
+        if (_weightUpdated)
+        {
+            // Default takes the remainder so the three snapshot weights add up to 1.
+            _weights[0] = 1 - _weights[1] - _weights[2];
+            // A transition time of 0 applies the blend at once.
+            ambientMixer.TransitionToSnapshots(snapshots, _weights, 0);
+            _forestFader.weight = _weights[1];
+            // Forest and Castle are cleared so the next reports build up from zero again.
+            _weights[1] = _weights[2] = 0;
+            _weightUpdated = false;
+        }
+    }
+}

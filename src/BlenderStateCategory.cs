@@ -1,0 +1,7 @@
+/// <summary>
+/// Category tag for weather blender states.
+/// </summary>
+public enum BlenderStateCategory {
+	None,
+	Weather
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Enemy kinds, weakest trolls first.
+/// </summary>
+public enum EnemyType {
+	TrollWeak,
+	TrollMedium,
+	TrollTough,
+	Ogre,
+	Squid
+}

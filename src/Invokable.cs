@@ -1,0 +1,4 @@
+/// <summary>
+/// Parameterless callback used by timeline events.
+/// </summary>
+public delegate void Invokable();

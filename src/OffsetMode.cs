@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// How move targets are offset; TaskWork uses Formation.
+/// </summary>
+public enum OffsetMode {
+    Distance,
+    Formation
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class TimelineEventEndGame : TimelineEvent
+{
+	/// <summary>
+	/// Executing this does nothing here; it serves as a marker on the timeline.
+	/// </summary>
+	public override void ExecuteEvent(float actualTransitionDuration)
+	{
+	}
+
+	public override string Info()
+	{
+		return "End Game";
+	}
+}

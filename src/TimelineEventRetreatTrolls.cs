@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class TimelineEventRetreatTrolls : TimelineEvent
+{
+	public override void ExecuteEvent(float actualTransitionDuration)
+	{
+		Controllers.enemyController.Retreat(false);
+	}
+
+	public override string Info()
+	{
+		return "Enemy Retreat";
+	}
+}

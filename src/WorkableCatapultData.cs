@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+internal class WorkableCatapultData {
+	public Kingdom.Side side;
+	public WorkableCatapult.State state;
+}
