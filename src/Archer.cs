@@ -467,7 +467,7 @@ public class Archer : MonoBehaviour, IPersistent
         _taskManager.DoTask(new TaskInteract(
             _guardSlot.gameObject,
             EnterGuardSlotTaskInteraction,
-            confineToNavMash: true, runToEntrance: true));
+            run: true));
 
         // Stay pending until the task is done.
         while (!_taskManager.done)

@@ -31,7 +31,7 @@ public class DataCarrier : MonoBehaviour
     public void GeneratePlayer()
     {
         // Even split between the two models.
-        model = UnityEngine.Random.value > 0.5f ? Player.CharacterModel.Boy1 : Player.CharacterModel.Boy2;
+        model = UnityEngine.Random.value > 0.5f ? Player.CharacterModel.King : Player.CharacterModel.Queen;
         skinColor = ColorFunctions.RandomSkinColor();
     }
 }

@@ -124,11 +124,11 @@ public class Day : ScriptableObject
     {
         int dir = side == Kingdom.Side.Left ? -1 : +1;
 
-        // Prefers the nearest spawner at or beyond the reference point, then falls back to a
-        // closer one.
-        EnemySpawner spawn = Controllers.kingdom.ClosestSpawner(dir, ignoreFurther: false, ignoreCloser: true);
+        // Prefers the nearest regular portal on that side, then falls back to an outer one or to
+        // the other side.
+        EnemySpawner spawn = Controllers.kingdom.ClosestSpawner(dir);
         if (spawn == null)
-            spawn = Controllers.kingdom.ClosestSpawner(dir, ignoreFurther: true, ignoreCloser: false);
+            spawn = Controllers.kingdom.ClosestSpawner(dir, includeOuter: true, checkOtherSideIfNoneFound: true);
 
         // Arrival times up to 12 are treated as the next day, e.g. 2.0 becomes 26.0, so the wave
         // starts the evening before.

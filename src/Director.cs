@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections.Generic;
 
 using DG.Tweening;
-using Helpers;
 using NodeCanvas.StateMachines;
 
 

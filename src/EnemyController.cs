@@ -5,15 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 
-	[Serializable]
-	public enum EnemyType
-	{
-        Troll,
-        TrollMedium,
-        TrollTough,
-        Ogre,
-        Squid
-    }
 
 
 public class EnemyController : MonoBehaviour {
@@ -173,7 +164,7 @@ public class EnemyController : MonoBehaviour {
 	}
 
 	private Enemy GetPrefab(EnemyType enemyType) {
-		if (enemyType == EnemyType.Troll || enemyType == EnemyType.TrollMedium ||
+		if (enemyType == EnemyType.TrollWeak || enemyType == EnemyType.TrollMedium ||
             enemyType == EnemyType.TrollTough)
 		{
 			return trollPrefab;

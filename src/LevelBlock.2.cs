@@ -139,7 +139,7 @@ public class LevelBlock : MonoBehaviour
                 clone.SetParent(containerGO.transform, true);
                 // The offset is added to the child's local position within its layer.
                 pos.x += posX;
-                clone.localPosition = pos.RoundToPixels();
+                clone.localPosition = Dejiggler.RoundToPixels(pos);
                 clone.gameObject.SetActive(true);
                 createdGameObjects.Add(clone.gameObject);
             }

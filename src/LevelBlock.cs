@@ -57,7 +57,7 @@ public class LevelLayout {
     int sign = 1;
     if(block.side == LevelBlockSide.Left) {
       sign = -1;
-    } else if(block.side == LevelBlockSide.Random) {
+    } else if(block.side == LevelBlockSide.Any) {
       sign = (UnityEngine.Random.value < 0.5) ? -1 : 1;
     } else if(block.side == LevelBlockSide.Distribute) {
       int numLeft  = layout.Count(p => (p.block == block && p.position < 0));

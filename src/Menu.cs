@@ -44,7 +44,7 @@ public class Menu : MonoBehaviour
     Light[] _lights;
     MenuButton _currentConfirming;
     EventSystem _eventSystem;
-    Player _rewired;
+    Rewired.Player _rewired;
 
     void Awake()
     {

@@ -5,5 +5,6 @@ using UnityEngine;
 /// </summary>
 public enum OffsetMode {
     Distance,
-    Formation
+    Formation,
+    RangedFormation
 }

@@ -143,7 +143,7 @@ public class Ogre : MonoBehaviour {
 	public void BashFromAnimation() {
 		// Get objects in an area
 		float hitHeight = bashHeight;
-		List<GameObject> objects = Scanner.ScanAll(transform, bashEffectRange, _attackLayers, heightRange: hitHeight);
+		List<GameObject> objects = Scanner.ScanAll(transform, bashEffectRange, _attackLayers, height: hitHeight);
 		
 		foreach (GameObject o in objects) {
 			// Decide how to knock stuff back:

@@ -214,7 +214,7 @@ public class Player : MonoBehaviour, IPersistent {
 		model = newModel;
 		_spriteFX.recolorA = Controllers.kingdom.coatOfArms.primaryColor;
 		_spriteFX.recolorB = skinColor;
-		Controllers.language.SetGender(model == CharacterModel.King? Language.Gender.Him : Language.Gender.Her);
+		Controllers.language.SetGender(model == CharacterModel.King? Language.Gender.Male : Language.Gender.Female);
 	}
 
 	void HandleOnCoatOfArmsChanged() {
@@ -446,7 +446,7 @@ public class Player : MonoBehaviour, IPersistent {
 		bool payKeyIsDown = GetInputPayKey();
 		if(!controlsEnabled) {
 			if(payKeyIsDown) {
-				Controllers.game.PlayerTriedAction(_rewired.GetButtonTimePressed("pay"));
+				Controllers.game.PlayerTriedAction(_rewired.GetButtonTimePressed("Pay"));
 			}
 			return;
 		}
@@ -635,7 +635,7 @@ public class Player : MonoBehaviour, IPersistent {
 		_dolly.SetTarget(Controllers.kingdom.player.gameObject, false, true);
 		Controllers.kingdom.droppedCrown = null;
 		pickupCrownSound.Play(transform.position, 0);
-		yield return StartCoroutine(crown.MoveToHead(crownSprite.gameObject, Vector3.zero));
+		yield return StartCoroutine(crown.MoveToHead(crownSprite.gameObject, Vector3.zero, true));
 		crownSprite.enabled = true;
 	}
 

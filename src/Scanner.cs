@@ -101,7 +101,7 @@ public static class Scanner {
 
   /// <summary>
   /// Scans for all gameObjects of the given layers and tags,
-  /// returns an IEnumerable of these GameObjects.
+  /// returns a List of these GameObjects.
   /// </summary>
   /// <param name="observer">The transform of the entity scanning.</param>
   /// <param name="range">The front range in which to look for gameObjects.</param>
@@ -109,21 +109,22 @@ public static class Scanner {
   /// <param name="tags">The tags the scanned objects need to have.</param>
   /// <param name="rangeBehind">The backwards range.</param>
   /// <returns>The matching gameObjects.</returns>
-  public static IEnumerable<GameObject> ScanAll(Transform observer, float range, int layers,
+  public static List<GameObject> ScanAll(Transform observer, float range, int layers,
                                                 string[] tags=null, float rangeBehind=-1,
                                                 float height=0.5f) {
-    // This runs lazily. The corners and overlap are computed only when enumeration starts, and
-    // results are read from the shared buffer, so another scan before enumeration finishes
-    // overwrites them.
+    // The results are copied out of the shared buffer at once, so a later scan cannot overwrite
+    // them.
     ComputeCorners(observer, range, rangeBehind, height);
 
     int count = Physics2D.OverlapAreaNonAlloc(_pointA, _pointB, _colliders, layers);
+    var found = new List<GameObject>();
 
     for (int i = 0; i < count; i++) {
       if (tags == null || System.Array.IndexOf(tags, _colliders[i].gameObject.tag) >= 0) {
-        yield return _colliders[i].gameObject;
+        found.Add(_colliders[i].gameObject);
       }
     }
+    return found;
   }
 
   /// <summary>

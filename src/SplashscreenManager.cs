@@ -11,7 +11,7 @@ public class SplashscreenManager : MonoBehaviour {
   public SpriteRenderer nordicGameLogo;
   public SpriteRenderer curtain;
 
-  Player _rewired;
+  Rewired.Player _rewired;
   bool _canSkip;
   bool _firstTime;
 

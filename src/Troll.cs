@@ -401,7 +401,7 @@ public class Troll : MonoBehaviour
         // Forces normal speed so the game over sequence is not played slowed down or sped up.
         Time.timeScale = 1f;
         Controllers.game.StartGameOverSequence();
-        yield return StartCoroutine(crown.MoveToHead(head.gameObject, new Vector3(0, 0.7f, -.25f/64f)));
+        yield return StartCoroutine(crown.MoveToHead(head.gameObject, new Vector3(0, 0.7f, -.25f/64f), false));
 
     }
 
@@ -440,7 +440,7 @@ public class Troll : MonoBehaviour
 
     public bool SeesLoot()
     {
-        GameObject[] maybeLoot = Scanner.ScanAll(transform, lootRange, LayerMask.GetMask("Coins", "Tools"));
+        GameObject[] maybeLoot = Scanner.ScanAll(transform, lootRange, LayerMask.GetMask("Coins", "Tools")).ToArray();
         foreach (var maybe in maybeLoot)
         {
             var droppable = maybe.GetComponent<Droppable>();

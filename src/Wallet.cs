@@ -57,7 +57,7 @@ public class Wallet : MonoBehaviour, IPersistent {
 	private IEnumerator PayTaxes () {
 		_mover.SetSpeedMultiplier(0, 1f);
 		yield return new WaitForSeconds(0.4f);
-		payTaxesSound.Play(transform.position, (uint) 0);
+		payTaxesSound.Play(transform.position, 0);
 		// Pays out all but one coin, each thrown toward the player with Nobody policy so no one
 		// else grabs it first.
 		while (coins > 1) {
@@ -98,7 +98,7 @@ public class Wallet : MonoBehaviour, IPersistent {
 			coins++;
 		}
 		if (playSound && pickupSound != null) {
-			pickupSound.Play(transform.position, (uint) 0);
+			pickupSound.Play(transform.position, 0);
 		}
 	}
 
