@@ -4,6 +4,7 @@ using System.Linq;
 using System.Collections.Generic;
 
 using DG.Tweening;
+using Helpers;
 using NodeCanvas.StateMachines;
 
 

@@ -163,14 +163,14 @@ public class HintText : MonoBehaviour {
             case Hint.Introduction:
                 // The first playthrough gets the full introduction; later ones alternate between
                 // the two retry lines.
-                if (Game.numberOfPlaythroughsInSession == 1)
+                if (GlobalState.numberOfPlaythroughsInCurrentSession == 1)
                 {
                     _label.text = Language.GetCurrent().introduction;
                 }
                 else
                 {
                     string[] index = { Language.GetCurrent().introductionRetry, Language.GetCurrent().introductionRetry2 };
-                    _label.text = index[Game.numberOfPlaythroughsInSession % index.Length];
+                    _label.text = index[GlobalState.numberOfPlaythroughsInCurrentSession % index.Length];
                 }
                 break;
 

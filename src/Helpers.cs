@@ -1,0 +1,2 @@
+// Director.cs imports this namespace; nothing lives in it.
+namespace Helpers { }

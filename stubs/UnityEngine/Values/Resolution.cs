@@ -1,0 +1,12 @@
+// Stand-in for the Unity engine: Resolution.
+namespace UnityEngine
+{
+    public struct Resolution
+    {
+        public int width;
+        public int height;
+        public int refreshRate;
+
+        public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
+    }
+}
