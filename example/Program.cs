@@ -1,9 +1,232 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Threading;
+using Rewired;
+using UnityEngine;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
 namespace Example
 {
+    // Launches the game as the engine would (scenes registered, `splash` loaded) and runs the world frame
+    // by frame. Prints the game's log, the scenes as they load and a status line every in-game hour.
+    // Commands from standard input, one a line, start once the new game's intro waits for the ruler:
+    //   <Action> <value> [seconds]   Horizontal, Vertical (axes), Pay, Gallop, Start (buttons); held for that
+    //                                much game time, then released (without seconds: set and kept)
+    //   wait <seconds>               let the world run
+    //   click <button>               the menu button of that name (its onClick)
+    //   key <KeyCode> [seconds]      a keyboard key (one frame without seconds)
+    //   status                       print the status line now
+    //   quit
+    // Piped input runs as fast as it can and ends with the input; at a terminal the world keeps real time.
     public static class Program
     {
-        public static void Main(string[] args)
+        static readonly string[] Actions = { "Horizontal", "Vertical", "Pay", "Gallop", "Start" };
+
+        static bool _realTime;
+        static Stopwatch _clock;
+        static double _simulated;
+        static string _scene;
+        static int _lastDay = -1, _lastHour = -1;
+
+        public static int Main(string[] args)
         {
+            _realTime = !Console.IsInputRedirected;
+            _clock = Stopwatch.StartNew();
+            Launch();
+
+            Say(_realTime ? "Starting; commands apply once the ruler can ride (type 'quit' to end)." : "Starting.");
+            double started = -1;
+            while (!Host.quitRequested)
+            {
+                if (InIntro() && started < 0)
+                    started = Time.time;
+                // The intro ignores the ruler for its first seconds; commands wait for them to pass.
+                if (Controllers.kingdom != null && Controllers.kingdom.player != null && Controllers.game.gameState == Game.GameState.Game
+                    || started >= 0 && Time.time - started >= 2f + Controllers.game.introSequence.unresponsivePeriod)
+                    break;
+                if (!_realTime && Time.unscaledTime > 300f)
+                {
+                    Say("no game started within 300 s");
+                    return 1;
+                }
+                Step();
+            }
+            Say("Ready.");
+
+            var lines = new BlockingCollection<string>();
+            var reader = new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null)
+                    lines.Add(line);
+                lines.CompleteAdding();
+            }) { IsBackground = true };
+            reader.Start();
+
+            while (!Host.quitRequested)
+            {
+                if (lines.TryTake(out var line))
+                {
+                    if (!Execute(line))
+                        break;
+                }
+                else if (lines.IsCompleted)
+                    break;
+                else if (_realTime)
+                    Step();
+                else
+                    lines.TryTake(out _, 10);
+            }
+            Say("Ended.");
+            Status(true);
+            return 0;
         }
+
+        // What Main does before its loop, as the engine launches the game: scenes registered, splash loaded.
+        public static void Launch()
+        {
+            Scenes.Register();
+            Host.LoadScene(Scenes.Splash);
+        }
+
+        // A new game is playing its intro (the ruler's controls are off until it ends).
+        public static bool InIntro() =>
+            Controllers.game != null && Controllers.kingdom != null && Controllers.kingdom.player != null
+            && Controllers.game.gameState == Game.GameState.Intro && !Controllers.kingdom.player.controlsEnabled;
+
+        static void Say(string text) => Console.WriteLine("> " + text);
+
+        static void Step()
+        {
+            Host.Step();
+            if (Scenes.current != _scene)
+            {
+                _scene = Scenes.current;
+                Say("scene " + _scene);
+            }
+            Status(false);
+            if (_realTime)
+            {
+                _simulated += Host.frameTime;
+                int ahead = (int)((_simulated - _clock.Elapsed.TotalSeconds) * 1000);
+                if (ahead > 0)
+                    Thread.Sleep(ahead);
+            }
+        }
+
+        static void Run(float seconds)
+        {
+            double end = Time.unscaledTime + seconds - 1e-6;
+            while (Time.unscaledTime < end && !Host.quitRequested)
+                Step();
+        }
+
+        // False to stop.
+        static bool Execute(string line)
+        {
+            var words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#"))
+                return true;
+            string command = words[0];
+            float Number(int i, float fallback) =>
+                words.Length > i && float.TryParse(words[i], NumberStyles.Float, CultureInfo.InvariantCulture, out var v) ? v : fallback;
+
+            string action = Array.Find(Actions, a => string.Equals(a, command, StringComparison.OrdinalIgnoreCase));
+            if (action != null)
+            {
+                float value = Number(1, 1f);
+                Set(action, value);
+                if (words.Length > 2)
+                {
+                    Run(Number(2, 0f));
+                    Set(action, 0f);
+                }
+                return true;
+            }
+            switch (command.ToLowerInvariant())
+            {
+                case "quit":
+                    return false;
+                case "wait":
+                    Run(Number(1, 1f));
+                    return true;
+                case "status":
+                    Status(true);
+                    return true;
+                case "click":
+                    var button = FindButton(string.Join(" ", words, 1, words.Length - 1));
+                    if (button == null)
+                        Say("no button '" + string.Join(" ", words, 1, words.Length - 1) + "'");
+                    else
+                    {
+                        button.onClick.Invoke();
+                        Step();
+                    }
+                    return true;
+                case "key":
+                    if (words.Length < 2 || !Enum.TryParse(words[1], true, out KeyCode key))
+                    {
+                        Say("no key '" + (words.Length > 1 ? words[1] : "") + "'");
+                        return true;
+                    }
+                    Host.SetKey(key, true);
+                    if (words.Length > 2)
+                        Run(Number(2, 0f));
+                    else
+                        Step();
+                    Host.SetKey(key, false);
+                    return true;
+                default:
+                    Say("unknown command '" + command + "' (actions: " + string.Join(", ", Actions) + "; wait, click, key, status, quit)");
+                    return true;
+            }
+        }
+
+        static void Set(string action, float value)
+        {
+            var player = ReInput.players.GetPlayer(0);
+            if (action == "Horizontal" || action == "Vertical")
+                player.SetAxis(action, value);
+            else
+                player.SetButton(action, value != 0f);
+        }
+
+        static Button FindButton(string name)
+        {
+            var all = new List<Button>(Object.FindObjectsOfType<Button>());
+            if (Controllers.game != null)
+            {
+                foreach (var root in new[] { Controllers.game.menu, Controllers.game.credits })
+                    if (root != null)
+                        all.AddRange(root.GetComponentsInChildren<Button>(true));
+            }
+            return all.Find(b => string.Equals(b.name, name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        // Day, hour, the ruler's coins and place, citizens by kind, walls, enemies; once per in-game hour.
+        static void Status(bool now)
+        {
+            var director = Controllers.director;
+            if (director == null || Controllers.kingdom == null || Controllers.kingdom.player == null)
+                return;
+            int day = director.currentDay, hour = (int)director.currentTime;
+            if (!now && day == _lastDay && hour == _lastHour)
+                return;
+            _lastDay = day;
+            _lastHour = hour;
+            var player = Controllers.kingdom.player;
+            Console.WriteLine(string.Format(CultureInfo.InvariantCulture,
+                "[day {0} {1:00}:00] coins {2} | ruler x {3:0.0}{4} | beggars {5} peasants {6} archers {7} workers {8} farmers {9} knights {10} | walls {11} | enemies {12}",
+                day + 1, hour, player.GetComponent<Wallet>().coins, player.transform.position.x,
+                player.controlsEnabled ? "" : " (waiting)",
+                Count<Beggar>(), Count<Peasant>(), Count<Archer>(), Count<Worker>(), Count<Farmer>(), Count<Knight>(),
+                Count<Wall>(), Count<Enemy>()));
+        }
+
+        static int Count<T>() where T : Object => Object.FindObjectsOfType<T>().Length;
     }
 }

@@ -102,9 +102,12 @@ public class Blender : Controller
         return value;
     }
 
+    /// <summary>
+    /// At once: the next game scene's Holder indexes every preset by name as it wakes, within this frame.
+    /// </summary>
     void OnDestroy()
     {
         if (_state != null)
-            Destroy(_state);
+            DestroyImmediate(_state);
     }
 }

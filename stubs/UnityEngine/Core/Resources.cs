@@ -172,6 +172,7 @@ namespace UnityEngine
             s_types = new Dictionary<string, Type>();
             var asms = new List<Assembly>(AppDomain.CurrentDomain.GetAssemblies());
             asms.Sort((a, b) => IsFramework(a).CompareTo(IsFramework(b)));
+            var nested = new List<Type>();
             foreach (var asm in asms)
             {
                 Type[] types;
@@ -180,12 +181,15 @@ namespace UnityEngine
                 foreach (var k in types)
                 {
                     if (k == null) continue;
-                    s_types.TryAdd(k.Name, k);
+                    // A simple name means a top-level type first (Player's nested ActionState enum is not the graph's ActionState).
+                    if (k.IsNested) nested.Add(k);
+                    else s_types.TryAdd(k.Name, k);
                     if (k.FullName == null) continue;
                     s_types.TryAdd(k.FullName, k);
                     s_types.TryAdd(k.FullName.Replace('+', '.'), k);
                 }
             }
+            foreach (var k in nested) s_types.TryAdd(k.Name, k);
             s_types.TryGetValue(name, out t);
             s_types[name] = t;
             return t;
