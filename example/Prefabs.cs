@@ -102,6 +102,8 @@ namespace Example
             var animator = go.AddComponent<Animator>();
             go.AddComponent<Mover>();
             go.AddComponent<SpriteFX>();
+            // Enemies that run into the ruler knock coins, or the crown, off him.
+            go.AddComponent<Bumpable>();
             var wallet = go.AddComponent<Wallet>();
             wallet.showCoinBag = true;
             // The ruler sets out with an empty purse; the starting coins lie on the ground.
@@ -166,10 +168,13 @@ namespace Example
         static Coin BuildCoin()
         {
             var go = New("Coin", "Coin", "Coins");
+            // The solid child touches only the ground; scanners see the trigger, which reaches their
+            // floor (y 0.5) from a coin lying on the ground.
             var physical = Child(go, "Physical");
+            physical.layer = LayerMask.NameToLayer(Layers.CollideWithGround);
             physical.AddComponent<CircleCollider2D>().radius = 0.15f;
             var trigger = go.AddComponent<CircleCollider2D>();
-            trigger.radius = 0.3f;
+            trigger.radius = 0.4f;
             trigger.isTrigger = true;
             go.AddComponent<Rigidbody2D>();
             Look(go, 0.3f, 0.3f, 0.5f, 0.5f);

@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Threading;
 using Rewired;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
@@ -17,7 +18,10 @@ namespace Example
     //   <Action> <value> [seconds]   Horizontal, Vertical (axes), Pay, Gallop, Start (buttons); held for that
     //                                much game time, then released (without seconds: set and kept)
     //   wait <seconds>               let the world run
-    //   click <button>               the menu button of that name (its onClick)
+    //   click <name> [value]         the menu's or the shown developer panel's entry of that name: a button
+    //                                is pressed, a toggle flips (or takes the value, 0 = off), a slider or
+    //                                text field takes the value; only what is shown and enabled
+    //   cancel                       the menu's cancel (Escape or a pad's back button)
     //   key <KeyCode> [seconds]      a keyboard key (one frame without seconds)
     //   status                       print the status line now
     //   quit
@@ -31,11 +35,16 @@ namespace Example
         static double _simulated;
         static string _scene;
         static int _lastDay = -1, _lastHour = -1;
+        static string _menuState = "menu closed";
 
         public static int Main(string[] args)
         {
             _realTime = !Console.IsInputRedirected;
             _clock = Stopwatch.StartNew();
+            // The engine seeds its randomness from the clock; KINGDOM_SEED makes a run (the level's
+            // layout first of all) repeatable.
+            if (int.TryParse(Environment.GetEnvironmentVariable("KINGDOM_SEED"), out int seed))
+                UnityEngine.Random.InitState(seed);
             Launch();
 
             Say(_realTime ? "Starting; commands apply once the ruler can ride (type 'quit' to end)." : "Starting.");
@@ -78,8 +87,9 @@ namespace Example
                     break;
                 else if (_realTime)
                     Step();
-                else
-                    lines.TryTake(out _, 10);
+                // Piped input waits for its next line (and runs it: a line taken is never dropped).
+                else if (lines.TryTake(out line, 10) && !Execute(line))
+                    break;
             }
             Say("Ended.");
             Status(true);
@@ -109,6 +119,9 @@ namespace Example
                 Say("scene " + _scene);
             }
             Status(false);
+            string menuState = MenuState();
+            if (menuState != _menuState)
+                Say(_menuState = menuState);
             if (_realTime)
             {
                 _simulated += Host.frameTime;
@@ -158,14 +171,20 @@ namespace Example
                     Status(true);
                     return true;
                 case "click":
-                    var button = FindButton(string.Join(" ", words, 1, words.Length - 1));
-                    if (button == null)
-                        Say("no button '" + string.Join(" ", words, 1, words.Length - 1) + "'");
+                    // The last word is a value when the whole line names nothing.
+                    if (FindSelectable(string.Join(" ", words, 1, words.Length - 1)) == null && words.Length > 2)
+                        Click(string.Join(" ", words, 1, words.Length - 2), words[words.Length - 1]);
                     else
+                        Click(string.Join(" ", words, 1, words.Length - 1));
+                    return true;
+                case "cancel":
+                    if (Controllers.game != null && Controllers.game.menu.activeInHierarchy)
                     {
-                        button.onClick.Invoke();
+                        Controllers.game.menu.GetComponent<Menu>().OnCancel();
                         Step();
                     }
+                    else
+                        Say("no menu open");
                     return true;
                 case "key":
                     if (words.Length < 2 || !Enum.TryParse(words[1], true, out KeyCode key))
@@ -195,16 +214,83 @@ namespace Example
                 player.SetButton(action, value != 0f);
         }
 
-        static Button FindButton(string name)
+        // Clicks the entry as a pointer would, then runs a frame; false when it is missing, hidden or disabled.
+        public static bool Click(string name, string value = null)
         {
-            var all = new List<Button>(Object.FindObjectsOfType<Button>());
-            if (Controllers.game != null)
+            var target = FindSelectable(name);
+            if (target == null || !Clickable(target))
             {
-                foreach (var root in new[] { Controllers.game.menu, Controllers.game.credits })
-                    if (root != null)
-                        all.AddRange(root.GetComponentsInChildren<Button>(true));
+                Say(target == null ? "no button '" + name + "'" : "'" + name + "' is not shown or not enabled");
+                return false;
             }
-            return all.Find(b => string.Equals(b.name, name, StringComparison.OrdinalIgnoreCase));
+            float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float number);
+            switch (target)
+            {
+                case Button button:
+                    button.onClick.Invoke();
+                    break;
+                case Toggle toggle:
+                    toggle.isOn = value == null ? !toggle.isOn : number != 0f;
+                    break;
+                case Slider slider:
+                    slider.value = number;
+                    break;
+                case InputField field:
+                    field.text = value;
+                    field.onEndEdit.Invoke(field.text);
+                    break;
+            }
+            Step();
+            return true;
+        }
+
+        // The menu's entries first (Clear is also a weather preset's name in the developer panel).
+        static Selectable FindSelectable(string name)
+        {
+            var all = new List<Selectable>();
+            if (Controllers.game != null)
+                foreach (var root in new[] { Controllers.game.menu, Controllers.game.credits })
+                    all.AddRange(root.GetComponentsInChildren<Selectable>(true));
+            all.AddRange(Object.FindObjectsOfType<Selectable>());
+            all = all.FindAll(s => string.Equals(s.name, name, StringComparison.OrdinalIgnoreCase));
+            return all.Find(Clickable) ?? (all.Count > 0 ? all[0] : null);
+        }
+
+        // Shown, enabled and not in a group that blocks it (the hidden developer panel), as uGUI decides.
+        static bool Clickable(Selectable selectable)
+        {
+            if (!selectable.interactable || !selectable.gameObject.activeInHierarchy)
+                return false;
+            for (var t = selectable.transform; t != null; t = t.parent)
+            {
+                var group = t.GetComponent<CanvasGroup>();
+                if (group != null && !group.interactable)
+                    return false;
+            }
+            return true;
+        }
+
+        // What the menu or the credits show: entries by name with their labels (">" selected).
+        static string MenuState()
+        {
+            var game = Controllers.game;
+            if (game == null || !game.menu.activeSelf && !game.credits.activeSelf)
+                return "menu closed";
+            if (game.credits.activeSelf)
+                return "credits: " + string.Join(" | ", Array.ConvertAll(game.credits.GetComponentsInChildren<Text>(), t => t.text));
+            var entries = new List<string>();
+            foreach (var entry in game.menu.GetComponentsInChildren<MenuButton>())
+            {
+                var selectable = entry.GetComponent<Selectable>();
+                string text = (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == entry.gameObject ? ">" : "")
+                    + entry.name + " '" + entry.GetComponentInChildren<Text>().text + "'";
+                if (selectable is Slider slider)
+                    text += " " + slider.value.ToString("0.##", CultureInfo.InvariantCulture);
+                if (selectable is Toggle toggle)
+                    text += toggle.isOn ? " on" : " off";
+                entries.Add(selectable.interactable ? text : text + " (disabled)");
+            }
+            return "menu: " + string.Join(" | ", entries);
         }
 
         // Day, hour, the ruler's coins and place, citizens by kind, walls, enemies; once per in-game hour.

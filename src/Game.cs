@@ -46,6 +46,11 @@ public class Game : Controller
     public void StartGame()
     {
         GlobalState.numberOfPlaythroughsInCurrentSession++;
+        // A ruler who finished the tutorial once is not walked through it again.
+        if (PlayerPrefs.GetInt("tutorialCompleted", 0) == 1)
+        {
+            Controllers.tutorialController.skipTutorial = true;
+        }
         if (Controllers.persistentController.ShouldLoadLevel())
         {
             Controllers.persistentController.Load();

@@ -225,29 +225,40 @@ namespace UnityEngine
         }
 
         // Brings activeInHierarchy up to date for go and its children, sending Awake/OnEnable/OnDisable.
+        // As in Unity, the whole tree is active before the first Awake, so a parent's Awake finds its children.
         internal static void RefreshActive(GameObject go)
+        {
+            var changed = new List<GameObject>();
+            MarkActive(go, changed);
+            foreach (var g in changed)
+            {
+                var cs = g._components;
+                if (g._active)
+                {
+                    for (int i = 0; i < cs.Count && g._active; i++)
+                        if (building == 0 || cs[i]._awoken) Activate(cs[i]);
+                }
+                else
+                {
+                    for (int i = 0; i < cs.Count; i++)
+                    {
+                        var c = cs[i];
+                        Disable(c);
+                        if (c is MonoBehaviour mb) Coroutines.StopAll(mb);
+                    }
+                }
+            }
+        }
+
+        static void MarkActive(GameObject go, List<GameObject> changed)
         {
             var p = go._transform._parent;
             bool now = go._activeSelf && !go._isAsset && !go._destroyed && !go._dying && (p == null || p._gameObject._active);
             if (now == go._active) return;
             go._active = now;
-            var cs = go._components;
-            if (now)
-            {
-                for (int i = 0; i < cs.Count && go._active; i++)
-                    if (building == 0 || cs[i]._awoken) Activate(cs[i]);
-            }
-            else
-            {
-                for (int i = 0; i < cs.Count; i++)
-                {
-                    var c = cs[i];
-                    Disable(c);
-                    if (c is MonoBehaviour mb) Coroutines.StopAll(mb);
-                }
-            }
+            changed.Add(go);
             var ch = go._transform._children;
-            for (int i = 0; i < ch.Count; i++) RefreshActive(ch[i]._gameObject);
+            for (int i = 0; i < ch.Count; i++) MarkActive(ch[i]._gameObject, changed);
         }
 
         internal static void EndBuild()

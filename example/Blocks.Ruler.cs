@@ -1,0 +1,59 @@
+namespace Example
+{
+    public static partial class Blocks
+    {
+        // World x of the ruler's things in the centre block.
+        public const float WorkshopX = -6f, ShopBowX = -4f, ShopHammerX = 4f, ShopScytheX = 6.5f;
+        public const float TowerX = 8.5f, WallX = 11f, BannerStandX = -13.5f, ShrineX = 13.5f;
+        public const float GrassLeftX = -15.5f, GrassRightX = -11.5f;
+
+        public static Block outskirts;
+
+        // Around the campfire: where the castle stages open the shops and the workshop, wall and tower
+        // foundations on both sides, grass by the ruler's start, the banner stand and the shrine outside
+        // the walls. A wall foundation and grass in the open land and on the outskirts next to the
+        // centre (walls there are far enough for border banners); a tree to fell at each end of the
+        // woods; the horse rears at the world's ends.
+        static partial void BuildRuler()
+        {
+            Add(center, Prefabs.Placeholder("Workshop"), WorkshopX);
+            Add(center, Prefabs.Placeholder("ShopBow"), ShopBowX);
+            Add(center, Prefabs.Placeholder("ShopHammer"), ShopHammerX);
+            Add(center, Prefabs.Placeholder("ShopScythe"), ShopScytheX);
+            foreach (float side in new[] { -1f, 1f })
+            {
+                Add(center, Prefabs.TowerFoundation, side * TowerX);
+                Add(center, Prefabs.WallFoundation, side * WallX);
+            }
+            Add(center, Prefabs.BannerStand, BannerStandX);
+            Add(center, Prefabs.Shrine, ShrineX);
+            Grass(center, center.Local(GrassLeftX), center.Local(GrassRightX));
+
+            plains.Add(ContentLayers.GameLayer, Prefabs.WallFoundation, plains.width / 2f);
+            Grass(plains, 0.5f, plains.width / 2f - 1f);
+            outskirts = Make("Outskirts", 2, LevelBlockSide.Distribute, 0.2f, 0.3f, 2, 2);
+            outskirts.Add(ContentLayers.GameLayer, Prefabs.WallFoundation, outskirts.width / 2f);
+            Grass(outskirts, 0.5f, outskirts.width / 2f - 1f);
+
+            forest.Add(ContentLayers.GameLayer, Prefabs.FellableTree, 1f);
+            forest.Add(ContentLayers.GameLayer, Prefabs.FellableTree, forest.width - 1f);
+
+            foreach (var side in new[] { Kingdom.Side.Left, Kingdom.Side.Right })
+            {
+                var end = Make("Edge" + side, 1, side == Kingdom.Side.Left ? LevelBlockSide.Left : LevelBlockSide.Right, 10f, 10f, 1, 1);
+                end.Add(ContentLayers.GameLayer, Prefabs.Edge(side), end.width / 2f);
+            }
+        }
+
+        static void Add<T>(Block block, T prefab, float worldX) where T : UnityEngine.Object =>
+            block.Add(ContentLayers.GameLayer, prefab, block.Local(worldX));
+
+        // A seed that spreads between two edges (local x).
+        static void Grass(Block block, float left, float right)
+        {
+            block.Add(ContentLayers.GameLayer, Prefabs.GrassEdge, left - 0.75f);
+            block.Add(ContentLayers.GameLayer, Prefabs.GrassEdge, right + 0.75f);
+            block.Add(ContentLayers.GameLayer, Prefabs.Grass, (left + right) / 2f).quickExpansionSeed = true;
+        }
+    }
+}

@@ -1,0 +1,333 @@
+using System.IO;
+using System.Linq;
+using Example;
+using NodeCanvas.StateMachines;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    // Issue 10: waves from the portals, trolls, ogres, the crown lost, portals falling, and wildlife,
+    // each run by its graph from the program's start.
+    public class EnemyTests : WorldTest
+    {
+        static Kingdom kingdom => Controllers.kingdom;
+        static EnemyController enemies => Controllers.enemyController;
+
+        void NoExceptions() => Assert.False(exceptions.Any(), string.Join("\n", exceptions.Take(2)));
+
+        static T[] All<T>() where T : Object => Object.FindObjectsOfType<T>();
+
+        static string State(Component c) => c.GetComponent<FSMOwner>().currentStateName;
+
+        // What a portal does for each of its enemies (EnemySpawner.SpawnEnemyLater).
+        static Enemy Spawn(EnemyType type, float x)
+        {
+            var enemy = enemies.InstantiateEnemy(type, new Vector3(x, 0.875f, 0f));
+            enemy.transform.parent = kingdom.gameLayer;
+            return enemy;
+        }
+
+        static T Place<T>(Component prefab, float x) where T : Component
+        {
+            var go = Object.Instantiate(prefab.gameObject, new Vector3(x, 0.5f, 0f), Quaternion.identity);
+            go.transform.SetParent(kingdom.gameLayer, true);
+            return go.GetComponent<T>();
+        }
+
+        // A wall as the workers leave it once built.
+        Wall BuiltWall(int level, float x)
+        {
+            var wall = Object.Instantiate(Prefabs.Wall(level));
+            wall.transform.SetParent(kingdom.gameLayer, false);
+            wall.transform.localPosition = new Vector3(x, 0f, 0f);
+            wall.GetComponent<WorkableBuilding>().autoBuildRate = 100f;
+            RunUntil(() => wall.gameObject.activeSelf, 2f, "the wall built");
+            Host.Run(0.2f);
+            return wall;
+        }
+
+        static void Kill(Component c) => c.GetComponent<Living>().ReceiveHit(100, ruler.gameObject);
+
+        void RideTo(float x)
+        {
+            Set("Horizontal", Mathf.Sign(x - ruler.transform.position.x));
+            RunUntil(() => Mathf.Abs(ruler.transform.position.x - x) < 0.3f, 60f, "the ruler at " + x);
+            Set("Horizontal", 0f);
+            Host.Run(0.5f);
+        }
+
+        // The starting coins lie between the woods and the campfire.
+        void PickUpCoins(int coins)
+        {
+            Set("Horizontal", 1f);
+            Host.RunUntil(() => ruler.transform.position.x > Blocks.CampfireX - 3.5f, 10f);
+            Set("Horizontal", -1f);
+            RunUntil(() => ruler.GetComponent<Wallet>().coins >= coins, 60f, "the starting coins");
+            Set("Horizontal", 0f);
+        }
+
+        // Coins lying about are loot the trolls would take home before anything else.
+        static void NoLooseCoins()
+        {
+            foreach (var coin in All<Coin>())
+                Object.Destroy(coin.gameObject);
+            Host.Step();
+        }
+
+        [Fact]
+        public void AWaveLeavesThePortalAsAHordeThatRetreatsWhenTooWeak()
+        {
+            StartPlaying();
+            NoLooseCoins();
+            // The developer panel's wave: the counts of the day from the wave's curves, out of the
+            // portal on one side within waveSpawnWindow.
+            Object.FindObjectOfType<DevPanelOther>().SpawnWave();
+            var wave = enemies.debugWave;
+            var expected = enemies.GetEnemies(wave, 0);
+            float start = Time.time;
+            RunUntil(() => All<Enemy>().Length == expected.Count, enemies.waveSpawnWindow + 1f, "the wave");
+            Assert.True(Time.time - start <= enemies.waveSpawnWindow + 0.5f);
+            var wave1 = All<Enemy>();
+            var portal = wave1.Select(e => kingdom.ClosestSpawner((int)Mathf.Sign(e.transform.position.x))).Distinct().Single();
+            Assert.InRange(portal.portal.alpha, 1.5f, 2f);
+            Host.Run(1f);
+            Assert.True(enemies.wavesAttacking);
+            Assert.All(wave1, e => Assert.Same(wave1[0].horde, e.horde));
+            Assert.Equal(expected.Select(t => enemies.enemyHealth[(int)t]).OrderBy(h => h), wave1.Select(e => e.GetComponent<Living>().maxHitPoints).OrderBy(h => h));
+
+            // Killed one by one, the rest turn back once their strength is down to retreatAtStrength.
+            int total = wave1.Sum(e => e.GetComponent<Living>().maxHitPoints);
+            var alive = wave1.OrderByDescending(e => e.GetComponent<Living>().maxHitPoints).ToList();
+            while (enemies.wavesAttacking)
+            {
+                Assert.True(alive.Sum(e => e.GetComponent<Living>().maxHitPoints) > total * wave.retreatAtStrength);
+                Kill(alive[0]);
+                alive.RemoveAt(0);
+                Host.RunUntil(() => !enemies.wavesAttacking, 5f);
+            }
+            Assert.NotEmpty(alive);
+            Assert.True(alive.Sum(e => e.GetComponent<Living>().maxHitPoints) <= total * wave.retreatAtStrength);
+            Assert.All(alive, e => Assert.True(e.orderedToRetreat));
+            RunUntil(() => All<Enemy>().Length == 0, 60f, "the rest gone home");
+            NoExceptions();
+        }
+
+        [Fact]
+        public void APortalOpensWhenHitAndDefendsItself()
+        {
+            StartPlaying();
+            NoLooseCoins();
+            var portal = kingdom.ClosestSpawner(-1);
+            RideTo(portal.transform.position.x + 4f);
+            Host.Run(portal.spawnDelay.max + 2f);
+            Assert.Empty(All<Enemy>());
+
+            portal.GetComponent<Living>().ReceiveHit(1, ruler.gameObject);
+            RunUntil(() => All<Enemy>().Length > 0, portal.spawnDelay.max + 3f, "the portal's defenders");
+            Assert.InRange(portal.portal.alpha, 0.9f, 2f);
+            Assert.All(All<Enemy>(), e => Assert.False(e.partOfHorde));
+            Assert.False(enemies.wavesAttacking);
+        }
+
+        [Fact]
+        public void TrollsBatterAWallToAWreckAndWorkersMendIt()
+        {
+            StartPlaying();
+            NoLooseCoins();
+            var wall = BuiltWall(1, -14f);
+            var troll = Spawn(EnemyType.TrollTough, -24f);
+            RunUntil(() => wall.hitPoints < wall.maxHitPoints - 2, 60f, "the troll at the wall");
+            Assert.InRange(troll.transform.position.x, -17f, -14f);
+            Kill(troll);
+
+            // The kingdom is safe, so the damaged wall is offered as work.
+            Place<Worker>(Controllers.holder.workerPrefab, -8f);
+            RunUntil(() => wall.hitPoints == wall.maxHitPoints, 60f, "the wall mended");
+
+            for (int i = 0; i < 3; i++)
+                Spawn(EnemyType.TrollTough, -26f - i);
+            RunUntil(() => wall == null, 120f, "the wall down");
+            var wreck = GameObject.FindGameObjectsWithTag("WallWreck").Single(w => Mathf.Abs(w.transform.position.x + 14f) < 0.1f);
+            Assert.NotNull(wreck.GetComponent<PayableUpgrade>());
+            NoExceptions();
+        }
+
+        [Fact]
+        public void TrollsBumpPeopleAndCarryLootHome()
+        {
+            StartPlaying();
+            PickUpCoins(2);
+            NoLooseCoins();
+            int coins = ruler.GetComponent<Wallet>().coins;
+            float x = ruler.transform.position.x;
+            var peasant = Place<Peasant>(Controllers.holder.peasantPrefab, x - 4f);
+            var troll = Spawn(EnemyType.TrollTough, x - 8f);
+            RunUntil(() => peasant == null, 30f, "the peasant bumped");
+            Host.Step();
+            Assert.Contains(All<Beggar>(), b => Mathf.Abs(b.transform.position.x - (x - 4f)) < 3f);
+
+            // The ruler loses a coin, which the troll takes back through its portal.
+            RunUntil(() => ruler.GetComponent<Wallet>().coins < coins, 30f, "the ruler bumped");
+            RunUntil(() => State(troll) == "Retreat", 10f, "the troll off with the coin");
+            var coin = troll.GetComponentInChildren<Coin>();
+            Assert.NotNull(coin);
+            RunUntil(() => !troll.gameObject.activeInHierarchy, 60f, "the troll home");
+            Assert.False(coin.gameObject.activeInHierarchy);
+
+            // A knight bumped loses stamina.
+            var knight = Place<Knight>(Controllers.holder.knightPrefab, x);
+            Host.Run(1f);
+            Spawn(EnemyType.TrollTough, x - 6f);
+            RunUntil(() => knight.stamina < knight.maxStamina, 30f, "the knight bumped");
+            NoExceptions();
+        }
+
+        [Fact]
+        public void ATrollThatTakesTheCrownEndsTheReign()
+        {
+            StartPlaying();
+            NoLooseCoins();
+            Controllers.persistentController.Save();
+            string save = Path.Combine(Application.persistentDataPath, "storage.dat");
+            Assert.True(File.Exists(save));
+
+            // The ruler has no coins, so the bump costs him the crown.
+            Spawn(EnemyType.TrollWeak, ruler.transform.position.x - 6f);
+            RunUntil(() => !ruler.hasCrown, 30f, "the crown lost");
+            // He gallops off past the troll, leaving the crown behind.
+            Set("Gallop", 1f);
+            Hold("Horizontal", -1f, 3f);
+            Set("Gallop", 0f);
+            RunUntil(() => Controllers.game.gameState == Game.GameState.GameOver, 20f, "the game over");
+            Assert.Contains(All<Troll>(), t => t.GetComponentInChildren<Crown>() != null);
+            Assert.Equal("i", Controllers.game.textOverlay.gameOverDays.text);
+            Assert.Equal(Controllers.language.current.gameOver, Controllers.game.textOverlay.gameOverText.text);
+            Assert.False(File.Exists(save));
+
+            // Once the hint shows, the action starts a new reign.
+            Host.Run(6.5f);
+            Press("Pay");
+            RunUntil(Program.InIntro, 30f, "a new game");
+            NoExceptions();
+        }
+
+        [Fact]
+        public void OgresCloseInOnTheCrownSwingAtWallsAndPickUpStuckBoulders()
+        {
+            StartPlaying();
+            NoLooseCoins();
+            var wall = BuiltWall(2, -14f);
+            var ogre = Spawn(EnemyType.Ogre, -30f).GetComponent<Ogre>();
+            var boulder = Object.Instantiate(Prefabs.Catapult.boulderPrefab, new Vector3(-25f, 1f, 0f), Quaternion.identity).GetComponent<Boulder>();
+            RunUntil(() => boulder.isStuck, 3f, "the boulder in the ground");
+
+            // It takes up the boulder it walks over (the throw itself is an animation event).
+            RunUntil(() => boulder.transform.parent == ogre.hand, 30f, "the boulder in the ogre's hand");
+            Assert.True(ogre.GetComponent<Animator>().GetBool("Throw"));
+
+            // At the wall it stops and swings (the blow is an animation event too).
+            RunUntil(() => State(ogre) == "Attack", 40f, "the ogre's swing");
+            Assert.InRange(ogre.transform.position.x, -16.5f, -14f);
+            Assert.True(ogre.GetComponent<Animator>().GetBool("Bash"));
+            NoExceptions();
+        }
+
+        [Fact]
+        public void AKnightAndHisArchersBringDownAPortal()
+        {
+            StartPlaying();
+            Controllers.tutorialController.CompleteTutorial();
+            PickUpCoins(4);
+            NoLooseCoins();
+            BuiltWall(1, -20f);
+            var banner = kingdom.leftBorderBanner;
+            Assert.NotNull(banner);
+            Place<Archer>(Controllers.holder.archerPrefab, banner.transform.position.x);
+            var knight = Place<Knight>(Controllers.holder.knightPrefab, banner.transform.position.x);
+            Host.Run(1f);
+            Assert.Equal(1, knight.numberOfArchers);
+
+            var portal = kingdom.ClosestSpawner(-1);
+            RideTo(banner.transform.position.x);
+            RunUntil(() => banner.CanPay(), 20f, "the banner ready");
+            Set("Pay", 1f);
+            RunUntil(() => knight.inKamikazeMode, 10f, "the knight's charge");
+            Set("Pay", 0f);
+            RunUntil(() => portal.GetComponent<Living>().isDead, 120f, "the portal down");
+            Assert.Equal(1, kingdom.NumRegularSpawners());
+            RunUntil(() => portal == null, 40f, "the portal gone");
+            NoExceptions();
+        }
+
+        [Fact]
+        public void TheLastPortalsFallBringsTheFinalWaveAndBeatingItWins()
+        {
+            StartPlaying();
+            Object.FindObjectOfType<DevPanelOther>().DestroyPortals();
+            RunUntil(() => enemies.finalWaveSpawned, 3f, "the final wave");
+            Assert.False(kingdom.isSafe);
+            RunUntil(() => All<Enemy>().Length > 0, enemies.waveSpawnWindow, "the final wave's enemies");
+            float spawned = Time.time;
+            while (Controllers.game.gameState != Game.GameState.GameOver)
+            {
+                foreach (var enemy in All<Enemy>())
+                    if (!enemy.GetComponent<Living>().isDead)
+                        Kill(enemy);
+                Host.Step();
+                Assert.True(Time.time - spawned < 30f, "no win");
+            }
+            Assert.Equal(Controllers.language.current.portalsDestroyed, Controllers.game.textOverlay.gameOverText.text);
+            Assert.True(Time.time - spawned > enemies.waveSpawnWindow);
+            NoExceptions();
+        }
+
+        static int Stocked(PopulationController population) =>
+            All<Wildlife>().Count(w => w.habitat == population.GetComponent<GAPS>().GetRegion() && w.name.StartsWith(population.prefab.name));
+
+        [Fact]
+        public void WildlifeKeepsItsRegionsDeerGrazeAndFleeBirdsPeckAndScatter()
+        {
+            StartPlaying();
+
+            // Birds peck in their shrub and take off as the ruler rides by.
+            var shrub = All<BirdsShrub>().OrderByDescending(s => Mathf.Abs(s.transform.position.x - GameScene.IntroTargetX)).First();
+            var birds = All<Bird>().Where(b => Vector3.Distance(b.transform.position, shrub.transform.position) < 2f).ToList();
+            Assert.Equal(shrub.maxBirds, birds.Count);
+            RunUntil(() => birds.Any(b => b.GetComponent<Animator>().GetBool("Peck")), 10f, "a peck");
+            Set("Horizontal", Mathf.Sign(shrub.transform.position.x - ruler.transform.position.x));
+            RunUntil(() => birds.All(b => b.GetComponent<Animator>().GetBool("Flying")), 40f, "the birds off");
+            Set("Horizontal", 0f);
+            RunUntil(() => birds.All(b => b == null), 6f, "the birds gone");
+
+            // Each population fills its region up to width x density, one animal an interval.
+            RunUntil(() => All<PopulationController>().All(p => Stocked(p) == Mathf.CeilToInt(p.GetComponent<GAPS>().GetRegion().width * p.density)), 40f, "the populations");
+            Assert.Contains(All<PopulationController>(), p => p.prefab is Deer);
+            Assert.Contains(All<PopulationController>(), p => p.prefab.GetComponent<GrassEater>() != null);
+
+            // Deer graze, and one the ruler rides at runs.
+            var herd = All<Deer>().Where(d => d.habitat.width > 0).ToList();
+            RunUntil(() => herd.Any(d => d.GetComponent<Animator>().GetBool("Eating")), 20f, "a deer grazing");
+            var deer = herd.OrderBy(d => Mathf.Abs(d.transform.position.x - ruler.transform.position.x)).First();
+            Assert.False(deer.isRunningAway);
+            Set("Gallop", 1f);
+            Set("Horizontal", Mathf.Sign(deer.transform.position.x - ruler.transform.position.x));
+            RunUntil(() => deer.isRunningAway, 30f, "the deer running");
+            Set("Horizontal", 0f);
+            Set("Gallop", 0f);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void AnArcherShootsADeerAndTakesTheCoinsItDrops()
+        {
+            StartPlaying();
+            var archer = Place<Archer>(Controllers.holder.archerPrefab, All<Deer>().First().transform.position.x + 6f);
+            RunUntil(() => Controllers.achievementController.counters[(int)AchievementController.Counter.HuntedDeers] > 0, 60f, "a deer shot");
+            Assert.Contains(All<Coin>(), c => c.droppedByWildlife && c.goodReceiver == archer.gameObject);
+            RunUntil(() => archer.GetComponent<Wallet>().coins > 0, 30f, "the archer's bounty");
+            NoExceptions();
+        }
+    }
+}
