@@ -8,9 +8,9 @@ namespace Example
 {
     public static partial class GameScene
     {
-        // The achievements line on screen, the tutorial hints' places, Holder's fire, the parallax layers and the
-        // backdrops the level scatters into them, the sky, the hourly ambience, and the printing of
-        // what the screen shows.
+        // The achievements line on screen, pooled sounds, Holder's fire, the parallax layers and the
+        // backdrops the level scatters into them, the tutorial hints' places, the sky, the hourly
+        // ambience, and the printing of what the screen shows.
         static partial void BuildWorld()
         {
             Prefabs.RegisterWorld();
@@ -63,7 +63,6 @@ namespace Example
             clouds.width = 16f;
             clouds.maxClouds = 8;
             clouds.density = new BlenderFloatReference();
-            clouds.highlightColor = new BlenderColorReference();
             clouds.yCurve = Prefabs.Curve(0f, 6f, 1f, 4.5f);
             clouds.scaleCurve = Prefabs.Curve(0f, 0.5f, 1f, 1.5f);
             clouds.parallaxRatioCurve = Prefabs.Curve(0f, 0.1f, 1f, 0.6f);

@@ -258,6 +258,7 @@ namespace Example
             intro.skipButtonHoldDuration = 1.5f;
             intro.moveHintDelay = 2f;
             intro.panDelay = 1f;
+            intro.showSkipHintIfTutorialComplete = true;
             intro.playerMovesSound = Prefabs.Sound("DeerStartled");
             intro.soundTrack = Resources.Load<AudioClip>("Music/Intro");
             intro.deerPrefab = Prefabs.Deer;

@@ -39,8 +39,8 @@ namespace Example
             return spawner;
         });
 
-        // A root trigger on the Enemies layer (hit box, loot and bumps) and a solid child that walls
-        // stop (Troll.cs looks it up by its tag); both run by the kind's graph.
+        // A root trigger on the Enemies layer (hit box; loot and bumps touch it), a solid child that
+        // walls stop (Troll.cs finds it by its tag), and the kind's graph.
         static T Enemy<T>(string kind, float width, float height, float walk, float run) where T : Component
         {
             var go = New(kind, null, Layers.Enemies);

@@ -112,7 +112,6 @@ namespace Example
             var cloud = Look(New("Cloud"), 4f, 1.5f, 0.5f, 0.5f).gameObject.AddComponent<Cloud>();
             cloud.lifetime = 120f;
             cloud.baseColor = new BlenderColorReference();
-            cloud.highlightColor = new BlenderColorReference();
             return cloud;
         });
     }

@@ -46,11 +46,6 @@ public class Game : Controller
     public void StartGame()
     {
         GlobalState.numberOfPlaythroughsInCurrentSession++;
-        // A ruler who finished the tutorial once is not walked through it again.
-        if (PlayerPrefs.GetInt("tutorialCompleted", 0) == 1)
-        {
-            Controllers.tutorialController.skipTutorial = true;
-        }
         if (Controllers.persistentController.ShouldLoadLevel())
         {
             Controllers.persistentController.Load();
@@ -67,6 +62,12 @@ public class Game : Controller
         {
             gameState = GameState.Game;
             return;
+        }
+        // A ruler who finished the tutorial once is not walked through it again; the intro's own
+        // optional steps (and its skip hint) still show.
+        if (PlayerPrefs.GetInt("tutorialCompleted", 0) == 1)
+        {
+            Controllers.tutorialController.CompleteTutorial();
         }
         Controllers.kingdom.SpawnStartingCoins();
         introSequence.RunIntro();

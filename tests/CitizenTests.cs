@@ -247,7 +247,8 @@ namespace Tests
         public void WorkersBuildWallsRepairThemFellMarkedTreesAndManTheCatapult()
         {
             StartWithCastle(CastleLevel.Castle4);
-            var workers = new[] { Spawn<Worker>(Controllers.holder.workerPrefab, -2f), Spawn<Worker>(Controllers.holder.workerPrefab, 2f) };
+            Spawn<Worker>(Controllers.holder.workerPrefab, -2f);
+            Spawn<Worker>(Controllers.holder.workerPrefab, 2f);
 
             // The walls the castle raised (level 1 at the centre) are built from their scaffolding.
             RunUntil(() => All<Wall>().Length == 2, 60f, "the castle's walls built");
@@ -319,7 +320,7 @@ namespace Tests
             float post = kingdom.leftOuterIntactWall.transform.position.x + knight.distanceFromWall;
             RunUntil(() => Mathf.Abs(knight.transform.position.x - post) < 0.5f, 60f, "the knight at the wall");
 
-            var archer = Spawn<Archer>(Controllers.holder.archerPrefab, knight.transform.position.x);
+            Spawn<Archer>(Controllers.holder.archerPrefab, knight.transform.position.x);
             Host.Step();
             Assert.Equal(1, knight.numberOfArchers);
             var portal = kingdom.ClosestSpawnerOnSameSideOfCampfire(knight.transform);

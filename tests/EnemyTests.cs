@@ -291,7 +291,7 @@ namespace Tests
         {
             StartPlaying();
 
-            // Birds peck in their shrub and take off as the ruler rides by.
+            // Birds peck in their shrub and take off as the ruler (or a deer fleeing him) comes by.
             var shrub = All<BirdsShrub>().OrderByDescending(s => Mathf.Abs(s.transform.position.x - GameScene.IntroTargetX)).First();
             var birds = All<Bird>().Where(b => Vector3.Distance(b.transform.position, shrub.transform.position) < 2f).ToList();
             Assert.Equal(shrub.maxBirds, birds.Count);

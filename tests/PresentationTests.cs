@@ -197,13 +197,14 @@ namespace Tests
             Assert.True(payables.IsEnabled("ShopBow") && payables.IsEnabled("Campfire") && payables.IsEnabled("Workshop"));
             Assert.Equal(1, PlayerPrefs.GetInt("tutorialCompleted"));
 
-            // The next game skips it.
+            // The next game skips it: only the intro's own hints show, the skip hint among them.
             Relaunch();
             Assert.True(Controllers.tutorialController.IsCompleted());
             Assert.True(Controllers.payableController.IsEnabled("WallFoundation"));
             Assert.True(ruler.coinDroppingEnabled);
             Host.Run(10f);
-            Assert.All(All<HintText>(), h => Assert.Equal(0f, h.GetComponentInChildren<Text>().shownAlpha));
+            var intro = new[] { Hint.Introduction, Hint.SkipIntro, Hint.Move };
+            Assert.All(All<HintText>(), h => Assert.Equal(intro.Contains(h.hint), h.GetComponentInChildren<Text>().shownAlpha > 0f));
             NoExceptions();
         }
 

@@ -1,165 +1,267 @@
 using System;
-using System.Collections.Generic;
+using System.IO;
 using System.Linq;
-using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using Example;
 using Rewired;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 using Object = UnityEngine.Object;
 
 namespace Tests
 {
+    // Issue 11: the realm written to storage.dat (by itself once safe, or on demand) and continued
+    // from it when the program is started again.
     public class SaveTests : WorldTest
     {
-        readonly ITestOutputHelper _out;
-        public SaveTests(ITestOutputHelper o) { _out = o; }
+        static string SaveFile => Path.Combine(Application.persistentDataPath, "storage.dat");
+        static Director director => Controllers.director;
+        static Kingdom kingdom => Controllers.kingdom;
         static Wallet purse => ruler.GetComponent<Wallet>();
+        static float Now => director.currentDay * 24 + director.currentTime;
+
         static T[] All<T>() where T : Object => Object.FindObjectsOfType<T>();
 
-        static void RideTo(float x)
+        static object Field(object data, string name) => data.GetType().GetField(name).GetValue(data);
+
+        static Storage ReadSave()
         {
-            float dir = Mathf.Sign(x - ruler.transform.position.x);
-            Set("Horizontal", dir);
-            Host.RunUntil(() => (ruler.transform.position.x - x) * dir >= 0f, 60f);
+            using var file = File.OpenRead(SaveFile);
+            return (Storage)new BinaryFormatter().Deserialize(file);
+        }
+
+        // A new game whose ruler has crossed the start line, so the clock runs.
+        void StartDay()
+        {
+            StartPlaying();
+            Set("Horizontal", 1f);
+            RunUntil(() => director.playing, 10f, "the clock");
             Set("Horizontal", 0f);
-            Host.Run(0.6f);
         }
 
-        void Buy(float x, int coins, Func<bool> bought, string what)
+        // Skips to just before that day's dawn and runs until the realm is safe in its morning.
+        void Morning(int day)
         {
-            RideTo(x);
-            purse.coins = coins;
-            Set("Pay", 1f);
-            RunUntil(bought, 10f, what);
-            Set("Pay", 0f);
-            Host.Step();
+            director.AdvanceTime(day * 24 + kingdom.dayStart - 0.05f - Now);
+            RunUntil(() => director.currentDay == day && kingdom.isDaytime && kingdom.isSafe, 10f, "the morning of day " + day);
         }
 
-        static T Spawn<T>(Character prefab, float x) where T : Component
-        {
-            var c = Object.Instantiate(prefab);
-            c.transform.parent = Controllers.kingdom.gameLayer;
-            c.transform.position = new Vector3(x, 1f, 0f);
-            return c.GetComponent<T>();
-        }
-
-        static string Dump(object o)
-        {
-            if (o == null) return "null";
-            if (o is string || o.GetType().IsPrimitive || o.GetType().IsEnum) return o.ToString();
-            if (o is System.Collections.IEnumerable e) return "[" + string.Join(",", e.Cast<object>().Select(Dump)) + "]";
-            return o.GetType().Name + "{" + string.Join(",", o.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).Select(f => f.Name + "=" + Dump(f.GetValue(o)))) + "}";
-        }
-
-        static List<string> Snapshot()
-        {
-            var list = new List<string>();
-            foreach (var pair in Object.FindObjectOfType<Level>().contentLayers)
-                foreach (Transform t in pair.Value.transform)
-                {
-                    var p = t.GetComponent<Persistent>();
-                    if (p == null) continue;
-                    var s = pair.Key + " " + t.name + " @" + t.localPosition.x.ToString("0.0") + " s" + t.localScale.x;
-                    if (p.serializeComponents)
-                        foreach (var c in t.GetComponents<IPersistent>())
-                            s += " " + c.GetType().Name + ":" + Dump(c.RetrieveData());
-                    list.Add(s);
-                }
-            list.Sort();
-            return list;
-        }
-
-        void Restart()
+        // The program started again over the same data folder, up to the ruler in his realm.
+        void StartAgain()
         {
             Host.Reset();
             ReInput.Reset();
             Program.Launch();
-            RunUntil(() => Controllers.game != null && Controllers.kingdom != null && Controllers.kingdom.player != null && Controllers.game.gameState == Game.GameState.Game, 60f, "the continued game");
+            RunUntil(() => Controllers.kingdom != null && Controllers.kingdom.player != null && Controllers.game.gameState == Game.GameState.Game
+                || Program.InIntro(), 60f, "the game after starting again");
         }
 
-        static string State()
+        static void Key(KeyCode key)
         {
-            var k = Controllers.kingdom;
-            var parts = new List<string>();
-            parts.Add("castle " + All<Castle>().Select(c => c.level).FirstOrDefault());
-            parts.Add("archers in slots " + All<Archer>().Count(a => a.inGuardSlot) + "/" + All<Archer>().Length);
-            parts.Add("knight archers " + string.Join(",", All<Knight>().Select(n => n.numberOfArchers)));
-            parts.Add("catapults " + string.Join(",", All<WorkableCatapult>().Select(c => c.side + ":" + c.transform.position.x.ToString("0.0"))));
-            parts.Add("walls " + string.Join(",", All<Wall>().OrderBy(w => w.transform.position.x).Select(w => w.level + ":" + w.hitPoints + "@" + w.transform.position.x.ToString("0"))));
-            parts.Add("towers " + string.Join(",", All<Tower>().OrderBy(w => w.transform.position.x).Select(w => w.level + "@" + w.transform.position.x.ToString("0"))));
-            parts.Add("buildings " + string.Join(",", All<WorkableBuilding>().Select(b => b.name + ":" + b.isBuilding + ":" + b.gameObject.activeSelf)));
-            parts.Add("scaffoldings " + All<Scaffolding>().Length);
-            parts.Add("farmlands " + string.Join(",", All<Farmland>().OrderBy(f => f.transform.position.x).Select(f => f.stage + (f.farmhouse == null ? "-" : "+"))));
-            parts.Add("shields " + string.Join(",", All<ShieldIndicator>().Select(i => i.status)));
-            parts.Add("chest " + string.Join(",", All<Chest>().Select(c => c.name)));
-            parts.Add("coat " + k.coatOfArms.primaryColor + " " + k.coatOfArms.patternIndex + " " + k.coatOfArms.emblemIndex);
-            parts.Add("safe " + k.isSafe + " day " + k.isDaytime + " borders " + k.leftBorder + " " + k.rightBorder);
-            parts.Add("stone " + Controllers.techUpgrades.stoneBuilding + " counters " + string.Join(",", Controllers.achievementController.counters));
-            parts.Add("portals " + string.Join(",", All<EnemySpawner>().Select(e => e.outerSpawner + "@" + e.transform.position.x.ToString("0"))));
-            parts.Add("pops " + All<PopulationController>().Length + " shrubs " + All<BirdsShrub>().Length);
-            parts.Add("fsm " + Controllers.director.GetComponent<NodeCanvas.StateMachines.FSMOwner>().currentStateName);
-            return string.Join("\n", parts);
+            Host.SetKey(key, true);
+            Host.Step();
+            Host.SetKey(key, false);
+            Host.Step();
+        }
+
+        static void ClickInDevPanel(string entry)
+        {
+            for (int i = 0; i < 3; i++)
+                Key(KeyCode.Tab);
+            Assert.True(Program.Click(entry), "click " + entry);
+        }
+
+        static void Spawn(Character prefab, float x)
+        {
+            var citizen = Object.Instantiate(prefab);
+            citizen.transform.SetParent(kingdom.gameLayer, false);
+            citizen.transform.position = new Vector3(x, 1f, 0f);
+        }
+
+        // What persists in the level, each object with the state its components save, and the
+        // timeline's pending events; aside: beggars, whom their camps spawn again, and the ruler,
+        // whose look his Start applies.
+        static string[] Realm() =>
+            Object.FindObjectOfType<Level>().contentLayers
+                .SelectMany(layer => layer.Value.transform.Cast<Transform>().Select(t => (layer.Key, t)))
+                .Where(o => o.t.GetComponent<Persistent>() != null && o.t.GetComponent<Beggar>() == null && o.t.GetComponent<Player>() == null)
+                .Select(o => o.Key + " " + o.t.name + " " + o.t.localPosition.x.ToString("0.00") + string.Concat(
+                    o.t.GetComponents<IPersistent>().Select(c => " " + Describe(c.RetrieveData()))))
+                .Concat(director.GetComponentsInChildren<TimelineEvent>().Select(e => e.name + " on day " + e.startDay))
+                .OrderBy(s => s, StringComparer.Ordinal).ToArray();
+
+        // The citizens by kind, walls, fields and portals.
+        static int[] Census() => new[] { typeof(Peasant), typeof(Archer), typeof(Worker), typeof(Farmer), typeof(Knight), typeof(Wall), typeof(Farmland), typeof(EnemySpawner) }
+            .Select(kind => Object.FindObjectsOfType(kind).Length).ToArray();
+
+        static string Describe(object data) => data.GetType().Name + "(" + string.Join(",", data.GetType().GetFields().Select(f =>
+            f.GetValue(data) is System.Collections.IEnumerable list && !(f.GetValue(data) is string)
+                ? string.Join("/", list.Cast<object>()) : f.GetValue(data))) + ")";
+
+        [Fact]
+        public void TheRealmSavesItselfAFewSecondsAfterItIsSafeOnALaterDay()
+        {
+            StartDay();
+            // The first morning is day 0's: nothing is saved.
+            Morning(0);
+            Host.Run(6f);
+            Assert.False(File.Exists(SaveFile));
+
+            Morning(1);
+            float safe = Time.time;
+            RunUntil(() => File.Exists(SaveFile), 6f, "the autosave");
+            Assert.InRange(Time.time - safe, 4.9f, 5.2f);
+            Assert.True(Controllers.persistentController.ShouldLoadLevel());
+            Assert.Empty(exceptions);
         }
 
         [Fact]
-        public void Diag()
+        public void TheMenusSaveWritesEveryPersistentObjectAndTheControllersState()
+        {
+            StartDay();
+            purse.coins = 5;
+            Press("Start");
+            Assert.True(Program.Click("Save"));
+
+            var storage = ReadSave();
+            Assert.Equal(Controllers.persistentController.version, storage.version);
+            // Each layer's persistent objects in order, each under a prefab path a continued game loads.
+            foreach (var layer in Object.FindObjectOfType<Level>().contentLayers)
+            {
+                var objects = storage.layers[layer.Key].objects;
+                Assert.Equal(layer.Value.transform.Cast<Transform>().Where(t => t.GetComponent<Persistent>() != null).Select(t => t.name),
+                    objects.Select(o => o.name));
+                Assert.All(objects, o => Assert.True(Resources.Load<GameObject>(o.prefabPath) != null, o.prefabPath));
+            }
+            var player = storage.layers[ContentLayers.GameLayer.ToString()].objects.Single(o => o.prefabPath == "Prefabs/Player");
+            Assert.Equal(ruler.transform.localPosition.x, player.localPositionX);
+            Assert.Equal(5, Field(player.componentsData[nameof(Wallet)], "coins"));
+            Assert.Equal((int)ruler.model, Field(player.componentsData[nameof(Player)], "model"));
+            Assert.Equal(director.currentTime, Field(storage.directorData, "currentTime"));
+            Assert.Equal(kingdom.coatOfArms.patternIndex, Field(storage.kingdomData, "bannerMidIndex"));
+            Assert.NotNull(storage.techUpgradesData);
+            Assert.Equal(Controllers.achievementController.counters, ((AchievementControllerData)storage.achievementControllerData).counters);
+            Assert.Empty(exceptions);
+        }
+
+        [Fact]
+        public void StartedAgainWithASaveTheProgramContinuesTheRealm()
+        {
+            StartDay();
+            Controllers.tutorialController.CompleteTutorial();
+            var holder = Controllers.holder;
+            foreach (var citizen in new[] { holder.peasantPrefab, holder.archerPrefab, holder.workerPrefab, holder.farmerPrefab, holder.knightPrefab })
+                Spawn(citizen, Blocks.CampfireX);
+            var foundation = All<PayableUpgrade>().Single(p => p.transform.position.x == -Blocks.WallX);
+            Set("Horizontal", -1f);
+            RunUntil(() => ruler.transform.position.x < -Blocks.WallX, 10f, "the ruler at the wall foundation");
+            Set("Horizontal", 0f);
+            Host.Run(0.6f);
+            purse.coins = foundation.price;
+            Set("Pay", 1f);
+            RunUntil(() => foundation == null, 10f, "the foundation paid");
+            Set("Pay", 0f);
+            RunUntil(() => All<Wall>().Any(w => !w.GetComponent<WorkableBuilding>().isBuilding), 60f, "the wall built");
+            // A morning two days on, with the day's wave and the portal it opens ahead.
+            Morning(2);
+            // The events the skip left overdue fire, one a frame.
+            Host.Run(1f);
+            All<Wall>()[0].ReceiveHit(3);
+            purse.coins = 9;
+            var look = (ruler.transform.position.x, ruler.model, ruler.GetComponent<SpriteFX>().recolorA, ruler.GetComponent<SpriteFX>().recolorB);
+            Press("Start");
+            var realm = Realm();
+            var census = Census();
+            var time = (director.currentDay, director.currentTime);
+            Assert.True(Program.Click("Save"));
+            Assert.Contains(realm, o => o.Contains(" Spawn "));
+
+            StartAgain();
+            Assert.Equal(Game.GameState.Game, Controllers.game.gameState);
+            // The hour as saved (the clock runs on in the frame the save is loaded).
+            Assert.Equal(time.currentDay, director.currentDay);
+            Assert.InRange(director.currentTime, time.currentTime, time.currentTime + 0.01f);
+            Assert.Equal(realm, Realm());
+            Assert.Equal(9, purse.coins);
+            Host.Step();
+            Assert.Equal(look, (ruler.transform.position.x, ruler.model, ruler.GetComponent<SpriteFX>().recolorA, ruler.GetComponent<SpriteFX>().recolorB));
+            Assert.Equal(census, Census());
+            // Each field is linked to the farmhouse again; the damaged wall shows its crumbling.
+            Assert.All(All<Farmland>(), f => Assert.True(f.farmhouse != null));
+            Assert.False(All<Wall>()[0].GetComponent<SpriteRenderer>().enabled);
+
+            // Play goes on, without the intro: the clock runs and the ruler rides.
+            Assert.True(ruler.controlsEnabled);
+            float x = ruler.transform.position.x, hour = Now;
+            Hold("Horizontal", 1f, 2f);
+            Assert.True(ruler.transform.position.x > x + 1f);
+            Assert.True(Now > hour);
+            Assert.Equal(0, All<Deer>().Count(d => Mathf.Abs(d.transform.position.x - GameScene.IntroTargetX) < 3f));
+            Assert.Empty(exceptions);
+        }
+
+        [Fact]
+        public void AContinuedGameSavesItselfOnlyFromTheDayAfterTheSavedOne()
+        {
+            StartDay();
+            // Saved at night, with the developer panel (the menu saves only a safe realm).
+            Morning(0);
+            director.AdvanceTime(24 + 3 - Now);
+            RunUntil(() => director.currentDay == 1 && !kingdom.isSafe, 2f, "the night of day 1");
+            ClickInDevPanel("Save Game");
+            Assert.Equal(1, Field(ReadSave().directorData, "currentDay"));
+
+            StartAgain();
+            File.Delete(SaveFile);
+            RunUntil(() => kingdom.isDaytime && kingdom.isSafe, 30f, "the dawn of day 1");
+            Host.Run(6f);
+            Assert.False(File.Exists(SaveFile));
+
+            Morning(2);
+            RunUntil(() => File.Exists(SaveFile), 6f, "the autosave on day 2");
+            Assert.Empty(exceptions);
+        }
+
+        [Fact]
+        public void ASaveOfAnotherVersionOrAnUnreadableFileStartsANewGame()
         {
             StartPlaying();
-            Controllers.tutorialController.CompleteTutorial();
-            Buy(Blocks.CampfireX, Prefabs.Campfire.price, () => All<Castle>().Length > 0, "the campfire lit");
-            while (All<Castle>()[0].level < CastleLevel.Castle6)
-            {
-                var stage = All<Castle>()[0];
-                Host.Run(0.5f);
-                Buy(Blocks.CampfireX, stage.GetComponent<PayableUpgrade>().price, () => stage == null && All<Castle>().Length > 0, "the next castle stage");
-            }
-            _out.WriteLine("AFTER CASTLE\n" + State());
-            Spawn<Worker>(Controllers.holder.workerPrefab, -2f);
-            Spawn<Worker>(Controllers.holder.workerPrefab, 2f);
-            Spawn<Knight>(Controllers.holder.knightPrefab, 0f);
-            Spawn<Archer>(Controllers.holder.archerPrefab, 1f);
-            Spawn<Archer>(Controllers.holder.archerPrefab, 1f);
-            Spawn<Archer>(Controllers.holder.archerPrefab, 1f);
-            Spawn<Farmer>(Controllers.holder.farmerPrefab, All<Farmhouse>()[0].transform.position.x);
-            var workshop = All<PayableWorkshop>().Single();
+            Press("Start");
+            Assert.True(Program.Click("Save"));
+            var storage = ReadSave();
+            storage.version++;
+            using (var file = File.Create(SaveFile))
+                new BinaryFormatter().Serialize(file, storage);
 
-            var stand = All<Castle>()[0].leftShop;
-            RunUntil(stand.CanPay, 20f, "the shield stand open");
-            Buy(stand.transform.position.x, stand.price, () => All<DroppableShield>().Length > 0, "a shield");
-            _out.WriteLine("AFTER SHIELD\n" + State());
-            Host.Run(40f);
-            _out.WriteLine("STATE " + Controllers.game.gameState + " crown " + ruler.hasCrown + " time " + Controllers.director.currentTime + " day " + Controllers.director.currentDay);
-            All<Wall>()[0].ReceiveHit(5);
-            var foundation = All<PayableUpgrade>().Where(p => p.CompareTag("WallFoundation")).OrderBy(p => Mathf.Abs(p.transform.position.x - ruler.transform.position.x)).First();
-            _out.WriteLine("foundation at " + foundation.transform.position.x);
-            RideTo(foundation.transform.position.x);
-            _out.WriteLine("STATE2 " + Controllers.game.gameState + " crown " + ruler.hasCrown + " time " + Controllers.director.currentTime + " day " + Controllers.director.currentDay);
-            foreach (var l in log.Where(l => !l.StartsWith("Exception") && !l.StartsWith("   ") && !l.Contains("TaskManager")).TakeLast(40)) _out.WriteLine("LOG " + l);
-            Buy(foundation.transform.position.x, foundation.price, () => foundation == null, "the foundation");
-            Host.Run(2f);
-            _out.WriteLine("day " + Controllers.director.currentDay + " " + Controllers.director.currentTime);
-            Controllers.persistentController.Save();
-            var before = Snapshot();
-            var state = State();
-            var look = (ruler.model, ruler.GetComponent<SpriteFX>().recolorB);
-            int coins = purse.coins;
-            var day = (Controllers.director.currentDay, Controllers.director.currentTime);
-            var events = Controllers.director.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name).ToList();
-            foreach (var l in exceptions.Distinct().Take(6)) _out.WriteLine(string.Join("\n", l.Split("\n").Take(6)));
-            log.Clear();
-            Restart();
-            Host.Run(0.1f);
-            var after = Snapshot();
-            _out.WriteLine("ONLY BEFORE:\n" + string.Join("\n", before.Except(after)));
-            _out.WriteLine("ONLY AFTER:\n" + string.Join("\n", after.Except(before)));
-            _out.WriteLine($"look {look} -> {(ruler.model, ruler.GetComponent<SpriteFX>().recolorB)}; coins {coins} -> {purse.coins}; day {day} -> {(Controllers.director.currentDay, Controllers.director.currentTime)}");
-            var events2 = Controllers.director.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name).ToList();
-            _out.WriteLine("events " + string.Join(";", events) + "\n -> " + string.Join(";", events2));
-            Host.Run(10f);
-            _out.WriteLine("STATE BEFORE\n" + state + "\nSTATE AFTER\n" + State());
-            foreach (var l in exceptions.Distinct().Take(6)) _out.WriteLine(string.Join("\n", l.Split("\n").Take(6)));
+            StartAgain();
+            Assert.True(Program.InIntro());
+            Assert.Contains(log, l => l.Contains("is too old"));
+
+            File.WriteAllText(SaveFile, "not a saved game");
+            StartAgain();
+            Assert.True(Program.InIntro());
+            Assert.Contains(log, l => l.StartsWith("Warning: Error deserializing save file"));
+            Assert.Empty(exceptions);
+        }
+
+        [Fact]
+        public void TheReignsEndDeletesTheSaveAndNoAutosaveFollowsTheFinalWave()
+        {
+            StartDay();
+            Morning(1);
+            RunUntil(() => File.Exists(SaveFile), 6f, "the autosave");
+
+            // The last portals fall, the final wave comes and goes home: the reign ends in victory.
+            ClickInDevPanel("Destroy Portals");
+            RunUntil(() => Controllers.enemyController.finalWaveSpawned, 3f, "the final wave");
+            Assert.True(Program.Click("Retreat"));
+            Assert.Equal(Game.GameState.GameOver, Controllers.game.gameState);
+            Assert.False(File.Exists(SaveFile));
+            // The realm is safe again, but nothing is saved.
+            Assert.True(kingdom.isSafe);
+            Host.Run(6f);
+            Assert.False(File.Exists(SaveFile));
+            Assert.Empty(exceptions);
         }
     }
 }
