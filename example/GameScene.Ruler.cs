@@ -59,6 +59,8 @@ namespace Example
                     Physics2D.IgnoreLayerCollision(d, layer, !touchesDebris);
                 Physics2D.IgnoreLayerCollision(bagLayer, layer, layer != debris[0] && layer != debris[1]);
                 Physics2D.IgnoreLayerCollision(spillLayer, layer, layer != loose);
+                // What falls (coins, tools, the crown, the dying) lands on the ground alone.
+                Physics2D.IgnoreLayerCollision(loose, layer, layer != level.ground.layer && layer != spillLayer);
             }
             int player = LayerMask.NameToLayer(Layers.Player), playerObstacles = LayerMask.NameToLayer(Layers.CollideWithPlayerObstacles);
             Physics2D.IgnoreLayerCollision(player, LayerMask.NameToLayer(Layers.Obstacles));

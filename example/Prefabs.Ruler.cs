@@ -111,7 +111,10 @@ namespace Example
             var go = New(name, name, Layers.Tools);
             go.AddComponent<Rigidbody2D>();
             Box(go, 0.6f, 0.6f, true);
-            Box(Child(go, "Physical"), 0.3f, 0.3f, false);
+            // As on the coin, the solid child touches only the ground; scans see the trigger.
+            var physical = Child(go, "Physical");
+            physical.layer = LayerMask.NameToLayer(Layers.CollideWithGround);
+            Box(physical, 0.3f, 0.3f, false);
             Look(go, 0.6f, 0.6f);
             go.AddComponent<SpriteFX>();
             return go.AddComponent<T>();
@@ -397,7 +400,9 @@ namespace Example
         {
             var go = New("Crown", "Crown", Layers.Tools);
             go.AddComponent<Rigidbody2D>();
-            Child(go, "Physical").AddComponent<CircleCollider2D>().radius = 0.15f;
+            var physical = Child(go, "Physical");
+            physical.layer = LayerMask.NameToLayer(Layers.CollideWithGround);
+            physical.AddComponent<CircleCollider2D>().radius = 0.15f;
             var trigger = go.AddComponent<CircleCollider2D>();
             trigger.radius = 0.4f;
             trigger.isTrigger = true;

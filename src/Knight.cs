@@ -273,6 +273,7 @@ public class Knight : MonoBehaviour, IPersistent
 
       // if has no archers, cancel order
       if (numberOfArchers == 0) {
+        _kamikazeMode = false;
         yield break;
       }
       

@@ -255,6 +255,8 @@ namespace Tests
             Set("Pay", 1f);
             RunUntil(() => knight.inKamikazeMode, 10f, "the knight's charge");
             Set("Pay", 0f);
+            // The ruler rides home, out of the way of the portal's last trolls.
+            RideTo(Blocks.CampfireX);
             RunUntil(() => portal.GetComponent<Living>().isDead, 120f, "the portal down");
             Assert.Equal(1, kingdom.NumRegularSpawners());
             RunUntil(() => portal == null, 40f, "the portal gone");

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using Example;
+using NodeCanvas.StateMachines;
 using Rewired;
 using UnityEngine;
 using Xunit;
@@ -78,9 +79,24 @@ namespace Tests
             citizen.transform.position = new Vector3(x, 1f, 0f);
         }
 
-        // What persists in the level, each object with the state its components save, and the
-        // timeline's pending events; aside: beggars, whom their camps spawn again, and the ruler,
-        // whose look his Start applies.
+        // Rides there with the price in the purse and holds the action until it is bought.
+        void Buy(float x, int price, Func<bool> bought, string what)
+        {
+            float dir = Mathf.Sign(x - ruler.transform.position.x);
+            Set("Horizontal", dir);
+            RunUntil(() => (ruler.transform.position.x - x) * dir >= 0f, 20f, "the ruler at " + x);
+            Set("Horizontal", 0f);
+            Host.Run(0.6f);
+            purse.coins = price;
+            Set("Pay", 1f);
+            RunUntil(bought, 10f, what);
+            Set("Pay", 0f);
+            Host.Step();
+        }
+
+        // What persists in the level, each object with the state its components save, the timeline's
+        // pending events and the controllers' saved state; aside: beggars, whom their camps spawn
+        // again, and the ruler, whose look his Start applies.
         static string[] Realm() =>
             Object.FindObjectOfType<Level>().contentLayers
                 .SelectMany(layer => layer.Value.transform.Cast<Transform>().Select(t => (layer.Key, t)))
@@ -88,6 +104,9 @@ namespace Tests
                 .Select(o => o.Key + " " + o.t.name + " " + o.t.localPosition.x.ToString("0.00") + string.Concat(
                     o.t.GetComponents<IPersistent>().Select(c => " " + Describe(c.RetrieveData()))))
                 .Concat(director.GetComponentsInChildren<TimelineEvent>().Select(e => e.name + " on day " + e.startDay))
+                .Append(string.Join(" ", director.GetComponent<FSMOwner>().currentStateName, kingdom.isSafe, kingdom.isDaytime,
+                    kingdom.coatOfArms.secondaryColor, kingdom.coatOfArms.patternIndex, kingdom.coatOfArms.emblemIndex,
+                    Controllers.techUpgrades.stoneBuilding, string.Join(",", Controllers.achievementController.counters)))
                 .OrderBy(s => s, StringComparer.Ordinal).ToArray();
 
         // The citizens by kind, walls, fields and portals.
@@ -97,6 +116,9 @@ namespace Tests
         static string Describe(object data) => data.GetType().Name + "(" + string.Join(",", data.GetType().GetFields().Select(f =>
             f.GetValue(data) is System.Collections.IEnumerable list && !(f.GetValue(data) is string)
                 ? string.Join("/", list.Cast<object>()) : f.GetValue(data))) + ")";
+
+        static float TowerBy(Archer archer) =>
+            All<Tower>().Select(t => t.transform.position.x).OrderBy(x => Mathf.Abs(x - archer.transform.position.x)).First();
 
         [Fact]
         public void TheRealmSavesItselfAFewSecondsAfterItIsSafeOnALaterDay()
@@ -153,14 +175,7 @@ namespace Tests
             foreach (var citizen in new[] { holder.peasantPrefab, holder.archerPrefab, holder.workerPrefab, holder.farmerPrefab, holder.knightPrefab })
                 Spawn(citizen, Blocks.CampfireX);
             var foundation = All<PayableUpgrade>().Single(p => p.transform.position.x == -Blocks.WallX);
-            Set("Horizontal", -1f);
-            RunUntil(() => ruler.transform.position.x < -Blocks.WallX, 10f, "the ruler at the wall foundation");
-            Set("Horizontal", 0f);
-            Host.Run(0.6f);
-            purse.coins = foundation.price;
-            Set("Pay", 1f);
-            RunUntil(() => foundation == null, 10f, "the foundation paid");
-            Set("Pay", 0f);
+            Buy(-Blocks.WallX, foundation.price, () => foundation == null, "the wall's foundation");
             RunUntil(() => All<Wall>().Any(w => !w.GetComponent<WorkableBuilding>().isBuilding), 60f, "the wall built");
             // A morning two days on, with the day's wave and the portal it opens ahead.
             Morning(2);
@@ -168,6 +183,7 @@ namespace Tests
             Host.Run(1f);
             All<Wall>()[0].ReceiveHit(3);
             purse.coins = 9;
+            Controllers.techUpgrades.stoneBuilding = true;
             var look = (ruler.transform.position.x, ruler.model, ruler.GetComponent<SpriteFX>().recolorA, ruler.GetComponent<SpriteFX>().recolorB);
             Press("Start");
             var realm = Realm();
@@ -197,6 +213,42 @@ namespace Tests
             Assert.True(ruler.transform.position.x > x + 1f);
             Assert.True(Now > hour);
             Assert.Equal(0, All<Deer>().Count(d => Mathf.Abs(d.transform.position.x - GameScene.IntroTargetX) < 3f));
+            Assert.Empty(exceptions);
+        }
+
+        [Fact]
+        public void ContinuedArchersManTheirTowerTheCatapultKnowsItsWorkshopAndTheKeepItsShields()
+        {
+            StartDay();
+            Controllers.tutorialController.CompleteTutorial();
+            Buy(Blocks.CampfireX, Prefabs.Campfire.price, () => All<Castle>().Length > 0, "the campfire lit");
+            while (All<Castle>()[0].level < CastleLevel.Castle6)
+            {
+                var stage = All<Castle>()[0];
+                Host.Run(0.5f);
+                Buy(Blocks.CampfireX, stage.GetComponent<PayableUpgrade>().price, () => stage == null && All<Castle>().Length > 0, "the next stage");
+            }
+            var shields = All<Castle>()[0].leftShop;
+            RunUntil(shields.CanPay, 10f, "the keep built");
+            Buy(shields.transform.position.x, shields.price, () => All<DroppableShield>().Length > 0, "a shield");
+            var workshop = All<PayableWorkshop>().Single();
+            Buy(workshop.transform.position.x, workshop.price, () => All<WorkableCatapult>().Length > 0, "a catapult");
+            // The towers the last stages raised are built by a worker, then manned.
+            Spawn(Controllers.holder.workerPrefab, Blocks.CampfireX);
+            Spawn(Controllers.holder.archerPrefab, Blocks.CampfireX);
+            RunUntil(() => All<Archer>().Single().inGuardSlot, 60f, "the archer in a tower");
+            float tower = TowerBy(All<Archer>().Single());
+            Press("Start");
+            Assert.True(Program.Click("Save"));
+
+            StartAgain();
+            Assert.True(All<Archer>().Single().inGuardSlot);
+            Assert.Equal(tower, TowerBy(All<Archer>().Single()));
+            Assert.Equal(Kingdom.Side.Left, All<WorkableCatapult>().Single().side);
+            Host.Step();
+            Assert.False(All<PayableWorkshop>().Single().CanPay());
+            // The keep rises again, then its stand shows the shield bought.
+            RunUntil(() => All<Castle>()[0].GetShieldIndicator(0, Kingdom.Side.Left).status == ShieldIndicator.Status.Available, 10f, "the shield back");
             Assert.Empty(exceptions);
         }
 
