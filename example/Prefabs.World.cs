@@ -16,7 +16,19 @@ namespace Example
             _ = CastleAmbience;
             _ = BackdropFar;
             _ = BackdropNear;
+            _ = Title;
         }
+
+        // The game's name standing at the start, which crumbles when the ruler or a beggar comes near.
+        public static Title Title => Get("Title", () =>
+        {
+            var go = DebrisInto(New("Title"), 3f, 1.5f);
+            go.AddComponent<Animator>();
+            var title = go.AddComponent<Title>();
+            title.crumblingSound = Sound("TitleCrumbles", 3f);
+            Persist(go, "Prefabs/World/Title", false);
+            return title;
+        });
 
         public static AnimationCurve Curve(float t0, float v0, float t1, float v1) =>
             new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));

@@ -392,6 +392,12 @@ namespace Tests
             Assert.NotEqual(color, coat.primaryColor);
             Assert.Equal(coat.primaryColor, ruler.GetComponent<SpriteFX>().recolorA);
 
+            // The title crumbled as the ruler came by; resetting stands it up again.
+            var title = Object.FindObjectOfType<Title>().GetComponent<Animator>();
+            Assert.True(title.GetCurrentAnimatorStateInfo(0).IsName("Crumble"));
+            Click("Reset Title");
+            Assert.True(title.GetCurrentAnimatorStateInfo(0).IsName("Static"));
+
             int steps = log.Count(l => l.StartsWith("Starting Step"));
             Click("Complete Step");
             Assert.True(log.Count(l => l.StartsWith("Starting Step")) > steps);
