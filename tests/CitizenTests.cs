@@ -15,36 +15,9 @@ namespace Tests
         static Wallet purse => ruler.GetComponent<Wallet>();
         static Kingdom kingdom => Controllers.kingdom;
 
-        static T[] All<T>() where T : Object => Object.FindObjectsOfType<T>();
-
         static string State(Component c) => c.GetComponent<FSMOwner>().currentStateName;
 
         static TaskBase Task(Component c) => c.GetComponent<TaskManager>().task;
-
-        // Rides until the ruler stands at the place (which may move), then lets him stop.
-        static void RideTo(Func<float> place)
-        {
-            float dir = Mathf.Sign(place() - ruler.transform.position.x);
-            Set("Horizontal", dir);
-            Host.RunUntil(() => (ruler.transform.position.x - place()) * dir >= 0f, 60f);
-            Set("Horizontal", 0f);
-            Host.Run(0.6f);
-        }
-
-        static void RideTo(float x) => RideTo(() => x);
-
-        // Rides there and holds the action until it is bought.
-        void Buy(float x, int coins, Func<bool> bought, string what) => Buy(() => x, coins, bought, what);
-
-        void Buy(Func<float> x, int coins, Func<bool> bought, string what)
-        {
-            RideTo(x);
-            purse.coins = coins;
-            Set("Pay", 1f);
-            RunUntil(bought, 10f, what);
-            Set("Pay", 0f);
-            Host.Step();
-        }
 
         // A new game with its tutorial done (coins may be dropped, everything bought), the campfire
         // lit into a castle of that stage.

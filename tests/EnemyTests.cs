@@ -15,9 +15,7 @@ namespace Tests
         static Kingdom kingdom => Controllers.kingdom;
         static EnemyController enemies => Controllers.enemyController;
 
-        void NoExceptions() => Assert.False(exceptions.Any(), string.Join("\n", exceptions.Take(2)));
 
-        static T[] All<T>() where T : Object => Object.FindObjectsOfType<T>();
 
         static string State(Component c) => c.GetComponent<FSMOwner>().currentStateName;
 
@@ -49,14 +47,6 @@ namespace Tests
         }
 
         static void Kill(Component c) => c.GetComponent<Living>().ReceiveHit(100, ruler.gameObject);
-
-        void RideTo(float x)
-        {
-            Set("Horizontal", Mathf.Sign(x - ruler.transform.position.x));
-            RunUntil(() => Mathf.Abs(ruler.transform.position.x - x) < 0.3f, 60f, "the ruler at " + x);
-            Set("Horizontal", 0f);
-            Host.Run(0.5f);
-        }
 
         // The starting coins lie between the woods and the campfire.
         void PickUpCoins(int coins)

@@ -15,32 +15,7 @@ namespace Tests
 
         static Wallet purse => ruler.GetComponent<Wallet>();
 
-        static T[] All<T>() where T : Object => Object.FindObjectsOfType<T>();
-
         static T One<T>() where T : Object => Object.FindObjectOfType<T>();
-
-        // Rides there (walking) and stops.
-        static void RideTo(float x)
-        {
-            float dir = Mathf.Sign(x - ruler.transform.position.x);
-            Set("Horizontal", dir);
-            Host.RunUntil(() => (ruler.transform.position.x - x) * dir >= 0f, 60f);
-            Set("Horizontal", 0f);
-            Host.Run(0.6f);
-        }
-
-        // Rides there and holds the action with the price in the purse until it is bought.
-        void Buy(float x, int coins, System.Func<bool> bought, string what)
-        {
-            RideTo(x);
-            purse.coins = coins;
-            Set("Pay", 1f);
-            RunUntil(bought, 10f, what);
-            Set("Pay", 0f);
-            Host.Step();
-        }
-
-        void NoExceptions() => Assert.False(exceptions.Any(), string.Join("\n", exceptions.Take(2)));
 
         static T Named<T>(string name) where T : Component => All<T>().Single(c => c.name == name);
 

@@ -16,29 +16,9 @@ namespace Tests
         static Kingdom kingdom => Controllers.kingdom;
 
         static T Find<T>() where T : Object => Object.FindObjectOfType<T>();
-        static T[] All<T>() where T : Object => Object.FindObjectsOfType<T>();
         static T Tagged<T>(string tag) where T : Component => GameObject.FindGameObjectWithTag(tag).GetComponent<T>();
 
-        // Rides (walking) until the ruler is at the place, then lets him stop.
-        void RideTo(float place)
-        {
-            float dir = Mathf.Sign(place - x);
-            Set("Horizontal", dir);
-            RunUntil(() => (x - place) * dir >= 0f, 60f, "the ruler at " + place);
-            Set("Horizontal", 0f);
-            Host.Run(0.6f);
-        }
-
-        // Rides there with the price in his purse and holds the action until the purchase shows.
-        void Buy(Payable payable, Func<bool> bought, string what)
-        {
-            RideTo(payable.transform.position.x);
-            purse.coins = payable.price;
-            Set("Pay", 1f);
-            RunUntil(bought, 10f, what);
-            Set("Pay", 0f);
-            Host.Step();
-        }
+        void Buy(Payable payable, Func<bool> bought, string what) => Buy(payable.transform.position.x, payable.price, bought, what);
 
         void UpgradeCastleTo(CastleLevel level)
         {

@@ -21,8 +21,6 @@ namespace Tests
         static Wallet purse => ruler.GetComponent<Wallet>();
         static float Now => director.currentDay * 24 + director.currentTime;
 
-        static T[] All<T>() where T : Object => Object.FindObjectsOfType<T>();
-
         static object Field(object data, string name) => data.GetType().GetField(name).GetValue(data);
 
         static Storage ReadSave()
@@ -79,20 +77,6 @@ namespace Tests
             citizen.transform.position = new Vector3(x, 1f, 0f);
         }
 
-        // Rides there with the price in the purse and holds the action until it is bought.
-        void Buy(float x, int price, Func<bool> bought, string what)
-        {
-            float dir = Mathf.Sign(x - ruler.transform.position.x);
-            Set("Horizontal", dir);
-            RunUntil(() => (ruler.transform.position.x - x) * dir >= 0f, 20f, "the ruler at " + x);
-            Set("Horizontal", 0f);
-            Host.Run(0.6f);
-            purse.coins = price;
-            Set("Pay", 1f);
-            RunUntil(bought, 10f, what);
-            Set("Pay", 0f);
-            Host.Step();
-        }
 
         // What persists in the level, each object with the state its components save, the timeline's
         // pending events and the controllers' saved state; aside: beggars, whom their camps spawn

@@ -84,6 +84,35 @@ namespace Tests
             Host.Step();
         }
 
+        protected static T[] All<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsOfType<T>();
+
+        protected void NoExceptions() => Assert.False(exceptions.Any(), string.Join("\n", exceptions.Take(2)));
+
+        // Rides (walking) until the ruler reaches the place (which may move), then lets him stop.
+        protected void RideTo(Func<float> place)
+        {
+            float dir = Mathf.Sign(place() - ruler.transform.position.x);
+            Set("Horizontal", dir);
+            RunUntil(() => (ruler.transform.position.x - place()) * dir >= 0f, 60f, "the ruler at the place");
+            Set("Horizontal", 0f);
+            Host.Run(0.6f);
+        }
+
+        protected void RideTo(float x) => RideTo(() => x);
+
+        // Rides there with the price in the purse and holds the action until it is bought.
+        protected void Buy(Func<float> x, int price, Func<bool> bought, string what)
+        {
+            RideTo(x);
+            ruler.GetComponent<Wallet>().coins = price;
+            Set("Pay", 1f);
+            RunUntil(bought, 10f, what);
+            Set("Pay", 0f);
+            Host.Step();
+        }
+
+        protected void Buy(float x, int price, Func<bool> bought, string what) => Buy(() => x, price, bought, what);
+
         // Down for one frame, then up.
         protected static void Press(string action)
         {
