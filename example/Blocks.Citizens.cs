@@ -9,13 +9,13 @@ namespace Example
         static partial void BuildCitizens()
         {
             beggarCamp = Make("BeggarCamp", 1, LevelBlockSide.Distribute, 0.55f, 0.58f, 2, 2);
-            beggarCamp.Add(ContentLayers.GameLayer, Prefabs.BeggarCamp, beggarCamp.width / 2f);
+            beggarCamp.Add(Prefabs.BeggarCamp, beggarCamp.width / 2f);
 
             farm = Make("Farm", 3, LevelBlockSide.Any, 0.3f, 0.5f, 1, 1);
-            farm.Add(ContentLayers.GameLayer, Prefabs.Farmhouse, farm.width / 2f);
+            farm.Add(Prefabs.Farmhouse, farm.width / 2f);
 
             merchant = Make("Merchant", 1, LevelBlockSide.Any, 0.585f, 0.59f, 1, 1);
-            merchant.Add(ContentLayers.GameLayer, Prefabs.MerchantSpawner, merchant.width / 2f);
+            merchant.Add(Prefabs.MerchantSpawner, merchant.width / 2f);
         }
     }
 }

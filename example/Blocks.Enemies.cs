@@ -9,10 +9,10 @@ namespace Example
         static partial void BuildEnemies()
         {
             portal = Make("Portal", 3, LevelBlockSide.Distribute, 0.75f, 0.85f, 2, 2);
-            portal.Add(ContentLayers.GameLayer, Prefabs.Portal, portal.width / 2f);
+            portal.Add(Prefabs.Portal, portal.width / 2f);
 
             outerPortal = Make("OuterPortal", 2, LevelBlockSide.Distribute, 1.05f, 1.1f, 2, 2);
-            outerPortal.Add(ContentLayers.GameLayer, Prefabs.Portal, outerPortal.width / 2f).outerSpawner = true;
+            outerPortal.Add(Prefabs.Portal, outerPortal.width / 2f).outerSpawner = true;
 
             BuildWildlife();
         }

@@ -29,31 +29,31 @@ namespace Example
             Add(center, Prefabs.Shrine, ShrineX);
             Grass(center, center.Local(GrassLeftX), center.Local(GrassRightX));
 
-            plains.Add(ContentLayers.GameLayer, Prefabs.WallFoundation, plains.width / 2f);
+            plains.Add(Prefabs.WallFoundation, plains.width / 2f);
             Grass(plains, 0.5f, plains.width / 2f - 1f);
             outskirts = Make("Outskirts", 2, LevelBlockSide.Distribute, 0.2f, 0.3f, 2, 2);
-            outskirts.Add(ContentLayers.GameLayer, Prefabs.WallFoundation, outskirts.width / 2f);
+            outskirts.Add(Prefabs.WallFoundation, outskirts.width / 2f);
             Grass(outskirts, 0.5f, outskirts.width / 2f - 1f);
 
-            forest.Add(ContentLayers.GameLayer, Prefabs.FellableTree, 1f);
-            forest.Add(ContentLayers.GameLayer, Prefabs.FellableTree, forest.width - 1f);
+            forest.Add(Prefabs.FellableTree, 1f);
+            forest.Add(Prefabs.FellableTree, forest.width - 1f);
 
             foreach (var side in new[] { Kingdom.Side.Left, Kingdom.Side.Right })
             {
                 var end = Make("Edge" + side, 1, side == Kingdom.Side.Left ? LevelBlockSide.Left : LevelBlockSide.Right, 10f, 10f, 1, 1);
-                end.Add(ContentLayers.GameLayer, Prefabs.Edge(side), end.width / 2f);
+                end.Add(Prefabs.Edge(side), end.width / 2f);
             }
         }
 
         static void Add<T>(Block block, T prefab, float worldX) where T : UnityEngine.Object =>
-            block.Add(ContentLayers.GameLayer, prefab, block.Local(worldX));
+            block.Add(prefab, block.Local(worldX));
 
         // A seed that spreads between two edges (local x).
         static void Grass(Block block, float left, float right)
         {
-            block.Add(ContentLayers.GameLayer, Prefabs.GrassEdge, left - 0.75f);
-            block.Add(ContentLayers.GameLayer, Prefabs.GrassEdge, right + 0.75f);
-            block.Add(ContentLayers.GameLayer, Prefabs.Grass, (left + right) / 2f).quickExpansionSeed = true;
+            block.Add(Prefabs.GrassEdge, left - 0.75f);
+            block.Add(Prefabs.GrassEdge, right + 0.75f);
+            block.Add(Prefabs.Grass, (left + right) / 2f).quickExpansionSeed = true;
         }
     }
 }

@@ -6,10 +6,10 @@ namespace Example
         // BuildEnemies, once the ruler's outskirts exist.
         static void BuildWildlife()
         {
-            Stretch(forest.Add(ContentLayers.GameLayer, Prefabs.DeerPopulation, forest.width / 2f), forest.width);
+            Across(forest, Prefabs.DeerPopulation);
 
-            Stretch(outskirts.Add(ContentLayers.GameLayer, Prefabs.RabbitPopulation, outskirts.width / 2f), outskirts.width);
-            outskirts.Add(ContentLayers.GameLayer, Prefabs.BirdsShrub, outskirts.width - 1.5f);
+            Across(outskirts, Prefabs.RabbitPopulation);
+            outskirts.Add(Prefabs.BirdsShrub, outskirts.width - 1.5f);
         }
     }
 }

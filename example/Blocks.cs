@@ -35,13 +35,13 @@ namespace Example
                 return found != null ? found : Scenes.Object(layer.ToString(), levelBlock.transform).transform;
             }
 
-            // A copy of the prefab at x from the block's left edge.
-            public T Add<T>(ContentLayers layer, T prefab, float x, float y = 0f) where T : Object
+            // A copy of the prefab at x from the block's left edge, in the game layer unless told.
+            public T Add<T>(T prefab, float x, ContentLayers layer = ContentLayers.GameLayer) where T : Object
             {
                 var copy = Object.Instantiate(prefab);
                 var t = copy is GameObject go ? go.transform : (copy as Component).transform;
                 t.SetParent(Layer(layer), false);
-                t.localPosition = new Vector3(x, y, t.localPosition.z);
+                t.localPosition = new Vector3(x, 0f, t.localPosition.z);
                 return copy;
             }
 
@@ -82,7 +82,7 @@ namespace Example
             foreach (ContentLayers layer in Enum.GetValues(typeof(ContentLayers)))
                 block.Layer(layer);
             for (int i = 0; i < tiles; i++)
-                block.Add(ContentLayers.GameLayer, Prefabs.Tile, i * TileWidth);
+                block.Add(Prefabs.Tile, i * TileWidth);
             return block;
         }
 
@@ -93,14 +93,14 @@ namespace Example
             // The campfire with the ruler to its left, the start line between them.
             center = Make("Center", 8, LevelBlockSide.Any, 0f, 0f, 1, 1);
             center.levelBlock.absoluteCenter = true;
-            center.Add(ContentLayers.GameLayer, Prefabs.Campfire, center.Local(CampfireX));
-            center.Add(ContentLayers.GameLayer, Prefabs.Player, center.Local(PlayerX));
-            center.Add(ContentLayers.GameLayer, Prefabs.StartTrigger, center.Local(StartTriggerX));
+            center.Add(Prefabs.Campfire, center.Local(CampfireX));
+            center.Add(Prefabs.Player, center.Local(PlayerX));
+            center.Add(Prefabs.StartTrigger, center.Local(StartTriggerX));
 
             // Woods at both ends: their edges bound the open land (Kingdom.leftForest, rightForest).
             forest = Make("Forest", 4, LevelBlockSide.Distribute, 0.6f, 1f, 2, 4);
             for (float x = 1f; x < forest.width; x += 2f)
-                forest.Add(ContentLayers.BackgroundNearLayer, Prefabs.Tree, x);
+                forest.Add(Prefabs.Tree, x, ContentLayers.BackgroundNearLayer);
 
             // Open land between the centre and the woods.
             plains = Make("Plains", 2, LevelBlockSide.Any, 0.1f, 0.5f);

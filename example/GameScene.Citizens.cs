@@ -5,8 +5,8 @@ namespace Example
     public static partial class GameScene
     {
         // Holder's character prefabs and farmland, the beggar spawner at the forest edges, and the
-        // project's layer collisions for citizens: arrows pass through the people who shoot them
-        // and the bodies that keep citizens on the ground touch nothing but the ground.
+        // project's layer collisions for citizens: arrows pass through the people who shoot them (the
+        // bodies that keep citizens on the ground touch nothing but the ground, as BuildRuler sets).
         static partial void BuildCitizens()
         {
             holder.beggarPrefab = Prefabs.Beggar.GetComponent<Character>();
@@ -23,10 +23,9 @@ namespace Example
 
             Scenes.Object("Beggar Spawner").AddComponent<BeggarController>().minBeggars = 3;
 
-            int projectiles = LayerMask.NameToLayer(Layers.Projectiles), ground = LayerMask.NameToLayer(Layers.CollideWithGround);
-            foreach (var layer in new[] { Layers.Citizens, Layers.Beggars, Layers.CollideWithGround })
-                Physics2D.IgnoreLayerCollision(projectiles, LayerMask.NameToLayer(layer));
-            Physics2D.IgnoreLayerCollision(ground, LayerMask.NameToLayer(Layers.Obstacles));
+            int projectiles = LayerMask.NameToLayer(Layers.Projectiles);
+            Physics2D.IgnoreLayerCollision(projectiles, LayerMask.NameToLayer(Layers.Citizens));
+            Physics2D.IgnoreLayerCollision(projectiles, LayerMask.NameToLayer(Layers.Beggars));
         }
     }
 }

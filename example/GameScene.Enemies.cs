@@ -5,8 +5,8 @@ namespace Example
     public static partial class GameScene
     {
         // EnemyController's enemies and waves (its enemyHealth is set with the hub), their pools, and
-        // the layer collisions enemies need: their solid bodies meet walls and ground, a retreating
-        // troll's only the ground.
+        // the portal a continued game re-creates. Their solid bodies meet walls and ground; a
+        // retreating troll's, moved to CollideWithGround, only the ground (BuildRuler).
         static partial void BuildEnemies()
         {
             _ = Prefabs.Portal;
@@ -20,8 +20,6 @@ namespace Example
             Scenes.Object("Troll Pool").AddComponent<Lean.LeanPool>().prefab = Prefabs.Troll.gameObject;
             Scenes.Object("Ogre Pool").AddComponent<Lean.LeanPool>().prefab = Prefabs.Ogre.gameObject;
             Scenes.Object("OgreBash Pool").AddComponent<ObjectPool>().prefab = Prefabs.OgreBashParticles;
-
-            Physics2D.IgnoreLayerCollision(LayerMask.NameToLayer(Layers.CollideWithGround), LayerMask.NameToLayer(Layers.Obstacles));
         }
     }
 }

@@ -181,16 +181,12 @@ namespace Example
             sounds.audioButton = AddButton(sounds.transform, "Sound Choice");
             sounds.speakerPrefab = Prefabs.Speaker;
 
-            // Whatever characters and creatures the areas have built by now.
+            // The characters and creatures the other areas have built.
             var spawning = Panel("Spawning", root).AddComponent<DevPanelSpawning>();
             spawning.spawnButton = AddButton(spawning.transform, "Spawn Choice");
             spawning.spawnPositionInputField = AddField(spawning.transform, "Spawn Distance", "0", spawning.SetSpawnDistanceOffset);
-            var spawnable = new List<GameObject> { Prefabs.Deer.gameObject };
-            foreach (Component prefab in new Component[] { holder.beggarPrefab, holder.peasantPrefab, holder.archerPrefab, holder.workerPrefab,
-                holder.farmerPrefab, holder.knightPrefab, enemyController.trollPrefab, enemyController.ogrePrefab })
-                if (prefab != null)
-                    spawnable.Add(prefab.gameObject);
-            spawning.spawnablePrefabs = spawnable.ToArray();
+            spawning.spawnablePrefabs = System.Array.ConvertAll(new Component[] { Prefabs.Deer, holder.beggarPrefab, holder.peasantPrefab, holder.archerPrefab,
+                holder.workerPrefab, holder.farmerPrefab, holder.knightPrefab, enemyController.trollPrefab, enemyController.ogrePrefab }, p => p.gameObject);
         }
     }
 }

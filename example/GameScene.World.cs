@@ -8,12 +8,17 @@ namespace Example
 {
     public static partial class GameScene
     {
-        // The achievements line on screen, pooled sounds, Holder's fire, the parallax layers and the
-        // backdrops the level scatters into them, the tutorial hints' places, the sky, the hourly
+        // The world's persisted prefabs, the achievements line on screen, pooled sounds, Holder's fire,
+        // the parallax layers and the backdrops the level scatters into them, the sky, the hourly
         // ambience, and the printing of what the screen shows.
         static partial void BuildWorld()
         {
-            Prefabs.RegisterWorld();
+            // A continued game re-creates these (and the backdrops, touched below).
+            _ = Prefabs.Woodpile;
+            _ = Prefabs.Brushwood;
+            _ = Prefabs.ForestAmbience;
+            _ = Prefabs.CastleAmbience;
+            _ = Prefabs.Title;
 
             var achievements = Object.FindObjectOfType<AchievementController>();
             achievements.logOnScreen = true;
@@ -34,14 +39,6 @@ namespace Example
             Parallax(ContentLayers.BackgroundFarLayer, 0.6f);
             level.scatterableObjects.Add(Prefabs.BackdropFar);
             level.scatterableObjects.Add(Prefabs.BackdropNear);
-
-            // The shops' and the wall's hints stand over them (the rest over the campfire).
-            foreach (var hint in Object.FindObjectsOfType<HintText>())
-            {
-                float x = hint.hint == Hint.BuyBow ? Blocks.ShopBowX : hint.hint == Hint.BuyHammer ? Blocks.ShopHammerX
-                    : hint.hint == Hint.BuildWall || hint.hint == Hint.WaitForWall ? -Blocks.WallX : hint.transform.position.x;
-                hint.transform.position = new Vector3(x, hint.transform.position.y, 0f);
-            }
 
             BuildSky();
             TimedLoop("Birdsong", 5f, 10f);

@@ -131,14 +131,11 @@ namespace Example
 
             enemyController = Add<EnemyController>(hub, "Enemies");
             enemyController.enemyHealth = new[] { 1, 2, 3, 10, 6 };
-            if (enemyController.enemyHealth.Length != Enum.GetValues(typeof(EnemyType)).Length)
-                throw new InvalidOperationException("enemyHealth needs one entry per EnemyType");
 
             var particles = Add<ParticleFX>(hub, "Particles");
             particles.buildingDust = Prefabs.Particles("BuildingDust");
             particles.transformSparkles = Prefabs.Particles("TransformSparkles");
             particles.trollPunch = Prefabs.Particles("TrollPunch");
-            particles.treeChopLeaves = Prefabs.Particles("TreeChopLeaves");
 
             Add<WindController>(hub, "Wind");
             Add<GrassController>(hub, "Grass");
@@ -216,7 +213,7 @@ namespace Example
             go.AddComponent<Canvas>();
             overlay = go.transform;
             var text = go.AddComponent<TextOverlay>();
-            text.vignette = Scenes.Sprite("Vignette", overlay, 20f, 12f, 20);
+            text.vignette = Scenes.Sprite("Vignette", overlay, 20f, 12f);
             text.vignette.color = new Color(0f, 0f, 0f, 0f);
             text.dayCounter = Ui<Text>("Day Counter", overlay);
             text.gameOverDays = Ui<Text>("Game Over Days", overlay);
@@ -235,14 +232,22 @@ namespace Example
             game.textOverlay = text;
         }
 
-        // One hint text per tutorial hint: the intro's at the intro spot, the rest over the campfire.
+        // One hint text per tutorial hint: the intro's at the intro spot, the shops' and the wall's over
+        // them, the rest over the campfire.
         static void BuildHints()
         {
             var hints = Scenes.Object("Hints");
             foreach (Hint hint in Enum.GetValues(typeof(Hint)))
             {
-                bool intro = hint == Hint.Introduction || hint == Hint.Move || hint == Hint.SkipIntro;
-                var text = Scenes.Object(hint.ToString(), hints.transform, intro ? IntroTargetX : Blocks.CampfireX, 3.5f).AddComponent<HintText>();
+                float x = hint switch
+                {
+                    Hint.Introduction or Hint.Move or Hint.SkipIntro => IntroTargetX,
+                    Hint.BuyBow => Blocks.ShopBowX,
+                    Hint.BuyHammer => Blocks.ShopHammerX,
+                    Hint.BuildWall or Hint.WaitForWall => -Blocks.WallX,
+                    _ => Blocks.CampfireX,
+                };
+                var text = Scenes.Object(hint.ToString(), hints.transform, x, 3.5f).AddComponent<HintText>();
                 text.hint = hint;
                 text.stepStartedSound = Prefabs.Sound("HintStarted");
                 text.trailPrefab = Prefabs.Trail;

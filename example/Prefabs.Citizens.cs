@@ -30,8 +30,6 @@ namespace Example
             a.arrowPrefab = Arrow;
             a.climbTowerSound = Sound("ClimbTower");
             a.shootSound = Sound("BowShot", 0.5f);
-            // Tells what each archer sets out to do (hunting grounds, bounty, posts).
-            a.GetComponent<TaskManager>().logToConsole = true;
         }));
 
         public static Worker Worker => Get("Worker", () => Citizen<Worker>("Worker", "Citizens", 0.8f, 1.8f, w =>
@@ -79,16 +77,12 @@ namespace Example
             var go = New(kind, kind, layer);
             go.AddComponent<Rigidbody2D>();
             Body(go, 0.6f, 1.4f, true);
-            Body(Child(go, "Physical"), 0.4f, 1.2f, false).gameObject.layer = LayerMask.NameToLayer(Layers.CollideWithGround);
+            Body(Physical(go), 0.4f, 1.2f, false);
             Look(go, 1.5f, 1.5f, 0.5f, Feet / 1.5f);
             go.AddComponent<Animator>();
             go.AddComponent<Mover>();
             go.AddComponent<SpriteFX>();
-            var wallet = go.AddComponent<Wallet>();
-            wallet._coins = 0;
-            wallet.position = new Vector3(0f, 1.2f, 0f);
-            wallet.pickupSound = Sound("CoinPickup", 0.3f);
-            wallet.payTaxesSound = Sound("PayTaxes", 0.5f);
+            Wallet(go, 1.2f);
             var tasks = go.AddComponent<TaskManager>();
             tasks.walkSpeed = walk;
             tasks.runSpeed = run;

@@ -46,9 +46,8 @@ namespace Example
             var go = New(kind, null, Layers.Enemies);
             go.AddComponent<Rigidbody2D>();
             Box(go, width, height, true);
-            var physical = Child(go, "Physical");
+            var physical = Physical(go, Layers.CollideWithObstacles);
             physical.tag = "PhysicalCollider";
-            physical.layer = LayerMask.NameToLayer(Layers.CollideWithObstacles);
             Box(physical, width * 0.75f, height * 0.9f, false);
             Look(go, width * 1.5f, height * 1.2f);
             go.AddComponent<Animator>();

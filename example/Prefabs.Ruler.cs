@@ -111,10 +111,7 @@ namespace Example
             var go = New(name, name, Layers.Tools);
             go.AddComponent<Rigidbody2D>();
             Box(go, 0.6f, 0.6f, true);
-            // As on the coin, the solid child touches only the ground; scans see the trigger.
-            var physical = Child(go, "Physical");
-            physical.layer = LayerMask.NameToLayer(Layers.CollideWithGround);
-            Box(physical, 0.3f, 0.3f, false);
+            Box(Physical(go), 0.3f, 0.3f, false);
             Look(go, 0.6f, 0.6f);
             go.AddComponent<SpriteFX>();
             return go.AddComponent<T>();
@@ -242,7 +239,6 @@ namespace Example
             var wall = go.AddComponent<Wall>();
             wall.level = level;
             wall.maxHitPoints = wall.hitPoints = 10 * level;
-            wall.isStone = level >= 3;
             wall.debrisPrefab = Debris("WallDebris" + level, 1f, 1.5f + level * 0.5f).GetComponent<DebrisGroup>();
             wall.wreckPrefab = WallWreck.gameObject;
             wall.sparklesPrefab = Get("Sparkles", () =>
@@ -400,12 +396,7 @@ namespace Example
         {
             var go = New("Crown", "Crown", Layers.Tools);
             go.AddComponent<Rigidbody2D>();
-            var physical = Child(go, "Physical");
-            physical.layer = LayerMask.NameToLayer(Layers.CollideWithGround);
-            physical.AddComponent<CircleCollider2D>().radius = 0.15f;
-            var trigger = go.AddComponent<CircleCollider2D>();
-            trigger.radius = 0.4f;
-            trigger.isTrigger = true;
+            Pickup(go);
             Look(go, 0.5f, 0.25f, 0.5f, 0.5f);
             go.AddComponent<SpriteFX>();
             var droppable = go.AddComponent<Droppable>();

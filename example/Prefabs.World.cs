@@ -7,18 +7,6 @@ namespace Example
     // backdrops the level scatters, the sky's clouds.
     public static partial class Prefabs
     {
-        // Touched at game-scene build, so a continued game re-creates them.
-        public static void RegisterWorld()
-        {
-            _ = Woodpile;
-            _ = Brushwood;
-            _ = ForestAmbience;
-            _ = CastleAmbience;
-            _ = BackdropFar;
-            _ = BackdropNear;
-            _ = Title;
-        }
-
         // The game's name standing at the start, which crumbles when the ruler or a beggar comes near.
         public static Title Title => Get("Title", () =>
         {

@@ -52,11 +52,11 @@ namespace Example
         // Touches every persisted prefab, so a continued game finds them before any block exists.
         public static void RegisterPersisted()
         {
-            Get("Player", BuildPlayer);
-            Get("Coin", BuildCoin);
-            Get("Campfire", BuildCampfire);
-            Get("Tile", BuildTile);
-            Get("Tree", BuildTree);
+            _ = Player;
+            _ = Coin;
+            _ = Campfire;
+            _ = Tile;
+            _ = Tree;
         }
 
         public static SpriteRenderer Look(GameObject go, float width, float height, float pivotX = 0.5f, float pivotY = 0f)
@@ -74,6 +74,36 @@ namespace Example
             box.offset = new Vector2(0f, height / 2f);
             box.isTrigger = trigger;
             return box;
+        }
+
+        // A solid child on that layer (by default it touches only the ground) under an object whose
+        // root trigger is what scanners and pick-ups see.
+        static GameObject Physical(GameObject go, string layer = Layers.CollideWithGround)
+        {
+            var physical = Child(go, "Physical");
+            physical.layer = LayerMask.NameToLayer(layer);
+            return physical;
+        }
+
+        // What lies about to be picked up (coins, the crown): a trigger that reaches the scanners'
+        // floor (y 0.5) from the ground, over a small solid child that lands.
+        static void Pickup(GameObject go)
+        {
+            Physical(go).AddComponent<CircleCollider2D>().radius = 0.15f;
+            var trigger = go.AddComponent<CircleCollider2D>();
+            trigger.radius = 0.4f;
+            trigger.isTrigger = true;
+        }
+
+        // An empty purse (the starting coins lie on the ground); its coins show at that height.
+        static Wallet Wallet(GameObject go, float height)
+        {
+            var wallet = go.AddComponent<Wallet>();
+            wallet._coins = 0;
+            wallet.position = new Vector3(0f, height, 0f);
+            wallet.pickupSound = Sound("CoinPickup", 0.3f);
+            wallet.payTaxesSound = Sound("PayTaxes", 0.5f);
+            return wallet;
         }
 
         // A one-shot sound (AudioEmitter plays a copy of it).
@@ -95,8 +125,7 @@ namespace Example
         static Player BuildPlayer()
         {
             var go = New("Player", "Player", "Player");
-            var body = go.AddComponent<Rigidbody2D>();
-            body.gravityScale = 1f;
+            go.AddComponent<Rigidbody2D>();
             Box(go, 1f, 1.5f, false);
             Look(go, 2f, 2f);
             var animator = go.AddComponent<Animator>();
@@ -104,13 +133,7 @@ namespace Example
             go.AddComponent<SpriteFX>();
             // Enemies that run into the ruler knock coins, or the crown, off him.
             go.AddComponent<Bumpable>();
-            var wallet = go.AddComponent<Wallet>();
-            wallet.showCoinBag = true;
-            // The ruler sets out with an empty purse; the starting coins lie on the ground.
-            wallet._coins = 0;
-            wallet.position = new Vector3(0f, 1.5f, 0f);
-            wallet.pickupSound = Sound("CoinPickup", 0.3f);
-            wallet.payTaxesSound = Sound("PayTaxes", 0.5f);
+            Wallet(go, 1.5f).showCoinBag = true;
 
             var steps = ScriptableObject.CreateInstance<SoundBehaviour>();
             steps.clip = Sound("HoofStep", 0.3f);
@@ -164,18 +187,11 @@ namespace Example
             return player;
         }
 
-        // The pooled coin: a trigger for pick-ups and a solid child that lands on the ground.
+        // The pooled coin.
         static Coin BuildCoin()
         {
             var go = New("Coin", "Coin", "Coins");
-            // The solid child touches only the ground; scanners see the trigger, which reaches their
-            // floor (y 0.5) from a coin lying on the ground.
-            var physical = Child(go, "Physical");
-            physical.layer = LayerMask.NameToLayer(Layers.CollideWithGround);
-            physical.AddComponent<CircleCollider2D>().radius = 0.15f;
-            var trigger = go.AddComponent<CircleCollider2D>();
-            trigger.radius = 0.4f;
-            trigger.isTrigger = true;
+            Pickup(go);
             go.AddComponent<Rigidbody2D>();
             Look(go, 0.3f, 0.3f, 0.5f, 0.5f);
             go.AddComponent<SpriteFX>();

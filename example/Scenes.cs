@@ -37,11 +37,10 @@ namespace Example
             return go;
         }
 
-        public static SpriteRenderer Sprite(string name, Transform parent, float width, float height, int order = 0)
+        public static SpriteRenderer Sprite(string name, Transform parent, float width, float height)
         {
             var renderer = Object(name, parent).AddComponent<SpriteRenderer>();
             renderer.sprite = Art.Sprite(width, height, 0.5f, 0.5f);
-            renderer.sortingOrder = order;
             return renderer;
         }
 
@@ -57,7 +56,7 @@ namespace Example
             manager.ixbelorLogo = Sprite("Ixbelor", t, 6f, 3f);
             manager.jalreRenLogo = Sprite("JalreRen", t, 6f, 3f);
             manager.nordicGameLogo = Sprite("NordicGame", t, 6f, 3f);
-            manager.curtain = Sprite("Curtain", t, 20f, 12f, 10);
+            manager.curtain = Sprite("Curtain", t, 20f, 12f);
             manager.curtain.color = Color.black;
         }
 
@@ -75,8 +74,8 @@ namespace Example
             manager.animator = ruler.gameObject.AddComponent<Animator>();
             manager.spriteFX = ruler.gameObject.AddComponent<SpriteFX>();
             manager.crown = Sprite("Crown", ruler.transform, 0.5f, 0.25f);
-            manager.curtain = Sprite("Curtain", t, 20f, 12f, 10);
-            manager.cover = Sprite("Cover", t, 20f, 12f, 9);
+            manager.curtain = Sprite("Curtain", t, 20f, 12f);
+            manager.cover = Sprite("Cover", t, 20f, 12f);
             manager.cover.color = new Color(0f, 0f, 0f, 0f);
             manager.dataCarrierPrefab = Prefabs.DataCarrier;
         }

@@ -13,7 +13,6 @@ public class Achievement : ScriptableObject
     {
         None,
         SurviveDays,
-        HuntRabbits,
         HireArchers,
         HuntDeer,
         KillEnemies,

@@ -71,33 +71,21 @@ public class Blender : Controller
 
     void Blend()
     {
-        _state.ambientColor.value = BlendColor(s => s.ambientColor);
-        _state.waterColor.value = BlendColor(s => s.waterColor);
-        _state.rain.value = BlendFloat(s => s.rain);
-        _state.wind.value = BlendFloat(s => s.wind);
-        _state.stars.value = BlendFloat(s => s.stars);
+        _state.ambientColor.value = BlendChannel(s => s.ambientColor, Color.Lerp);
+        _state.waterColor.value = BlendChannel(s => s.waterColor, Color.Lerp);
+        _state.rain.value = BlendChannel(s => s.rain, Mathf.Lerp);
+        _state.wind.value = BlendChannel(s => s.wind, Mathf.Lerp);
+        _state.stars.value = BlendChannel(s => s.stars, Mathf.Lerp);
     }
 
-    Color BlendColor(Func<BlenderState3, BlenderProperty<Color>> channel)
+    T BlendChannel<T>(Func<BlenderState3, BlenderProperty<T>> channel, Func<T, T, float, T> lerp)
     {
-        Color value = new Color(0f, 0f, 0f, 0f);
+        T value = default(T);
         foreach (var fader in _faders)
         {
             var property = channel(fader.state);
             if (property.enabled)
-                value = Color.Lerp(value, property.value, fader.weight);
-        }
-        return value;
-    }
-
-    float BlendFloat(Func<BlenderState3, BlenderProperty<float>> channel)
-    {
-        float value = 0f;
-        foreach (var fader in _faders)
-        {
-            var property = channel(fader.state);
-            if (property.enabled)
-                value = Mathf.Lerp(value, property.value, fader.weight);
+                value = lerp(value, property.value, fader.weight);
         }
         return value;
     }

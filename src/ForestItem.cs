@@ -25,8 +25,8 @@ public class ForestItem : MonoBehaviour
                 continue;
             xMin = Mathf.Min(xMin, b.min.x);
             yMin = Mathf.Min(yMin, b.min.y);
-            xMax = Mathf.Max(xMax, b.min.x + b.size.x);
-            yMax = Mathf.Max(yMax, b.min.y + b.size.y);
+            xMax = Mathf.Max(xMax, b.max.x);
+            yMax = Mathf.Max(yMax, b.max.y);
         }
         if (xMin > xMax)
         {

@@ -8,34 +8,22 @@ public static class Require
 {
     public static T Component<T>(Component component) where T : Component
     {
-        T result = component.GetComponent<T>();
-        if (result == null)
-            Missing(typeof(T).Name + " on " + component.name, component);
-        return result;
+        return Found(component.GetComponent<T>(), "on", component);
     }
 
     public static T Component<T>(GameObject gameObject) where T : Component
     {
-        T result = gameObject.GetComponent<T>();
-        if (result == null)
-            Missing(typeof(T).Name + " on " + gameObject.name, gameObject);
-        return result;
+        return Found(gameObject.GetComponent<T>(), "on", gameObject);
     }
 
     public static T ComponentInChildren<T>(Component component) where T : Component
     {
-        T result = component.GetComponentInChildren<T>();
-        if (result == null)
-            Missing(typeof(T).Name + " in the children of " + component.name, component);
-        return result;
+        return Found(component.GetComponentInChildren<T>(), "in the children of", component);
     }
 
     public static T ComponentInParent<T>(Component component) where T : Component
     {
-        T result = component.GetComponentInParent<T>();
-        if (result == null)
-            Missing(typeof(T).Name + " in the parents of " + component.name, component);
-        return result;
+        return Found(component.GetComponentInParent<T>(), "in the parents of", component);
     }
 
     /// <summary>
@@ -45,7 +33,7 @@ public static class Require
     {
         T[] result = component.GetComponentsInChildren<T>(includeInactive);
         if (result.Length == 0)
-            Missing(typeof(T).Name + " in the children of " + component.name, component);
+            Missing(typeof(T).Name, "in the children of", component);
         return result;
     }
 
@@ -67,7 +55,7 @@ public static class Require
     {
         Transform result = FindChildWithTag(parent.transform, tag);
         if (result == null)
-            Missing("child tagged '" + tag + "' under " + parent.name, parent);
+            Missing("child tagged '" + tag + "'", "under", parent);
         return result;
     }
 
@@ -84,8 +72,15 @@ public static class Require
         return null;
     }
 
-    static void Missing(string what, Object context)
+    static T Found<T>(T result, string where, Object context) where T : Component
     {
-        KingdomException.Throw("Required " + what + " is missing", context);
+        if (result == null)
+            Missing(typeof(T).Name, where, context);
+        return result;
+    }
+
+    static void Missing(string what, string where, Object context)
+    {
+        KingdomException.Throw("Required " + what + " " + where + " " + context.name + " is missing", context);
     }
 }

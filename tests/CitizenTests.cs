@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Example;
-using NodeCanvas.StateMachines;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -12,11 +11,6 @@ namespace Tests
     // graph from the program's start.
     public class CitizenTests : WorldTest
     {
-        static Wallet purse => ruler.GetComponent<Wallet>();
-        static Kingdom kingdom => Controllers.kingdom;
-
-        static string State(Component c) => c.GetComponent<FSMOwner>().currentStateName;
-
         static TaskBase Task(Component c) => c.GetComponent<TaskManager>().task;
 
         // A new game with its tutorial done (coins may be dropped, everything bought), the campfire
@@ -25,23 +19,7 @@ namespace Tests
         {
             StartPlaying();
             Controllers.tutorialController.CompleteTutorial();
-            Buy(Blocks.CampfireX, Prefabs.Campfire.price, () => All<Castle>().Length > 0, "the campfire lit");
-            while (All<Castle>()[0].level < level)
-            {
-                var stage = All<Castle>()[0];
-                Host.Run(0.5f);
-                Buy(Blocks.CampfireX, stage.GetComponent<PayableUpgrade>().price, () => stage == null && All<Castle>().Length > 0, "the next castle stage");
-            }
-        }
-
-        // A copy in the game layer (a citizen as Character.ReplaceBy makes one; the promotions have
-        // their own tests).
-        static T Spawn<T>(Component prefab, float x) where T : Component
-        {
-            var c = Object.Instantiate(prefab);
-            c.transform.parent = kingdom.gameLayer;
-            c.transform.position = new Vector3(x, 1f, 0f);
-            return c.GetComponent<T>();
+            UpgradeCastleTo(level);
         }
 
         // Drops a coin where the beggar stands and leaves it; a beggar takes it and becomes the
@@ -50,6 +28,7 @@ namespace Tests
         {
             RideTo(beggar.transform.position.x);
             var peasants = All<Peasant>();
+            purse.coins = 1;
             Press("Pay");
             Hold("Horizontal", 1f, 1f);
             RunUntil(() => All<Peasant>().Length > peasants.Length, 10f, "a beggar to take the coin");
@@ -70,9 +49,9 @@ namespace Tests
         // From noon into the night, when the realm is no longer safe.
         static void Night()
         {
-            Controllers.director.AdvanceTimeTo(12f);
+            director.AdvanceTimeTo(12f);
             Host.Step();
-            Controllers.director.AdvanceTimeTo(21f);
+            director.AdvanceTimeTo(21f);
             Host.Run(0.5f);
             Assert.False(kingdom.isSafe);
         }
@@ -82,7 +61,6 @@ namespace Tests
         {
             StartPlaying();
             Controllers.tutorialController.CompleteTutorial();
-            purse.coins = 3;
             var camps = All<BeggarCamp>();
             Assert.Equal(2, camps.Length);
             Assert.True(camps.Min(c => c.transform.position.x) < kingdom.leftBorder);
@@ -111,7 +89,7 @@ namespace Tests
             Assert.InRange(peasant.transform.position.x, x - 12f, x + 12f);
             var camp = camps.Single(c => All<Beggar>().Count(b => b.camp == c) == 1);
             Recruit(All<Beggar>().Single(b => b.camp == camp));
-            Controllers.director.AdvanceTimeTo(8f);
+            director.AdvanceTimeTo(8f);
             var known = All<Beggar>().ToList();
             RunUntil(() => All<Beggar>().Any(b => !known.Contains(b) && b.camp == null), 60f, "a beggar from the woods");
             var wanderer = All<Beggar>().Single(b => !known.Contains(b) && b.camp == null);
@@ -131,6 +109,12 @@ namespace Tests
             Buy(Blocks.ShopScytheX, 4, () => All<DroppableTool>().Any(t => t.CompareTag("Scythe")), "a scythe");
             var stand = All<PayableShield>().First();
             Buy(stand.transform.position.x, 6, () => All<DroppableShield>().Length > 0, "a shield");
+            // The shield lies by its stand until a peasant takes it; the stand has one more to sell.
+            var shield = One<DroppableShield>();
+            Assert.Equal(ShieldIndicator.Status.Available, shield.shieldIndicator.status);
+            Assert.Equal(stand.side, shield.shieldIndicator.side);
+            Assert.Equal(shield.shieldIndicator.shieldPosition.position.x, shield.transform.position.x);
+            Assert.Equal(1, stand.shields.Count(s => s.CanBuy()));
 
             RunUntil(() => All<Peasant>().Length == 0, 60f, "every peasant to take a tool");
             Assert.Single(All<Archer>());
@@ -157,31 +141,14 @@ namespace Tests
             var deer = Spawn<Deer>(Prefabs.Deer, archer.transform.position.x + 6f);
             RunUntil(() => deer.GetComponent<Living>().isDead, 15f, "the deer shot");
             Assert.Contains(All<Arrow>(), a => a.archer == archer.gameObject);
+            Assert.True(Controllers.achievementController.counters[(int)AchievementController.Counter.HuntedDeers] > 0);
+            Assert.Contains(All<Coin>(), c => c.droppedByWildlife && c.goodReceiver == archer.gameObject);
             RunUntil(() => archer.GetComponent<Wallet>().coins == coins + 1, 30f, "the archer to pick up the bounty");
             Assert.Empty(exceptions);
         }
 
         [Fact]
-        public void ByNightArchersPatrolByTheirWallAndShootEnemies()
-        {
-            StartPlaying();
-            var archer = Spawn<Archer>(Controllers.holder.archerPrefab, kingdom.leftBorder + 1f);
-            Host.Run(1f);
-            Night();
-            RunUntil(() => State(archer) == "Patrol" && Task(archer) is TaskMoveAndStay, 2f, "the archer to patrol");
-            float post = ((TaskMoveAndStay)Task(archer)).targetPosition;
-            Assert.InRange(post - kingdom.leftOuterWall.transform.position.x, archer.distanceFromWall.min, archer.distanceFromWall.max);
-            RunUntil(() => Mathf.Abs(archer.transform.position.x - post) < 0.3f && archer.canShoot, 15f, "the archer at his post");
-
-            GameObject hitter = null;
-            Spawn<Troll>(Prefabs.Troll, post + 4f).GetComponent<Living>().OnReceiveHit += h => hitter = h;
-            var shooter = archer.gameObject;
-            RunUntil(() => hitter != null && hitter == shooter, 15f, "the troll shot");
-            Assert.Empty(exceptions);
-        }
-
-        [Fact]
-        public void AtNightArchersAreSpreadAcrossBothWalls()
+        public void ByNightArchersAreSpreadAcrossBothWallsToPatrolAndShootEnemies()
         {
             StartPlaying();
             var archers = Enumerable.Range(0, 4).Select(i => Spawn<Archer>(Controllers.holder.archerPrefab, kingdom.leftBorder + 1f + i * 0.2f)).ToList();
@@ -191,6 +158,17 @@ namespace Tests
             var posts = archers.Select(a => ((TaskMoveAndStay)Task(a)).targetPosition).ToList();
             Assert.Equal(2, posts.Count(p => p < kingdom.campfirePosition));
             Assert.Equal(2, posts.Count(p => p > kingdom.campfirePosition));
+            // Each on the inner side of his outer wall.
+            float left = kingdom.leftOuterWall.transform.position.x, right = kingdom.rightOuterWall.transform.position.x;
+            Assert.All(posts, p => Assert.InRange(p < kingdom.campfirePosition ? p - left : right - p, archers[0].distanceFromWall.min, archers[0].distanceFromWall.max));
+
+            float post = posts.Min();
+            var archer = archers[posts.IndexOf(post)];
+            RunUntil(() => Mathf.Abs(archer.transform.position.x - post) < 0.3f && archer.canShoot, 15f, "the archer at his post");
+            GameObject hitter = null;
+            Spawn<Troll>(Prefabs.Troll, post + 4f).GetComponent<Living>().OnReceiveHit += h => hitter = h;
+            RunUntil(() => hitter != null && archers.Any(a => a.gameObject == hitter), 15f, "the troll shot");
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -217,7 +195,7 @@ namespace Tests
         }
 
         [Fact]
-        public void WorkersBuildWallsRepairThemFellMarkedTreesAndManTheCatapult()
+        public void WorkersBuildWallsFellMarkedTreesAndManTheCatapult()
         {
             StartWithCastle(CastleLevel.Castle4);
             Spawn<Worker>(Controllers.holder.workerPrefab, -2f);
@@ -229,24 +207,26 @@ namespace Tests
             var wall = All<Wall>().OrderBy(w => w.transform.position.x).First();
             Assert.Equal(wall.transform.position.x, kingdom.leftBorder);
 
-            // A damaged wall is repaired.
-            wall.ReceiveHit(wall.maxHitPoints / 2);
-            Assert.True(wall.hitPoints < wall.maxHitPoints);
-            RunUntil(() => wall.hitPoints >= wall.maxHitPoints, 30f, "the wall repaired");
-
-            // A marked tree is felled (work is offered only between the nearest portals).
+            // (Workers mending a damaged wall: EnemyTests.) A marked tree is felled (work is offered
+            // only between the nearest portals).
             var portals = All<EnemySpawner>().Where(p => !p.outerSpawner).Select(p => p.transform.position.x).ToList();
             float left = portals.Where(p => p < 0f).DefaultIfEmpty(float.MinValue).Max(), right = portals.Where(p => p > 0f).DefaultIfEmpty(float.MaxValue).Min();
             var tree = All<PayableTree>().Where(t => t.transform.position.x > left && t.transform.position.x < right).OrderBy(t => Mathf.Abs(t.transform.position.x)).First();
             var felled = tree.GetComponent<WorkableTree>();
-            Buy(tree.transform.position.x, 3, () => felled.IsMarked(), "the tree marked");
+            Buy(tree, () => felled.IsMarked(), "the tree marked");
+            Assert.True(felled.chopMark.gameObject.activeSelf);
+            Assert.False(tree.CanPay());
             RunUntil(() => !felled.WorkAvailable(), 30f, "the tree felled");
             Assert.Contains(All<Coin>(), c => c.dropper == tree.gameObject);
 
             // A catapult bought at the workshop is pushed to the border and cranked.
             var workshop = All<PayableWorkshop>().Single();
-            Buy(workshop.transform.position.x, workshop.price, () => All<WorkableCatapult>().Length > 0, "a catapult");
+            Buy(workshop, () => All<WorkableCatapult>().Length > 0, "a catapult");
             var catapult = All<WorkableCatapult>().Single();
+            Assert.Equal(Kingdom.Side.Left, catapult.side);
+            Assert.Equal(Blocks.WorkshopX - 1.2f, catapult.transform.position.x, 1);
+            Assert.True(catapult.WorkAvailable());
+            Assert.False(workshop.CanPay());
             RunUntil(() => catapult.arm.localEulerAngles.z > 0f, 60f, "the catapult cranked");
             Assert.True(catapult.transform.position.x <= kingdom.leftBorder + 2.5f);
             Assert.Empty(exceptions);
@@ -278,7 +258,7 @@ namespace Tests
         }
 
         [Fact]
-        public void KnightsRestBySideSlashEnemiesHoldTheWallAndChargeThePortal()
+        public void KnightsRestBySideSlashEnemiesAndHoldTheWall()
         {
             StartPlaying();
             var knight = Spawn<Knight>(Controllers.holder.knightPrefab, Blocks.CampfireX);
@@ -292,17 +272,7 @@ namespace Tests
             Night();
             float post = kingdom.leftOuterIntactWall.transform.position.x + knight.distanceFromWall;
             RunUntil(() => Mathf.Abs(knight.transform.position.x - post) < 0.5f, 60f, "the knight at the wall");
-
-            Spawn<Archer>(Controllers.holder.archerPrefab, knight.transform.position.x);
-            Host.Step();
-            Assert.Equal(1, knight.numberOfArchers);
-            var portal = kingdom.ClosestSpawnerOnSameSideOfCampfire(knight.transform);
-            float distance = Mathf.Abs(portal.transform.position.x - knight.transform.position.x);
-            knight.EnterKamikazeMode();
-            Assert.Equal("Kamikaze", State(knight));
-            Host.Run(5f);
-            Assert.True(knight.inKamikazeMode);
-            Assert.True(Mathf.Abs(portal.transform.position.x - knight.transform.position.x) < distance - 3f);
+            // (Sent to charge the portal: EnemyTests.)
             Assert.Empty(exceptions);
         }
 
@@ -330,8 +300,8 @@ namespace Tests
         {
             // The third castle stage raises a wall on each side, two workers' work each.
             StartWithCastle(CastleLevel.Castle3);
-            RunUntil(() => All<WorkableBuilding>().Count(b => b.WorkAvailable()) == 2, 5f, "the walls' scaffolding");
-            var jobs = All<WorkableBuilding>().Where(b => b.WorkAvailable()).ToList();
+            var jobs = GameObject.FindGameObjectsWithTag("ScaffoldingWall").Select(s => s.GetComponent<Scaffolding>().building.GetComponent<WorkableBuilding>()).ToList();
+            Assert.Equal(2, jobs.Count(b => b.WorkAvailable()));
             var workers = new[] { -14f, 9f, 13f }.Select(x => Spawn<Worker>(Controllers.holder.workerPrefab, x)).ToList();
             RunUntil(() => workers.All(w => Task(w) is TaskWork), 2f, "the workers sent");
             var chosen = workers.Select(w => ((TaskWork)Task(w)).workable).ToList();

@@ -3,7 +3,6 @@ using System.Linq;
 using Example;
 using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 namespace Tests
 {
@@ -11,32 +10,9 @@ namespace Tests
     // the dawn and dusk set off.
     public class DayNightTests : WorldTest
     {
-        static Director director => Controllers.director;
-        static Kingdom kingdom => Controllers.kingdom;
-
-        // A new game whose ruler has crossed the start line, so the clock runs.
-        void StartDay()
-        {
-            StartPlaying();
-            Set("Horizontal", 1f);
-            RunUntil(() => director.playing && ruler.transform.position.x > Blocks.StartTriggerX + 0.5f, 10f, "the clock");
-            Set("Horizontal", 0f);
-        }
-
-        // Hours since day 0.
-        static float Now => director.currentDay * 24 + director.currentTime;
-
-        static void SkipTo(float date) => director.AdvanceTime(date - Now);
-
         void RunUntilDate(float date) => RunUntil(() => Now >= date, (date - Now) * director.secondsPerInGameHour + 2f, "the clock at " + date);
 
         static List<TimelineEvent> Events => director.GetComponentsInChildren<TimelineEvent>(true).ToList();
-
-        static void AssertColor(Color expected, Color actual)
-        {
-            Assert.True(Mathf.Abs(expected.r - actual.r) + Mathf.Abs(expected.g - actual.g) + Mathf.Abs(expected.b - actual.b) < 0.02f,
-                "expected " + expected + ", got " + actual);
-        }
 
         static Color Preset(string name) => Resources.Load<BlenderState3>("Blender/" + name).ambientColor.value;
 
@@ -61,11 +37,11 @@ namespace Tests
                 Assert.Equal(1, dawns);
                 Assert.True(kingdom.isSafe);
                 Assert.True(string.IsNullOrEmpty(counter.text));
+                Assert.Equal(0f, counter.shownAlpha);
 
                 // An archer in the kingdom at dusk is posted at an outer wall.
-                RunUntil(() => director.currentTime > kingdom.dayEnd - 0.2f, 80f, "the evening");
-                var archer = Object.Instantiate(Controllers.holder.archerPrefab.gameObject, new Vector3(Blocks.CampfireX, 0.5f, 0f), Quaternion.identity);
-                archer.transform.SetParent(kingdom.gameLayer, true);
+                SkipTo(kingdom.dayEnd - 0.2f);
+                var archer = Spawn<Archer>(Controllers.holder.archerPrefab, Blocks.CampfireX);
                 RunUntil(() => !kingdom.isDaytime, 2f, "dusk");
                 Assert.InRange(director.currentTime, kingdom.dayEnd, kingdom.dayEnd + 0.05f);
                 Assert.Equal(1, dusks);
@@ -73,13 +49,20 @@ namespace Tests
                 var walls = new[] { kingdom.leftOuterWall.transform.position.x, kingdom.rightOuterWall.transform.position.x };
                 RunUntil(() => walls.Any(x => Mathf.Abs(archer.transform.position.x - x) < 2.5f), 20f, "the archer at a wall");
 
-                RunUntil(() => director.currentDay == 1, 30f, "midnight");
+                SkipTo(23.9f);
+                RunUntil(() => director.currentDay == 1, 2f, "midnight");
                 Assert.InRange(director.currentTime, 0f, 0.05f);
-                RunUntil(() => kingdom.isDaytime, 40f, "the second dawn");
+                SkipTo(24 + kingdom.dayStart - 0.1f);
+                RunUntil(() => kingdom.isDaytime, 2f, "the second dawn");
                 Assert.Equal(2, dawns);
                 Assert.True(kingdom.isSafe);
                 Assert.Equal("ii", counter.text);
                 Assert.Equal(1, Controllers.achievementController.counters[(int)AchievementController.Counter.Day]);
+                // The counter fades in, then out.
+                Host.Run(0.5f);
+                Assert.Equal(1f, counter.shownAlpha);
+                Host.Run(11f);
+                Assert.Equal(0f, counter.shownAlpha);
                 Assert.Empty(exceptions);
             }
             finally
@@ -126,9 +109,7 @@ namespace Tests
         public void TimelineEventsBlendTheLightOpenThePortalSendTheWaveAndCallItBack()
         {
             StartDay();
-            // Coins lying about are loot the trolls would take home before dawn.
-            foreach (var coin in Object.FindObjectsOfType<Coin>())
-                Object.Destroy(coin.gameObject);
+            NoLooseCoins();
 
             // The night preset has blended in before dawn.
             SkipTo(26f);
@@ -156,12 +137,12 @@ namespace Tests
             float travel = Controllers.enemyController.GetWaveTravelTime(wave.wave, portal.transform.position.x, 2);
             Assert.Equal(day.timeAtCastle + 24f, wave.startTime + travel, 3);
             SkipTo(wave.date - 0.05f);
-            Assert.Empty(Object.FindObjectsOfType<Enemy>());
-            RunUntil(() => Object.FindObjectsOfType<Enemy>().Length > 0, 2f + Controllers.enemyController.waveSpawnWindow, "the wave");
+            Assert.Empty(All<Enemy>());
+            RunUntil(() => All<Enemy>().Length > 0, 2f + Controllers.enemyController.waveSpawnWindow, "the wave");
             Assert.True(Now >= wave.date);
-            Assert.All(Object.FindObjectsOfType<Enemy>(), e => Assert.InRange(e.transform.position.x, portal.transform.position.x - 1f, portal.transform.position.x + 1f));
+            Assert.All(All<Enemy>(), e => Assert.InRange(e.transform.position.x, portal.transform.position.x - 1f, portal.transform.position.x + 1f));
             Host.Run(Controllers.enemyController.waveSpawnWindow + 0.5f);
-            var enemies = Object.FindObjectsOfType<Enemy>();
+            var enemies = All<Enemy>();
             Assert.Equal(Controllers.enemyController.GetEnemies(wave.wave, 2).Count, enemies.Length);
             Assert.True(Controllers.enemyController.wavesAttacking);
 
@@ -175,7 +156,7 @@ namespace Tests
             Assert.All(enemies, e => Assert.True(e.orderedToRetreat));
             Assert.False(Controllers.enemyController.wavesAttacking);
             Assert.True(kingdom.isSafe);
-            RunUntil(() => Object.FindObjectsOfType<Enemy>().Length == 0, 40f, "the enemies gone home");
+            RunUntil(() => All<Enemy>().Length == 0, 40f, "the enemies gone home");
             Assert.Empty(exceptions);
         }
 
@@ -183,7 +164,7 @@ namespace Tests
         public void SkippingTimeMovesTheClockAndFiresWhatFellDueOnePerFrameInDateOrder()
         {
             StartDay();
-            var panel = Object.FindObjectOfType<DevPanelDirector>();
+            var panel = One<DevPanelDirector>();
             float hour = director.currentTime;
             panel.SkipHour();
             Assert.Equal(hour + 1f, director.currentTime, 3);

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using Example;
-using NodeCanvas.StateMachines;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -12,12 +11,7 @@ namespace Tests
     // each run by its graph from the program's start.
     public class EnemyTests : WorldTest
     {
-        static Kingdom kingdom => Controllers.kingdom;
         static EnemyController enemies => Controllers.enemyController;
-
-
-
-        static string State(Component c) => c.GetComponent<FSMOwner>().currentStateName;
 
         // What a portal does for each of its enemies (EnemySpawner.SpawnEnemyLater).
         static Enemy Spawn(EnemyType type, float x)
@@ -25,13 +19,6 @@ namespace Tests
             var enemy = enemies.InstantiateEnemy(type, new Vector3(x, 0.875f, 0f));
             enemy.transform.parent = kingdom.gameLayer;
             return enemy;
-        }
-
-        static T Place<T>(Component prefab, float x) where T : Component
-        {
-            var go = Object.Instantiate(prefab.gameObject, new Vector3(x, 0.5f, 0f), Quaternion.identity);
-            go.transform.SetParent(kingdom.gameLayer, true);
-            return go.GetComponent<T>();
         }
 
         // A wall as the workers leave it once built.
@@ -54,16 +41,8 @@ namespace Tests
             Set("Horizontal", 1f);
             Host.RunUntil(() => ruler.transform.position.x > Blocks.CampfireX - 3.5f, 10f);
             Set("Horizontal", -1f);
-            RunUntil(() => ruler.GetComponent<Wallet>().coins >= coins, 60f, "the starting coins");
+            RunUntil(() => purse.coins >= coins, 60f, "the starting coins");
             Set("Horizontal", 0f);
-        }
-
-        // Coins lying about are loot the trolls would take home before anything else.
-        static void NoLooseCoins()
-        {
-            foreach (var coin in All<Coin>())
-                Object.Destroy(coin.gameObject);
-            Host.Step();
         }
 
         [Fact]
@@ -73,7 +52,8 @@ namespace Tests
             NoLooseCoins();
             // The developer panel's wave: the counts of the day from the wave's curves, out of the
             // portal on one side within waveSpawnWindow.
-            Object.FindObjectOfType<DevPanelOther>().SpawnWave();
+            ShowDevPanel();
+            Click("Spawn Wave");
             var wave = enemies.debugWave;
             var expected = enemies.GetEnemies(wave, 0);
             float start = Time.time;
@@ -101,7 +81,7 @@ namespace Tests
             Assert.True(alive.Sum(e => e.GetComponent<Living>().maxHitPoints) <= total * wave.retreatAtStrength);
             Assert.All(alive, e => Assert.True(e.orderedToRetreat));
             RunUntil(() => All<Enemy>().Length == 0, 60f, "the rest gone home");
-            NoExceptions();
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -133,7 +113,7 @@ namespace Tests
             Kill(troll);
 
             // The kingdom is safe, so the damaged wall is offered as work.
-            Place<Worker>(Controllers.holder.workerPrefab, -8f);
+            Spawn<Worker>(Controllers.holder.workerPrefab, -8f);
             RunUntil(() => wall.hitPoints == wall.maxHitPoints, 60f, "the wall mended");
 
             for (int i = 0; i < 3; i++)
@@ -141,7 +121,7 @@ namespace Tests
             RunUntil(() => wall == null, 120f, "the wall down");
             var wreck = GameObject.FindGameObjectsWithTag("WallWreck").Single(w => Mathf.Abs(w.transform.position.x + 14f) < 0.1f);
             Assert.NotNull(wreck.GetComponent<PayableUpgrade>());
-            NoExceptions();
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -150,16 +130,16 @@ namespace Tests
             StartPlaying();
             PickUpCoins(2);
             NoLooseCoins();
-            int coins = ruler.GetComponent<Wallet>().coins;
+            int coins = purse.coins;
             float x = ruler.transform.position.x;
-            var peasant = Place<Peasant>(Controllers.holder.peasantPrefab, x - 4f);
+            var peasant = Spawn<Peasant>(Controllers.holder.peasantPrefab, x - 4f);
             var troll = Spawn(EnemyType.TrollTough, x - 8f);
             RunUntil(() => peasant == null, 30f, "the peasant bumped");
             Host.Step();
             Assert.Contains(All<Beggar>(), b => Mathf.Abs(b.transform.position.x - (x - 4f)) < 3f);
 
             // The ruler loses a coin, which the troll takes back through its portal.
-            RunUntil(() => ruler.GetComponent<Wallet>().coins < coins, 30f, "the ruler bumped");
+            RunUntil(() => purse.coins < coins, 30f, "the ruler bumped");
             RunUntil(() => State(troll) == "Retreat", 10f, "the troll off with the coin");
             var coin = troll.GetComponentInChildren<Coin>();
             Assert.NotNull(coin);
@@ -167,11 +147,11 @@ namespace Tests
             Assert.False(coin.gameObject.activeInHierarchy);
 
             // A knight bumped loses stamina.
-            var knight = Place<Knight>(Controllers.holder.knightPrefab, x);
+            var knight = Spawn<Knight>(Controllers.holder.knightPrefab, x);
             Host.Run(1f);
             Spawn(EnemyType.TrollTough, x - 6f);
             RunUntil(() => knight.stamina < knight.maxStamina, 30f, "the knight bumped");
-            NoExceptions();
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -180,8 +160,7 @@ namespace Tests
             StartPlaying();
             NoLooseCoins();
             Controllers.persistentController.Save();
-            string save = Path.Combine(Application.persistentDataPath, "storage.dat");
-            Assert.True(File.Exists(save));
+            Assert.True(File.Exists(SaveFile));
 
             // The ruler has no coins, so the bump costs him the crown.
             Spawn(EnemyType.TrollWeak, ruler.transform.position.x - 6f);
@@ -194,13 +173,13 @@ namespace Tests
             Assert.Contains(All<Troll>(), t => t.GetComponentInChildren<Crown>() != null);
             Assert.Equal("i", Controllers.game.textOverlay.gameOverDays.text);
             Assert.Equal(Controllers.language.current.gameOver, Controllers.game.textOverlay.gameOverText.text);
-            Assert.False(File.Exists(save));
+            Assert.False(File.Exists(SaveFile));
 
             // Once the hint shows, the action starts a new reign.
             Host.Run(6.5f);
             Press("Pay");
             RunUntil(Program.InIntro, 30f, "a new game");
-            NoExceptions();
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -221,7 +200,7 @@ namespace Tests
             RunUntil(() => State(ogre) == "Attack", 40f, "the ogre's swing");
             Assert.InRange(ogre.transform.position.x, -16.5f, -14f);
             Assert.True(ogre.GetComponent<Animator>().GetBool("Bash"));
-            NoExceptions();
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -231,11 +210,14 @@ namespace Tests
             Controllers.tutorialController.CompleteTutorial();
             PickUpCoins(4);
             NoLooseCoins();
-            BuiltWall(1, -20f);
+            // The wall beyond the border raises the border banner before it, which is not paid at once.
+            var wall = BuiltWall(1, -20f);
             var banner = kingdom.leftBorderBanner;
             Assert.NotNull(banner);
-            Place<Archer>(Controllers.holder.archerPrefab, banner.transform.position.x);
-            var knight = Place<Knight>(Controllers.holder.knightPrefab, banner.transform.position.x);
+            Assert.Equal(wall.transform.position.x - banner.distanceFromWall, banner.transform.position.x);
+            Assert.False(banner.CanPay());
+            Spawn<Archer>(Controllers.holder.archerPrefab, banner.transform.position.x);
+            var knight = Spawn<Knight>(Controllers.holder.knightPrefab, banner.transform.position.x);
             Host.Run(1f);
             Assert.Equal(1, knight.numberOfArchers);
 
@@ -245,20 +227,25 @@ namespace Tests
             Set("Pay", 1f);
             RunUntil(() => knight.inKamikazeMode, 10f, "the knight's charge");
             Set("Pay", 0f);
+            Assert.Equal("Kamikaze", State(knight));
             // The ruler rides home, out of the way of the portal's last trolls.
             RideTo(Blocks.CampfireX);
             RunUntil(() => portal.GetComponent<Living>().isDead, 120f, "the portal down");
             Assert.Equal(1, kingdom.NumRegularSpawners());
             RunUntil(() => portal == null, 40f, "the portal gone");
-            NoExceptions();
+            Assert.Empty(exceptions);
         }
 
         [Fact]
         public void TheLastPortalsFallBringsTheFinalWaveAndBeatingItWins()
         {
             StartPlaying();
-            Object.FindObjectOfType<DevPanelOther>().DestroyPortals();
+            // The regular portals go (after 2 s), the outer ones stay.
+            ShowDevPanel();
+            Assert.Contains(All<EnemySpawner>(), p => !p.outerSpawner);
+            Click("Destroy Portals");
             RunUntil(() => enemies.finalWaveSpawned, 3f, "the final wave");
+            Assert.All(All<EnemySpawner>(), p => Assert.True(p.outerSpawner));
             Assert.False(kingdom.isSafe);
             RunUntil(() => All<Enemy>().Length > 0, enemies.waveSpawnWindow, "the final wave's enemies");
             float spawned = Time.time;
@@ -272,14 +259,14 @@ namespace Tests
             }
             Assert.Equal(Controllers.language.current.portalsDestroyed, Controllers.game.textOverlay.gameOverText.text);
             Assert.True(Time.time - spawned > enemies.waveSpawnWindow);
-            NoExceptions();
+            Assert.Empty(exceptions);
         }
 
         static int Stocked(PopulationController population) =>
             All<Wildlife>().Count(w => w.habitat == population.GetComponent<GAPS>().GetRegion() && w.name.StartsWith(population.prefab.name));
 
         [Fact]
-        public void WildlifeKeepsItsRegionsDeerGrazeAndFleeBirdsPeckAndScatter()
+        public void WildlifeKeepsItsRegionsDeerGrazeBirdsPeckAndScatter()
         {
             StartPlaying();
 
@@ -298,28 +285,10 @@ namespace Tests
             Assert.Contains(All<PopulationController>(), p => p.prefab is Deer);
             Assert.Contains(All<PopulationController>(), p => p.prefab.GetComponent<GrassEater>() != null);
 
-            // Deer graze, and one the ruler rides at runs.
+            // Deer graze (fleeing the ruler: RuleTests; shot by an archer: CitizenTests).
             var herd = All<Deer>().Where(d => d.habitat.width > 0).ToList();
             RunUntil(() => herd.Any(d => d.GetComponent<Animator>().GetBool("Eating")), 20f, "a deer grazing");
-            var deer = herd.OrderBy(d => Mathf.Abs(d.transform.position.x - ruler.transform.position.x)).First();
-            Assert.False(deer.isRunningAway);
-            Set("Gallop", 1f);
-            Set("Horizontal", Mathf.Sign(deer.transform.position.x - ruler.transform.position.x));
-            RunUntil(() => deer.isRunningAway, 30f, "the deer running");
-            Set("Horizontal", 0f);
-            Set("Gallop", 0f);
-            NoExceptions();
-        }
-
-        [Fact]
-        public void AnArcherShootsADeerAndTakesTheCoinsItDrops()
-        {
-            StartPlaying();
-            var archer = Place<Archer>(Controllers.holder.archerPrefab, All<Deer>().First().transform.position.x + 6f);
-            RunUntil(() => Controllers.achievementController.counters[(int)AchievementController.Counter.HuntedDeers] > 0, 60f, "a deer shot");
-            Assert.Contains(All<Coin>(), c => c.droppedByWildlife && c.goodReceiver == archer.gameObject);
-            RunUntil(() => archer.GetComponent<Wallet>().coins > 0, 30f, "the archer's bounty");
-            NoExceptions();
+            Assert.Empty(exceptions);
         }
     }
 }

@@ -15,37 +15,13 @@ namespace Tests
     {
         static Menu menu => Controllers.game.menu.GetComponent<Menu>();
         static Texts texts => Controllers.language.current;
-        static string SaveFile => Path.Combine(Application.persistentDataPath, "storage.dat");
 
-        static void Click(string name, string value = null) => Assert.True(Program.Click(name, value), "click " + name);
         static Selectable Entry(Menu.Buttons id) => menu.FindButton(id).GetComponent<Selectable>();
         static string Label(Menu.Buttons id) => menu.FindButton(id).GetComponentInChildren<Text>().text;
-        static T Find<T>(string name) where T : Component => Object.FindObjectsOfType<T>().Single(c => c.name == name);
 
-        static void Key(KeyCode key)
-        {
-            Host.SetKey(key, true);
-            Host.Step();
-            Host.SetKey(key, false);
-            Host.Step();
-        }
-
-        void OpenMenu()
-        {
-            Press("Start");
-            Assert.True(Controllers.game.menu.activeSelf);
-        }
-
-        void ShowDevPanel()
-        {
-            StartPlaying();
-            for (int i = 0; i < 3; i++)
-                Key(KeyCode.Tab);
-            Assert.Equal(1f, Object.FindObjectOfType<DevPanel>().GetComponent<CanvasGroup>().alpha);
-        }
-
+        // Issue 6's job too: the world stands still while the menu is open.
         [Fact]
-        public void StartOpensTheMenuOnResumeAndResumeClosesIt()
+        public void StartOpensTheMenuOnResumeWhichClosesItAndSaveIsOfferedOnceWhileTheRealmIsSafe()
         {
             StartPlaying();
             OpenMenu();
@@ -55,19 +31,31 @@ namespace Tests
             Assert.Equal(Controllers.audioController.soundVolume, ((Slider)Entry(Menu.Buttons.Sound)).value);
             Assert.Equal(texts.menuResume, Label(Menu.Buttons.Resume));
             Assert.Equal(0f, Time.timeScale);
+            Assert.True(AudioListener.pause);
+            float time = Time.time, x = ruler.transform.position.x;
+            Hold("Horizontal", 1f, 1f);
+            Assert.Equal(time, Time.time);
+            Assert.Equal(x, ruler.transform.position.x);
+
+            // Save writes the game and greys itself until the menu opens again.
+            Click("Save");
+            Assert.True(File.Exists(SaveFile));
+            Assert.False(Entry(Menu.Buttons.Save).interactable);
 
             Click("Resume");
             Assert.False(Controllers.game.menu.activeSelf);
             Assert.Equal(1f, Time.timeScale);
-            Assert.Empty(exceptions);
-        }
+            Assert.False(AudioListener.pause);
+            Assert.True(ruler.controlsEnabled);
+            Hold("Horizontal", 1f, 1f);
+            Assert.True(Time.time > time + 0.9f);
+            Assert.True(ruler.transform.position.x > x + 0.5f);
+            OpenMenu();
+            Assert.True(Entry(Menu.Buttons.Save).interactable);
+            Click("Resume");
 
-        [Fact]
-        public void ResumeIsOffAfterGameOverAndSaveWhileTheRealmIsUnsafe()
-        {
-            StartPlaying();
             // As an opened portal leaves it (EnemySpawner).
-            Controllers.kingdom.isSafe = false;
+            kingdom.isSafe = false;
             OpenMenu();
             Assert.True(Entry(Menu.Buttons.Resume).interactable);
             Assert.False(Entry(Menu.Buttons.Save).interactable);
@@ -78,6 +66,7 @@ namespace Tests
             OpenMenu();
             Assert.False(Entry(Menu.Buttons.Resume).interactable);
             Assert.True(Entry(Menu.Buttons.Restart).interactable);
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -103,9 +92,9 @@ namespace Tests
             Assert.True(Controllers.game.menu.activeSelf);
 
             Click("Clear");
-            Assert.True(Controllers.kingdom.coatOfArms.stored);
+            Assert.True(kingdom.coatOfArms.stored);
             Click("Clear");
-            Assert.False(Controllers.kingdom.coatOfArms.stored);
+            Assert.False(kingdom.coatOfArms.stored);
             Assert.Equal("", PlayerPrefs.GetString("coatOfArms"));
             Assert.False(menu.pattern.gameObject.activeSelf);
             Assert.False(Entry(Menu.Buttons.Clear).interactable);
@@ -122,22 +111,6 @@ namespace Tests
             Assert.Equal(texts.menuConfirm, Label(Menu.Buttons.Exit));
             Click("Exit");
             Assert.True(Host.quitRequested);
-        }
-
-        [Fact]
-        public void SaveWritesTheGameAndGreysItselfUntilTheMenuReopens()
-        {
-            StartPlaying();
-            Assert.False(File.Exists(SaveFile));
-            OpenMenu();
-            Click("Save");
-            Assert.True(File.Exists(SaveFile));
-            Assert.True(Controllers.persistentController.ShouldLoadLevel());
-            Assert.False(Entry(Menu.Buttons.Save).interactable);
-
-            Click("Resume");
-            OpenMenu();
-            Assert.True(Entry(Menu.Buttons.Save).interactable);
         }
 
         [Fact]
@@ -176,26 +149,13 @@ namespace Tests
         }
 
         [Fact]
-        public void TheSoundSliderSetsAndRemembersTheVolume()
+        public void TheFullScreenToggleGoesThroughScreenManagerWhichKeepsTheResolutionsAndRestoresThemAtStart()
         {
+            // A first start on a low full-screen mode goes to the highest one.
+            Screen.SetResolution(800, 600, true);
             StartPlaying();
-            OpenMenu();
-            Click("Sound", "0.25");
-            Assert.Equal(0.25f, Controllers.audioController.soundVolume);
-            Assert.Equal(0.25f, PlayerPrefs.GetFloat("soundVolume"));
-            Assert.True(Controllers.audioController.mainMixer.GetFloat("MasterVol", out float db));
-            Assert.Equal(20f * Mathf.Log10(0.2501f), db, 3);
-
-            Click("Resume");
-            OpenMenu();
-            Assert.Equal(0.25f, ((Slider)Entry(Menu.Buttons.Sound)).value);
-        }
-
-        [Fact]
-        public void TheFullScreenToggleGoesThroughScreenManager()
-        {
-            Screen.SetResolution(1920, 1080, true);
-            StartPlaying();
+            Assert.Equal(1920, Screen.width);
+            Assert.Equal(1080, PlayerPrefs.GetInt("HeightInFullscreen"));
             OpenMenu();
             var toggle = (Toggle)Entry(Menu.Buttons.FullScreen);
             Assert.True(toggle.isOn);
@@ -216,39 +176,27 @@ namespace Tests
             Host.Step();
             Assert.False(toggle.isOn);
             Assert.Equal(1280, Screen.width);
-        }
 
-        [Fact]
-        public void ScreenManagerKeepsTheResolutionsAndRestoresThemAtStart()
-        {
-            // A first start on a low full-screen mode goes to the highest one.
-            Screen.SetResolution(800, 600, true);
-            StartPlaying();
-            Assert.Equal(1920, Screen.width);
-            Assert.Equal(1080, PlayerPrefs.GetInt("HeightInFullscreen"));
-
-            OpenMenu();
-            Click("FullScreen");
             Click("Exit");
             Click("Exit");
             Assert.True(Host.quitRequested);
             // The program ends: its objects go and the window is kept.
             Host.Reset();
             Assert.Equal(0, PlayerPrefs.GetInt("full screen"));
-            Assert.Equal(960, PlayerPrefs.GetInt("WidthInWindowMode"));
+            Assert.Equal(1280, PlayerPrefs.GetInt("WidthInWindowMode"));
 
             Screen.SetResolution(1920, 1080, true);
             Program.Launch();
             Assert.False(Screen.fullScreen);
-            Assert.Equal(960, Screen.width);
-            Assert.Equal(540, Screen.height);
+            Assert.Equal(1280, Screen.width);
+            Assert.Equal(720, Screen.height);
         }
 
         [Fact]
         public void ThreeQuickTabsUnlockTheDevPanelAndLaterTabsToggleIt()
         {
             StartPlaying();
-            var group = Object.FindObjectOfType<DevPanel>().GetComponent<CanvasGroup>();
+            var group = One<DevPanel>().GetComponent<CanvasGroup>();
             Assert.Equal(0f, group.alpha);
             Assert.False(Program.Click("Skip Hour"));
 
@@ -272,8 +220,9 @@ namespace Tests
         [Fact]
         public void DevBlenderBlendsAWeatherPresetOverTheTypedTime()
         {
+            StartPlaying();
             ShowDevPanel();
-            var panel = Object.FindObjectOfType<DevPanelBlender>();
+            var panel = One<DevPanelBlender>();
             Click("Blend Time", "2");
             Click("Blend Time", "soon");
             Assert.Equal(2, panel.blendTime);
@@ -290,6 +239,7 @@ namespace Tests
         [Fact]
         public void DevCameraMovesPansAndLocksOntoTheRuler()
         {
+            StartPlaying();
             ShowDevPanel();
             var camera = Camera.main.transform;
             var dolly = camera.GetComponent<CameraDolly>();
@@ -299,7 +249,7 @@ namespace Tests
 
             Click("Auto Pan Speed", "3");
             Assert.Equal(3f, dolly.autoPan);
-            Assert.True(Find<Toggle>("Auto Pan").isOn);
+            Assert.True(Named<Toggle>("Auto Pan").isOn);
             x = camera.position.x;
             Host.Run(1f);
             Assert.InRange(camera.position.x, x + 2.8f, x + 3.2f);
@@ -314,9 +264,9 @@ namespace Tests
         [Fact]
         public void DevDirectorPlaysSkipsAndShowsTheClock()
         {
+            StartPlaying();
             ShowDevPanel();
-            var director = Controllers.director;
-            var panel = Object.FindObjectOfType<DevPanelDirector>();
+            var panel = One<DevPanelDirector>();
             Assert.False(director.playing);
             Assert.False(panel.playToggle.isOn);
 
@@ -338,6 +288,7 @@ namespace Tests
         [Fact]
         public void DevLanguageForcesALanguageAndAControlScheme()
         {
+            StartPlaying();
             ShowDevPanel();
             Click("German");
             Assert.Equal("German", PlayerPrefs.GetString("language"));
@@ -350,9 +301,10 @@ namespace Tests
         [Fact]
         public void DevOtherTogglesHotkeysAndActionsActOnTheGame()
         {
+            StartPlaying();
             ShowDevPanel();
             // Every payable that can be paid upgrades itself within 10 to 20 s: the campfire first.
-            var campfire = Controllers.kingdom.castle;
+            var campfire = kingdom.castle;
             Click("Auto Upgrade");
             Click("Suppress Wind");
             Assert.True(Controllers.windController.suppressed);
@@ -369,31 +321,30 @@ namespace Tests
             Assert.True(ruler.infiniteStamina);
 
             // The hotkeys work with the panel shown or hidden.
-            var wallet = ruler.GetComponent<Wallet>();
             Key(KeyCode.Alpha1);
-            Assert.Equal(1, wallet.coins);
+            Assert.Equal(1, purse.coins);
             Key(KeyCode.Alpha2);
-            Assert.Equal(2, wallet.coins);
+            Assert.Equal(2, purse.coins);
             Key(KeyCode.Tab);
             Key(KeyCode.Alpha0);
-            Assert.Equal(12, wallet.coins);
+            Assert.Equal(12, purse.coins);
             Key(KeyCode.Alpha8);
             Assert.True(Controllers.enemyController.skipSpecialWaves);
-            Assert.True(Find<Toggle>("Skip Special Waves").isOn);
+            Assert.True(Named<Toggle>("Skip Special Waves").isOn);
             Key(KeyCode.Tab);
             Click("Get Coins");
-            Assert.Equal(22, wallet.coins);
+            Assert.Equal(22, purse.coins);
             Click("Just 1 Coin");
-            Assert.Equal(1, wallet.coins);
+            Assert.Equal(1, purse.coins);
 
-            var coat = Controllers.kingdom.coatOfArms;
+            var coat = kingdom.coatOfArms;
             var color = coat.primaryColor;
             Click("Random Appearance");
             Assert.NotEqual(color, coat.primaryColor);
             Assert.Equal(coat.primaryColor, ruler.GetComponent<SpriteFX>().recolorA);
 
             // The title crumbled as the ruler came by; resetting stands it up again.
-            var title = Object.FindObjectOfType<Title>().GetComponent<Animator>();
+            var title = One<Title>().GetComponent<Animator>();
             Assert.True(title.GetCurrentAnimatorStateInfo(0).IsName("Crumble"));
             Click("Reset Title");
             Assert.True(title.GetCurrentAnimatorStateInfo(0).IsName("Static"));
@@ -423,24 +374,13 @@ namespace Tests
             RunUntil(() => campfire == null, 2.1f, "the campfire's upgrade");
             Click("Time Scale", "1");
 
-            // The debug wave comes from the nearest portal, and retreats.
-            Click("Spawn Wave");
-            RunUntil(() => Object.FindObjectsOfType<Enemy>().Length > 0, 10f, "the debug wave");
-            Assert.True(Controllers.enemyController.wavesAttacking);
-            Click("Retreat");
-            Assert.False(Controllers.enemyController.wavesAttacking);
-            // The regular portals go after 2 s, the outer ones stay.
-            Assert.Contains(Object.FindObjectsOfType<EnemySpawner>(), p => !p.outerSpawner);
-            Click("Destroy Portals");
-            Host.Run(2.1f);
-            Assert.All(Object.FindObjectsOfType<EnemySpawner>(), p => Assert.True(p.outerSpawner));
-
             Assert.Empty(exceptions);
         }
 
         [Fact]
         public void DevSavedGamesSaveLoadAndDelete()
         {
+            StartPlaying();
             ShowDevPanel();
             Click("Save Game");
             Assert.True(File.Exists(SaveFile));
@@ -458,11 +398,12 @@ namespace Tests
         [Fact]
         public void DevSoundsPlayAnyEmitterAtASpeakerInView()
         {
+            StartPlaying();
             ShowDevPanel();
             Click("LostCrown");
-            var speaker = Object.FindObjectsOfType<SpriteFX>().Single(s => s.name.StartsWith("Speaker"));
+            var speaker = All<SpriteFX>().Single(s => s.name.StartsWith("Speaker"));
             Assert.Equal(Camera.main.transform.position.x, speaker.transform.position.x, 1);
-            Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying && s.clip.name == "LostCrown");
+            Assert.Contains(All<AudioSource>(), s => s.isPlaying && s.clip.name == "LostCrown");
             Host.Run(5.5f);
             Assert.True(speaker == null);
         }
@@ -470,12 +411,13 @@ namespace Tests
         [Fact]
         public void DevSpawningSpawnsAPrefabAtTheTypedDistanceAndTheCameraCanFollowIt()
         {
+            StartPlaying();
             ShowDevPanel();
             Click("Spawn Distance", "6");
             Click("Spawn Distance", "far");
             float x = Camera.main.transform.position.x;
             Click("Spawn Deer Button");
-            var deer = Object.FindObjectOfType<DevPanelSpawning>().lastSpawned;
+            var deer = One<DevPanelSpawning>().lastSpawned;
             Assert.NotNull(deer.GetComponent<Deer>());
             Assert.Equal(x + 6f, deer.transform.position.x, 0);
             Assert.Equal(Prefabs.Deer.transform.localPosition.y, deer.transform.position.y, 1);

@@ -13,27 +13,11 @@ namespace Tests
         static Text Label(Hint hint) =>
             All<HintText>().First(h => h.hint == hint).GetComponentInChildren<Text>();
 
-        static Wallet purse => ruler.GetComponent<Wallet>();
-
-        static T One<T>() where T : Object => Object.FindObjectOfType<T>();
-
-        static T Named<T>(string name) where T : Component => All<T>().Single(c => c.name == name);
-
         // Launches the program again over the same settings and saves.
         void Relaunch()
         {
-            Host.Reset();
-            ReInput.Reset();
-            StartNewGame();
+            StartAgain();
             Host.Step();
-        }
-
-        // Rides right over the start line, which starts the clock.
-        void StartClock()
-        {
-            Set("Horizontal", 1f);
-            RunUntil(() => Controllers.director.playing, 10f, "the clock");
-            Set("Horizontal", 0f);
         }
 
         [Fact]
@@ -64,22 +48,17 @@ namespace Tests
             ReInput.ConnectJoystick("Wireless Controller");
             Host.Run(5.5f);
             Assert.Equal(string.Format(german, "✕"), Label(Hint.LightFire).text);
-            NoExceptions();
+            Assert.Empty(exceptions);
         }
 
         [Fact]
-        public void TheOverlayCountsTheDaysAtDawnAndTellsTheEndWithTheDaysInRomanNumerals()
+        public void TheOverlayTellsTheEndWithTheDaysInRomanNumerals()
         {
-            StartPlaying();
-            StartClock();
+            // A day on (the day counter at dawn: DayNightTests).
+            StartDay();
+            SkipTo(24.5f);
+            Host.Step();
             var overlay = Controllers.game.textOverlay;
-            Assert.Equal(0f, overlay.dayCounter.shownAlpha);
-            RunUntil(() => Controllers.director.currentDay == 1 && Controllers.kingdom.isDaytime, 200f, "the second dawn");
-            Host.Run(0.5f);
-            Assert.Equal("ii", overlay.dayCounter.text);
-            Assert.Equal(1f, overlay.dayCounter.shownAlpha);
-            Host.Run(11f);
-            Assert.Equal(0f, overlay.dayCounter.shownAlpha);
 
             // As a sinking crown or a troll carrying it off ends the reign.
             Controllers.game.StartGameOverSequence();
@@ -92,7 +71,7 @@ namespace Tests
             Assert.Same(overlay.standardFont, overlay.gameOverText.font);
             Assert.Equal("Press ↓ to rule again", overlay.restartHint.text);
             Assert.True(overlay.restartHint.shownAlpha > 0f);
-            NoExceptions();
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -180,7 +159,7 @@ namespace Tests
             Host.Run(10f);
             var intro = new[] { Hint.Introduction, Hint.SkipIntro, Hint.Move };
             Assert.All(All<HintText>(), h => Assert.Equal(intro.Contains(h.hint), h.GetComponentInChildren<Text>().shownAlpha > 0f));
-            NoExceptions();
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -205,12 +184,9 @@ namespace Tests
             Assert.Single(log, line => line == "Achievement unlocked: ACH_Gallop");
 
             Controllers.persistentController.Save();
-            Host.Reset();
-            ReInput.Reset();
-            Program.Launch();
-            RunUntil(() => Controllers.director != null && Controllers.director.playing, 60f, "the saved game");
+            StartAgain();
             Assert.True(Controllers.achievementController.flags[(int)AchievementController.Flag.Galloped]);
-            NoExceptions();
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -236,7 +212,7 @@ namespace Tests
 
             // The morning's track, queued at half past six, waits for the intro's to end.
             StartClock();
-            RunUntil(() => Controllers.director.currentTime >= 6.6f, 60f, "the morning");
+            RunUntil(() => director.currentTime >= 6.6f, 60f, "the morning");
             Assert.Equal("Intro", intro.clip.name);
             RunUntil(() => intro.clip.name == "Morning", 30f, "the morning track");
             Assert.True(Time.unscaledTime - introStart >= intro.clip.length - 0.1f);
@@ -256,7 +232,7 @@ namespace Tests
             Controllers.game.HideMenu();
             Host.Run(1f);
             Assert.True(intro.time > played + 0.9f);
-            NoExceptions();
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -267,10 +243,13 @@ namespace Tests
             Assert.Equal(1f, audio.soundVolume);
 
             // The menu's slider.
-            audio.soundVolume = 0.5f;
+            OpenMenu();
+            Click("Sound", "0.5");
+            Assert.Equal(0.5f, audio.soundVolume);
             Assert.True(audio.mainMixer.GetFloat("MasterVol", out float db));
-            Assert.Equal(-6.02f, db, 2);
+            Assert.Equal(20f * Mathf.Log10(0.5001f), db, 3);
             Assert.Equal(0.5f, PlayerPrefs.GetFloat("soundVolume"));
+            Click("Resume");
 
             // Each coin the ruler picks up rings where he is, from pooled copies of the sound.
             var wallet = ruler.GetComponent<Wallet>();
@@ -294,7 +273,7 @@ namespace Tests
             Assert.Same(audio.mutedSnapshot, audio.mainMixer.currentSnapshot);
             RunUntil(Program.InIntro, 30f, "the new game");
             Assert.Equal(0.5f, Controllers.audioController.soundVolume);
-            NoExceptions();
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -318,7 +297,7 @@ namespace Tests
             Assert.Same(ambient.snapshots[(int)AmbientController.Region.Forest], ambient.ambientMixer.currentSnapshot);
             Host.Step();
             Assert.Equal(0.9f * (camera.position.x - camera0), backdrop.position.x - backdrop0, 1);
-            NoExceptions();
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -364,7 +343,7 @@ namespace Tests
             Host.Step();
             Assert.True(stars.on);
             Assert.All(stars.GetComponentsInChildren<ParticlePlayground.PlaygroundParticlesC>(), p => Assert.True(p.enabled));
-            NoExceptions();
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -388,7 +367,7 @@ namespace Tests
                 }
             }
             Assert.True(eaten && grown, eaten ? "the grass did not grow back" : "no grass was eaten");
-            NoExceptions();
+            Assert.Empty(exceptions);
         }
     }
 }

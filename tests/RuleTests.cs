@@ -72,7 +72,6 @@ namespace Tests
         public void TheBlenderWeighsTheDirectorsPresetsAndTheForestOnTop()
         {
             StartNewGame();
-            var director = Controllers.director;
             var blended = Controllers.blender.state;
             var dawn = Resources.Load<BlenderState3>("Blender/Dawn");
             var day = Resources.Load<BlenderState3>("Blender/Day");
@@ -83,9 +82,7 @@ namespace Tests
 
             // The clock runs once the ruler crosses the start line.
             Hold("Pay", 1f, Controllers.game.introSequence.skipButtonHoldDuration + 0.2f);
-            Set("Horizontal", 1f);
-            RunUntil(() => director.playing, 10f, "the clock");
-            Set("Horizontal", 0f);
+            StartClock();
             RunUntil(() => director.currentTime >= 7.75f, 60f, "07:45");
             var halfway = Color.Lerp(dawn.waterColor.value, day.waterColor.value, (director.currentTime - 7f) / 1.5f);
             AssertColor(halfway, blended.waterColor.value);
@@ -107,12 +104,6 @@ namespace Tests
             Assert.Empty(exceptions);
         }
 
-        static void AssertColor(Color expected, Color actual)
-        {
-            foreach (var (e, a) in new[] { (expected.r, actual.r), (expected.g, actual.g), (expected.b, actual.b), (expected.a, actual.a) })
-                Assert.True(Mathf.Abs(e - a) < 0.02f, "expected " + expected + ", got " + actual);
-        }
-
         // Issue 4, Require: a prefab missing a component its script requires fails in that script's
         // Awake, naming the component and the object.
         [Fact]
@@ -126,39 +117,41 @@ namespace Tests
             Assert.Contains("KingdomException.Throw", error);
         }
 
-        // Issue 4, CoatOfArms: a stored banner comes back in the next run's game (through the loading
-        // scene's DataCarrier and Kingdom); once cleared, the next run gets a new one.
+        // Issue 4, CoatOfArms: a banner stored at the banner stand (PayableBanner) comes back in the next
+        // run's game (through the loading scene's DataCarrier and Kingdom); once cleared, the next run
+        // gets a new one.
         [Fact]
         public void AStoredCoatOfArmsIsTheNextRunsBannerUntilCleared()
         {
-            StartNewGame();
-            var first = Controllers.kingdom.coatOfArms;
+            StartPlaying();
+            Controllers.tutorialController.CompleteTutorial();
+            var first = kingdom.coatOfArms;
             Assert.False(first.stored);
-            first.Store();
+            var stand = One<PayableBanner>();
+            Buy(stand, () => first.stored, "the banner stored");
+            Assert.False(stand.CanPay());
             var banner = (first.primaryColor, first.secondaryColor, first.emblemColor, first.patternIndex, first.emblemIndex);
 
             NextRun(1);
-            Host.Step();
-            var second = Controllers.kingdom.coatOfArms;
+            var second = kingdom.coatOfArms;
             Assert.True(second.stored);
             Assert.Equal(banner, (second.primaryColor, second.secondaryColor, second.emblemColor, second.patternIndex, second.emblemIndex));
             Assert.Equal(banner.primaryColor, ruler.GetComponent<SpriteFX>().recolorA);
             second.Clear();
 
             NextRun(2);
-            var third = Controllers.kingdom.coatOfArms;
+            var third = kingdom.coatOfArms;
             Assert.False(third.stored);
             Assert.NotEqual(banner.primaryColor, third.primaryColor);
             Assert.Empty(exceptions);
         }
 
-        // The program quits and starts again with the same data folder.
+        // The program quits and starts again with the same data folder, rolling other dice.
         void NextRun(int run)
         {
-            Host.Reset();
-            Rewired.ReInput.Reset();
             Random.InitState(Seed + run);
-            StartNewGame();
+            StartAgain();
+            Host.Step();
         }
 
         // Issue 4, land: the trees that overlap make one forest, the Kingdom's forest edges are the
@@ -167,9 +160,8 @@ namespace Tests
         public void OverlappingTreesMakeOneForestAndFelledTreesMoveTheForestEdges()
         {
             StartNewGame();
-            var kingdom = Controllers.kingdom;
-            var trees = Object.FindObjectOfType<Level>().GetComponentsInChildren<ForestItem>().Where(t => t.enabled).ToList();
-            var forests = Object.FindObjectsOfType<Forest>().OrderBy(f => f.GetRegion().x).ToList();
+            var trees = One<Level>().GetComponentsInChildren<ForestItem>().Where(t => t.enabled).ToList();
+            var forests = All<Forest>().OrderBy(f => f.GetRegion().x).ToList();
             Assert.True(forests.Count >= 2);
             List<ForestItem> TreesOf(Forest f) => trees.Where(t => t != null && f.GetRegion().xMin <= t.rect.center.x && t.rect.center.x <= f.GetRegion().xMax).ToList();
 
@@ -216,13 +208,11 @@ namespace Tests
         public void CoinsFlyingIntoTheRulersWalletAreCountedUpToItsMaximum()
         {
             StartNewGame();
-            var kingdom = Controllers.kingdom;
-            var wallet = ruler.GetComponent<Wallet>();
             var coins = kingdom.gameLayer.GetComponentsInChildren<Coin>();
             Assert.Equal(kingdom.startingCoins, coins.Length);
-            Assert.Equal(0, wallet.coins);
+            Assert.Equal(0, purse.coins);
             Hold("Pay", 1f, Controllers.game.introSequence.skipButtonHoldDuration + 0.2f);
-            wallet.maxCoins = coins.Length - 2;
+            purse.maxCoins = coins.Length - 2;
             int Taken() => coins.Count(c => !c.gameObject.activeInHierarchy || c.pickedUp);
 
             void RideUntil(float direction, Func<bool> there)
@@ -230,7 +220,7 @@ namespace Tests
                 Set("Horizontal", direction);
                 Assert.True(Host.RunUntil(() =>
                 {
-                    Assert.Equal(Math.Min(Taken(), wallet.maxCoins), wallet.coins);
+                    Assert.Equal(Math.Min(Taken(), purse.maxCoins), purse.coins);
                     return there();
                 }, 30f));
                 Set("Horizontal", 0f);
@@ -241,7 +231,7 @@ namespace Tests
             Host.Run(0.5f);
 
             Assert.Equal(coins.Length, Taken());
-            Assert.Equal(wallet.maxCoins, wallet.coins);
+            Assert.Equal(purse.maxCoins, purse.coins);
             Assert.All(coins, c => Assert.False(c.gameObject.activeInHierarchy));
             Assert.Empty(exceptions);
         }
@@ -252,7 +242,7 @@ namespace Tests
         public void AFleeingDeerRunsAwayForItsRunTimeThenStops()
         {
             StartNewGame();
-            var deer = Object.FindObjectsOfType<Deer>().OrderBy(d => Mathf.Abs(d.transform.position.x - GameScene.IntroTargetX)).First();
+            var deer = All<Deer>().OrderBy(d => Mathf.Abs(d.transform.position.x - GameScene.IntroTargetX)).First();
             var tasks = deer.GetComponent<TaskManager>();
             Host.Run(Controllers.game.introSequence.unresponsivePeriod + 2.1f);
             Hold("Horizontal", 1f, 0.1f);

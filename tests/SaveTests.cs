@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using Example;
 using NodeCanvas.StateMachines;
-using Rewired;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -15,12 +14,6 @@ namespace Tests
     // from it when the program is started again.
     public class SaveTests : WorldTest
     {
-        static string SaveFile => Path.Combine(Application.persistentDataPath, "storage.dat");
-        static Director director => Controllers.director;
-        static Kingdom kingdom => Controllers.kingdom;
-        static Wallet purse => ruler.GetComponent<Wallet>();
-        static float Now => director.currentDay * 24 + director.currentTime;
-
         static object Field(object data, string name) => data.GetType().GetField(name).GetValue(data);
 
         static Storage ReadSave()
@@ -29,60 +22,18 @@ namespace Tests
             return (Storage)new BinaryFormatter().Deserialize(file);
         }
 
-        // A new game whose ruler has crossed the start line, so the clock runs.
-        void StartDay()
-        {
-            StartPlaying();
-            Set("Horizontal", 1f);
-            RunUntil(() => director.playing, 10f, "the clock");
-            Set("Horizontal", 0f);
-        }
-
         // Skips to just before that day's dawn and runs until the realm is safe in its morning.
         void Morning(int day)
         {
-            director.AdvanceTime(day * 24 + kingdom.dayStart - 0.05f - Now);
+            SkipTo(day * 24 + kingdom.dayStart - 0.05f);
             RunUntil(() => director.currentDay == day && kingdom.isDaytime && kingdom.isSafe, 10f, "the morning of day " + day);
         }
-
-        // The program started again over the same data folder, up to the ruler in his realm.
-        void StartAgain()
-        {
-            Host.Reset();
-            ReInput.Reset();
-            Program.Launch();
-            RunUntil(() => Controllers.kingdom != null && Controllers.kingdom.player != null && Controllers.game.gameState == Game.GameState.Game
-                || Program.InIntro(), 60f, "the game after starting again");
-        }
-
-        static void Key(KeyCode key)
-        {
-            Host.SetKey(key, true);
-            Host.Step();
-            Host.SetKey(key, false);
-            Host.Step();
-        }
-
-        static void ClickInDevPanel(string entry)
-        {
-            for (int i = 0; i < 3; i++)
-                Key(KeyCode.Tab);
-            Assert.True(Program.Click(entry), "click " + entry);
-        }
-
-        static void Spawn(Character prefab, float x)
-        {
-            var citizen = Object.Instantiate(prefab);
-            citizen.transform.SetParent(kingdom.gameLayer, false);
-            citizen.transform.position = new Vector3(x, 1f, 0f);
-        }
-
 
         // What persists in the level, each object with the state its components save, the timeline's
         // pending events and the controllers' saved state; aside: beggars, whom their camps spawn
         // again, and the ruler, whose look his Start applies.
         static string[] Realm() =>
-            Object.FindObjectOfType<Level>().contentLayers
+            One<Level>().contentLayers
                 .SelectMany(layer => layer.Value.transform.Cast<Transform>().Select(t => (layer.Key, t)))
                 .Where(o => o.t.GetComponent<Persistent>() != null && o.t.GetComponent<Beggar>() == null && o.t.GetComponent<Player>() == null)
                 .Select(o => o.Key + " " + o.t.name + " " + o.t.localPosition.x.ToString("0.00") + string.Concat(
@@ -105,7 +56,7 @@ namespace Tests
             All<Tower>().Select(t => t.transform.position.x).OrderBy(x => Mathf.Abs(x - archer.transform.position.x)).First();
 
         [Fact]
-        public void TheRealmSavesItselfAFewSecondsAfterItIsSafeOnALaterDay()
+        public void TheRealmSavesItselfAFewSecondsAfterItIsSafeOnALaterDayUntilTheFinalWave()
         {
             StartDay();
             // The first morning is day 0's: nothing is saved.
@@ -118,6 +69,18 @@ namespace Tests
             RunUntil(() => File.Exists(SaveFile), 6f, "the autosave");
             Assert.InRange(Time.time - safe, 4.9f, 5.2f);
             Assert.True(Controllers.persistentController.ShouldLoadLevel());
+
+            // The last portals fall, the final wave comes and goes home: the reign ends in victory.
+            ShowDevPanel();
+            Click("Destroy Portals");
+            RunUntil(() => Controllers.enemyController.finalWaveSpawned, 3f, "the final wave");
+            Click("Retreat");
+            Assert.Equal(Game.GameState.GameOver, Controllers.game.gameState);
+            Assert.False(File.Exists(SaveFile));
+            // The realm is safe again, but nothing is saved.
+            Assert.True(kingdom.isSafe);
+            Host.Run(6f);
+            Assert.False(File.Exists(SaveFile));
             Assert.Empty(exceptions);
         }
 
@@ -126,13 +89,13 @@ namespace Tests
         {
             StartDay();
             purse.coins = 5;
-            Press("Start");
-            Assert.True(Program.Click("Save"));
+            OpenMenu();
+            Click("Save");
 
             var storage = ReadSave();
             Assert.Equal(Controllers.persistentController.version, storage.version);
             // Each layer's persistent objects in order, each under a prefab path a continued game loads.
-            foreach (var layer in Object.FindObjectOfType<Level>().contentLayers)
+            foreach (var layer in One<Level>().contentLayers)
             {
                 var objects = storage.layers[layer.Key].objects;
                 Assert.Equal(layer.Value.transform.Cast<Transform>().Where(t => t.GetComponent<Persistent>() != null).Select(t => t.name),
@@ -157,7 +120,7 @@ namespace Tests
             Controllers.tutorialController.CompleteTutorial();
             var holder = Controllers.holder;
             foreach (var citizen in new[] { holder.peasantPrefab, holder.archerPrefab, holder.workerPrefab, holder.farmerPrefab, holder.knightPrefab })
-                Spawn(citizen, Blocks.CampfireX);
+                Spawn<Character>(citizen, Blocks.CampfireX);
             var foundation = All<PayableUpgrade>().Single(p => p.transform.position.x == -Blocks.WallX);
             Buy(-Blocks.WallX, foundation.price, () => foundation == null, "the wall's foundation");
             RunUntil(() => All<Wall>().Any(w => !w.GetComponent<WorkableBuilding>().isBuilding), 60f, "the wall built");
@@ -169,11 +132,11 @@ namespace Tests
             purse.coins = 9;
             Controllers.techUpgrades.stoneBuilding = true;
             var look = (ruler.transform.position.x, ruler.model, ruler.GetComponent<SpriteFX>().recolorA, ruler.GetComponent<SpriteFX>().recolorB);
-            Press("Start");
+            OpenMenu();
             var realm = Realm();
             var census = Census();
             var time = (director.currentDay, director.currentTime);
-            Assert.True(Program.Click("Save"));
+            Click("Save");
             Assert.Contains(realm, o => o.Contains(" Spawn "));
 
             StartAgain();
@@ -205,25 +168,18 @@ namespace Tests
         {
             StartDay();
             Controllers.tutorialController.CompleteTutorial();
-            Buy(Blocks.CampfireX, Prefabs.Campfire.price, () => All<Castle>().Length > 0, "the campfire lit");
-            while (All<Castle>()[0].level < CastleLevel.Castle6)
-            {
-                var stage = All<Castle>()[0];
-                Host.Run(0.5f);
-                Buy(Blocks.CampfireX, stage.GetComponent<PayableUpgrade>().price, () => stage == null && All<Castle>().Length > 0, "the next stage");
-            }
-            var shields = All<Castle>()[0].leftShop;
+            UpgradeCastleTo(CastleLevel.Castle6);
+            var shields = One<Castle>().leftShop;
             RunUntil(shields.CanPay, 10f, "the keep built");
-            Buy(shields.transform.position.x, shields.price, () => All<DroppableShield>().Length > 0, "a shield");
-            var workshop = All<PayableWorkshop>().Single();
-            Buy(workshop.transform.position.x, workshop.price, () => All<WorkableCatapult>().Length > 0, "a catapult");
+            Buy(shields, () => All<DroppableShield>().Length > 0, "a shield");
+            Buy(One<PayableWorkshop>(), () => All<WorkableCatapult>().Length > 0, "a catapult");
             // The towers the last stages raised are built by a worker, then manned.
-            Spawn(Controllers.holder.workerPrefab, Blocks.CampfireX);
-            Spawn(Controllers.holder.archerPrefab, Blocks.CampfireX);
+            Spawn<Worker>(Controllers.holder.workerPrefab, Blocks.CampfireX);
+            Spawn<Archer>(Controllers.holder.archerPrefab, Blocks.CampfireX);
             RunUntil(() => All<Archer>().Single().inGuardSlot, 60f, "the archer in a tower");
             float tower = TowerBy(All<Archer>().Single());
-            Press("Start");
-            Assert.True(Program.Click("Save"));
+            OpenMenu();
+            Click("Save");
 
             StartAgain();
             Assert.True(All<Archer>().Single().inGuardSlot);
@@ -232,7 +188,7 @@ namespace Tests
             Host.Step();
             Assert.False(All<PayableWorkshop>().Single().CanPay());
             // The keep rises again, then its stand shows the shield bought.
-            RunUntil(() => All<Castle>()[0].GetShieldIndicator(0, Kingdom.Side.Left).status == ShieldIndicator.Status.Available, 10f, "the shield back");
+            RunUntil(() => One<Castle>().GetShieldIndicator(0, Kingdom.Side.Left).status == ShieldIndicator.Status.Available, 10f, "the shield back");
             Assert.Empty(exceptions);
         }
 
@@ -242,9 +198,10 @@ namespace Tests
             StartDay();
             // Saved at night, with the developer panel (the menu saves only a safe realm).
             Morning(0);
-            director.AdvanceTime(24 + 3 - Now);
+            SkipTo(24 + 3);
             RunUntil(() => director.currentDay == 1 && !kingdom.isSafe, 2f, "the night of day 1");
-            ClickInDevPanel("Save Game");
+            ShowDevPanel();
+            Click("Save Game");
             Assert.Equal(1, Field(ReadSave().directorData, "currentDay"));
 
             StartAgain();
@@ -262,8 +219,8 @@ namespace Tests
         public void ASaveOfAnotherVersionOrAnUnreadableFileStartsANewGame()
         {
             StartPlaying();
-            Press("Start");
-            Assert.True(Program.Click("Save"));
+            OpenMenu();
+            Click("Save");
             var storage = ReadSave();
             storage.version++;
             using (var file = File.Create(SaveFile))
@@ -277,26 +234,6 @@ namespace Tests
             StartAgain();
             Assert.True(Program.InIntro());
             Assert.Contains(log, l => l.StartsWith("Warning: Error deserializing save file"));
-            Assert.Empty(exceptions);
-        }
-
-        [Fact]
-        public void TheReignsEndDeletesTheSaveAndNoAutosaveFollowsTheFinalWave()
-        {
-            StartDay();
-            Morning(1);
-            RunUntil(() => File.Exists(SaveFile), 6f, "the autosave");
-
-            // The last portals fall, the final wave comes and goes home: the reign ends in victory.
-            ClickInDevPanel("Destroy Portals");
-            RunUntil(() => Controllers.enemyController.finalWaveSpawned, 3f, "the final wave");
-            Assert.True(Program.Click("Retreat"));
-            Assert.Equal(Game.GameState.GameOver, Controllers.game.gameState);
-            Assert.False(File.Exists(SaveFile));
-            // The realm is safe again, but nothing is saved.
-            Assert.True(kingdom.isSafe);
-            Host.Run(6f);
-            Assert.False(File.Exists(SaveFile));
             Assert.Empty(exceptions);
         }
     }

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Issue 6: the program starts a new game, its intro, the start line and the pause menu.
+    // Issue 6: the program starts a new game, its intro and the start line (the pause menu: MenuTests).
     public class StartTests : WorldTest
     {
         [Fact]
@@ -33,8 +33,7 @@ namespace Tests
                 && Controllers.grassController && Controllers.screenManager);
 
             // The level is made of the blocks' clones: ruler and campfire in the game layer, ground as wide as the tiles.
-            var kingdom = Controllers.kingdom;
-            var level = Object.FindObjectOfType<Level>();
+            var level = One<Level>();
             var gameLayer = level.GetLayer(ContentLayers.GameLayer).transform;
             Assert.Same(gameLayer, kingdom.player.transform.parent);
             Assert.Same(gameLayer, kingdom.castle.transform.parent);
@@ -58,8 +57,8 @@ namespace Tests
 
             // The intro: clock stopped, two deer at the intro spot, the camera on them.
             Assert.Equal(Game.GameState.Intro, Controllers.game.gameState);
-            Assert.False(Controllers.director.playing);
-            Assert.Equal(2, Object.FindObjectsOfType<Deer>().Length);
+            Assert.False(director.playing);
+            Assert.Equal(2, All<Deer>().Length);
             Assert.InRange(Camera.main.transform.position.x, GameScene.IntroTargetX - 0.5f, GameScene.IntroTargetX + 0.5f);
             Assert.Empty(exceptions);
         }
@@ -103,7 +102,6 @@ namespace Tests
         public void CrossingTheStartLineStartsTheClock()
         {
             StartPlaying();
-            var director = Controllers.director;
             float hour = director.currentTime;
             Host.Run(director.secondsPerInGameHour * 1.5f);
             Assert.Equal(hour, director.currentTime);
@@ -113,32 +111,9 @@ namespace Tests
             RunUntil(() => ruler.transform.position.x > Blocks.StartTriggerX + 0.5f, 10f, "the ruler past the start line");
             Set("Horizontal", 0f);
             Assert.True(director.playing);
-            Assert.True(Object.FindObjectOfType<TriggerGameStart>() == null);
+            Assert.True(One<TriggerGameStart>() == null);
             Host.Run(director.secondsPerInGameHour * 1.2f);
             Assert.True(director.currentTime >= hour + 1f);
-        }
-
-        [Fact]
-        public void StartOpensTheMenuAndHideMenuClosesIt()
-        {
-            StartPlaying();
-            var game = Controllers.game;
-
-            Press("Start");
-            Assert.True(game.menu.activeSelf);
-            Assert.True(AudioListener.pause);
-            float time = Time.time, x = ruler.transform.position.x;
-            Hold("Horizontal", 1f, 1f);
-            Assert.Equal(time, Time.time);
-            Assert.Equal(x, ruler.transform.position.x);
-
-            game.HideMenu();
-            Assert.False(game.menu.activeSelf);
-            Assert.False(AudioListener.pause);
-            Assert.True(ruler.controlsEnabled);
-            Hold("Horizontal", 1f, 1f);
-            Assert.True(Time.time > time + 0.9f);
-            Assert.True(ruler.transform.position.x > x + 0.5f);
         }
     }
 }

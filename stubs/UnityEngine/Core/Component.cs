@@ -25,8 +25,7 @@ namespace UnityEngine
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
         public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => _gameObject.GetComponentsInChildren<T>(includeInactive);
-        public Component[] GetComponentsInChildren(Type t) => _gameObject.GetComponentsInChildren(t, false);
-        public Component[] GetComponentsInChildren(Type t, bool includeInactive) => _gameObject.GetComponentsInChildren(t, includeInactive);
+        public Component[] GetComponentsInChildren(Type t) => _gameObject.GetComponentsInChildren(t);
 
         internal bool IsEnabled => !(this is Behaviour b) || b._behaviourEnabled;
     }
@@ -68,9 +67,7 @@ namespace UnityEngine
         // Calls the named parameterless method after `time` seconds of game time.
         public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time, 0f);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Invokes.Add(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Invokes.Cancel(this, null);
         public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);
-        public bool IsInvoking() => Invokes.Has(this, null);
         public bool IsInvoking(string methodName) => Invokes.Has(this, methodName);
     }
 }

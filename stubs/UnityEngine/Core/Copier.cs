@@ -20,7 +20,7 @@ namespace UnityEngine
         static readonly Dictionary<Type, FieldInfo[]> s_fields = new Dictionary<Type, FieldInfo[]>();
         static readonly Dictionary<Type, bool> s_plain = new Dictionary<Type, bool>();
 
-        internal static Object Instantiate(Object original, Transform parent, bool place, Vector3 position, Quaternion rotation)
+        internal static Object Instantiate(Object original, bool place, Vector3 position, Quaternion rotation)
         {
             if ((object)original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -37,12 +37,6 @@ namespace UnityEngine
             var root = CopyTree(src, map, originals);
             var rt = root._transform;
             var st = src._transform;
-            if (parent != null)
-            {
-                rt._parent = parent;
-                parent._children.Add(rt);
-                if (parent._gameObject._isAsset) Transform.MarkAsset(rt);
-            }
             rt.position = place ? position : st.position;
             rt.rotation = place ? rotation : st.rotation;
             foreach (var c in originals) CopyFields(c, map[c], map);
@@ -149,7 +143,7 @@ namespace UnityEngine
             {
                 var et = t.GetElementType();
                 if (a.Rank != 1) return v;
-                if (et.IsPrimitive || et.IsEnum || et == typeof(string) || et.IsValueType && Plain(et))
+                if (et == typeof(string) || et.IsValueType && Plain(et))
                     return map[v] = a.Clone();
                 var na = Array.CreateInstance(et, a.Length);
                 map[v] = na;

@@ -181,7 +181,7 @@ namespace UnityEngine
         internal static bool Has(MonoBehaviour owner, string method)
         {
             foreach (var c in s_calls)
-                if (!c.dead && ReferenceEquals(c.owner, owner) && (method == null || c.method == method)) return true;
+                if (!c.dead && ReferenceEquals(c.owner, owner) && c.method == method) return true;
             return false;
         }
 

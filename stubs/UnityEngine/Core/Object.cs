@@ -29,11 +29,9 @@ namespace UnityEngine
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
         public override string ToString() => _destroyed ? "null" : name + " (" + GetType().FullName + ")";
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Copier.Instantiate(original, null, false, default, default);
+        public static T Instantiate<T>(T original) where T : Object => (T)Copier.Instantiate(original, false, default, default);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Copier.Instantiate(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Copier.Instantiate(original, parent, true, position, rotation);
+            (T)Copier.Instantiate(original, true, position, rotation);
 
         // Takes effect at the end of the frame (or once t seconds of game time have passed).
         public static void Destroy(Object obj) => World.QueueDestroy(obj, 0f);
@@ -46,48 +44,36 @@ namespace UnityEngine
             if (go != null) go._dontDestroy = true;
         }
 
-        // Scene objects that are active in the hierarchy, in creation order.
         public static T FindObjectOfType<T>() where T : Object
         {
-            var all = World.gameObjects;
-            for (int i = 0; i < all.Count; i++)
-            {
-                var go = all[i];
-                if (!go._active || go._destroyed) continue;
-                if (go is T g) return g;
-                var cs = go._components;
-                for (int j = 0; j < cs.Count; j++)
-                    if (cs[j] is T t && !cs[j]._destroyed) return t;
-            }
+            foreach (var o in InScene())
+                if (o is T t) return t;
             return null;
-        }
-
-        public static Object FindObjectOfType(Type type)
-        {
-            var found = Find(type, true);
-            return found.Count > 0 ? found[0] : null;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object => (T[])FindObjectsOfType(typeof(T));
 
         // The array's runtime element type is `type`, so callers may cast it (`as ObjectPool[]`).
-        public static Object[] FindObjectsOfType(Type type) => World.ToArray(Find(type, false), type);
-
-        static List<Object> Find(Type type, bool first)
+        public static Object[] FindObjectsOfType(Type type)
         {
             var found = new List<Object>();
+            foreach (var o in InScene())
+                if (type.IsInstanceOfType(o)) found.Add(o);
+            return World.ToArray(found, type);
+        }
+
+        // Scene objects that are active in the hierarchy and their components, in creation order.
+        static IEnumerable<Object> InScene()
+        {
             var all = World.gameObjects;
             for (int i = 0; i < all.Count; i++)
             {
                 var go = all[i];
                 if (!go._active || go._destroyed) continue;
-                if (type.IsInstanceOfType(go)) found.Add(go);
-                var cs = go._components;
-                for (int j = 0; j < cs.Count; j++)
-                    if (!cs[j]._destroyed && type.IsInstanceOfType(cs[j])) found.Add(cs[j]);
-                if (first && found.Count > 0) break;
+                yield return go;
+                foreach (var c in go._components)
+                    if (!c._destroyed) yield return c;
             }
-            return found;
         }
     }
 

@@ -7,7 +7,6 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text.Json;
-using UnityEngine.Serialization;
 
 namespace UnityEngine
 {
@@ -66,11 +65,8 @@ namespace UnityEngine
                 var rel = Path.GetRelativePath(Root, file).Replace('\\', '/');
                 rel = rel.Substring(0, rel.Length - 5);
                 if (s_registered.ContainsKey(rel)) continue;
-                if (s_loaded.TryGetValue(rel, out var o))
-                {
-                    if (Fit(o, typeof(T)) is T t) list.Add(t);
-                }
-                else if (DataLoader.Fits(file, typeof(T)) && Load(rel, typeof(T)) is T t)
+                // Loaded already, or its content fits T.
+                if ((s_loaded.ContainsKey(rel) || DataLoader.Fits(file, typeof(T))) && Load(rel, typeof(T)) is T t)
                     list.Add(t);
             }
             return list.ToArray();
@@ -201,18 +197,13 @@ namespace UnityEngine
             return n.StartsWith("System") || n.StartsWith("Microsoft") || n == "mscorlib" || n == "netstandard" || n.StartsWith("xunit");
         }
 
-        // Fields (any access, bases included, also under their FormerlySerializedAs names), then settable properties.
+        // Fields (any access, bases included), then settable properties.
         static Dictionary<string, MemberInfo> Members(Type type)
         {
             if (s_members.TryGetValue(type, out var d)) return d;
             d = new Dictionary<string, MemberInfo>();
             for (var t = type; t != null && t != typeof(object); t = t.BaseType)
-                foreach (var f in t.GetFields(Declared))
-                {
-                    d.TryAdd(f.Name, f);
-                    foreach (FormerlySerializedAsAttribute a in f.GetCustomAttributes(typeof(FormerlySerializedAsAttribute), false))
-                        d.TryAdd(a.oldName, f);
-                }
+                foreach (var f in t.GetFields(Declared)) d.TryAdd(f.Name, f);
             for (var t = type; t != null && t != typeof(object); t = t.BaseType)
                 foreach (var p in t.GetProperties(Declared))
                     if (p.GetIndexParameters().Length == 0 && p.GetSetMethod(true) != null) d.TryAdd(p.Name, p);

@@ -29,7 +29,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
         Tab = 9,
         Alpha0 = 48,
         Alpha1 = 49,
@@ -41,29 +40,26 @@ namespace UnityEngine
         LeftArrow = 276,
     }
 
-    // Keys are set by the host (Host.SetKey); GetKeyDown/Up hold for the frame in which the key changed.
+    // Keys are set by the host (Host.SetKey); GetKeyDown holds for the frame in which the key went down.
     public sealed class Input
     {
         static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>();
         static readonly Dictionary<KeyCode, int> s_downFrame = new Dictionary<KeyCode, int>();
-        static readonly Dictionary<KeyCode, int> s_upFrame = new Dictionary<KeyCode, int>();
 
         public static Vector3 mousePosition => Host.mousePosition;
         public static bool GetKey(KeyCode key) => s_held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_downFrame.TryGetValue(key, out int f) && f == Time.frameCount;
-        public static bool GetKeyUp(KeyCode key) => s_upFrame.TryGetValue(key, out int f) && f == Time.frameCount;
 
         internal static void Set(KeyCode key, bool down)
         {
-            if (down ? !s_held.Add(key) : !s_held.Remove(key)) return;
-            (down ? s_downFrame : s_upFrame)[key] = World.inFrame ? Time.frameCount : Time.frameCount + 1;
+            if (!down) s_held.Remove(key);
+            else if (s_held.Add(key)) s_downFrame[key] = World.inFrame ? Time.frameCount : Time.frameCount + 1;
         }
 
         internal static void Clear()
         {
             s_held.Clear();
             s_downFrame.Clear();
-            s_upFrame.Clear();
             Host.mousePosition = default;
         }
     }
@@ -73,12 +69,12 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; } = true;
-        public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+        public static Resolution currentResolution => new Resolution { width = 1920, height = 1080 };
         public static Resolution[] resolutions => new[]
         {
-            new Resolution { width = 1280, height = 720, refreshRate = 60 },
-            new Resolution { width = 1600, height = 900, refreshRate = 60 },
-            new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+            new Resolution { width = 1280, height = 720 },
+            new Resolution { width = 1600, height = 900 },
+            new Resolution { width = 1920, height = 1080 },
         };
 
         public static void SetResolution(int width, int height, bool fullscreen)

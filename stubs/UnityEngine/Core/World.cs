@@ -118,23 +118,18 @@ namespace UnityEngine
     internal static class Messages
     {
         // Calls the method by name on every component of `go` that declares it, enabled or not (physics callbacks).
-        internal static void Send(GameObject go, string method, object arg) => SendCount(go, method, arg);
-
-        internal static int SendCount(GameObject go, string method, object arg)
+        internal static void Send(GameObject go, string method, object arg)
         {
             var cs = go._components;
-            int n = 0;
             for (int i = 0; i < cs.Count; i++)
             {
                 var c = cs[i];
                 if (c._destroyed) continue;
                 var d = c._table.Message(method);
                 if (d == null) continue;
-                n++;
                 try { d(c, arg); }
                 catch (Exception e) { World.Fail(e); }
             }
-            return n;
         }
     }
 
@@ -290,8 +285,7 @@ namespace UnityEngine
                     Debug.LogError("Destroying the Transform component of " + t.name + " is not allowed; destroy the GameObject");
                     break;
                 case Component c:
-                    Disable(c);
-                    if (c is MonoBehaviour mb) { Coroutines.StopAll(mb); Invokes.Cancel(mb, null); }
+                    Shut(c);
                     if (c._awoken && c._table.onDestroy != null) Call(c._table.onDestroy, c);
                     c._destroyed = true;
                     int i = IndexOf(c._gameObject._components, c);
@@ -312,11 +306,7 @@ namespace UnityEngine
             Gather(root, tree);
             foreach (var go in tree)
             {
-                foreach (var c in go._components.ToArray())
-                {
-                    Disable(c);
-                    if (c is MonoBehaviour mb) { Coroutines.StopAll(mb); Invokes.Cancel(mb, null); }
-                }
+                foreach (var c in go._components.ToArray()) Shut(c);
                 go._active = false;
             }
             foreach (var go in tree)
@@ -333,6 +323,13 @@ namespace UnityEngine
                 int i = IndexOf(p._children, root._transform);
                 if (i >= 0) p._children.RemoveAt(i);
             }
+        }
+
+        // A component going away: OnDisable, and its coroutines and invokes end.
+        static void Shut(Component c)
+        {
+            Disable(c);
+            if (c is MonoBehaviour mb) { Coroutines.StopAll(mb); Invokes.Cancel(mb, null); }
         }
 
         static void Gather(GameObject go, List<GameObject> into)

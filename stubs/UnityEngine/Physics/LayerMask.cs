@@ -11,8 +11,6 @@ namespace UnityEngine
 
         [SerializeField] int _mask;
 
-        public int value { get => _mask; set => _mask = value; }
-
         public static implicit operator int(LayerMask mask) => mask._mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { _mask = intVal };
 

@@ -33,14 +33,5 @@ namespace UnityEngine
             if (min == max) return min;
             return min < max ? min + (int)(Next() % (uint)(max - min)) : min - (int)(Next() % (uint)(min - max));
         }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float angle = value * 2f * Mathf.PI, r = MathF.Sqrt(value);
-                return new Vector2(MathF.Cos(angle) * r, MathF.Sin(angle) * r);
-            }
-        }
     }
 }
