@@ -293,7 +293,8 @@ namespace Example
             return "menu: " + string.Join(" | ", entries);
         }
 
-        // Day, hour, the ruler's coins and place, citizens by kind, walls, enemies; once per in-game hour.
+        // Day, hour, the ruler's coins and place, citizens by kind, walls (with their hit points),
+        // enemies; once per in-game hour.
         static void Status(bool now)
         {
             var director = Controllers.director;
@@ -310,9 +311,20 @@ namespace Example
                 day + 1, hour, player.GetComponent<Wallet>().coins, player.transform.position.x,
                 player.controlsEnabled ? "" : " (waiting)",
                 Count<Beggar>(), Count<Peasant>(), Count<Archer>(), Count<Worker>(), Count<Farmer>(), Count<Knight>(),
-                Count<Wall>(), Count<Enemy>()));
+                Walls(), Count<Enemy>()));
         }
 
         static int Count<T>() where T : Object => Object.FindObjectsOfType<T>().Length;
+
+        // e.g. "2 (x -11: 7/10, x 11: 10/10)"
+        static string Walls()
+        {
+            var walls = Object.FindObjectsOfType<Wall>();
+            var each = new List<string>();
+            foreach (var wall in walls)
+                each.Add(string.Format(CultureInfo.InvariantCulture, "x {0:0}: {1}/{2}", wall.transform.position.x, wall.hitPoints, wall.maxHitPoints));
+            each.Sort();
+            return walls.Length == 0 ? "0" : walls.Length + " (" + string.Join(", ", each) + ")";
+        }
     }
 }
