@@ -30,6 +30,8 @@ namespace Example
             a.arrowPrefab = Arrow;
             a.climbTowerSound = Sound("ClimbTower");
             a.shootSound = Sound("BowShot", 0.5f);
+            // Tells what each archer sets out to do (hunting grounds, bounty, posts).
+            a.GetComponent<TaskManager>().logToConsole = true;
         }));
 
         public static Worker Worker => Get("Worker", () => Citizen<Worker>("Worker", "Citizens", 0.8f, 1.8f, w =>
