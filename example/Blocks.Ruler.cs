@@ -7,13 +7,14 @@ namespace Example
         public const float TowerX = 8.5f, WallX = 11f, BannerStandX = -13.5f, ShrineX = 13.5f;
         public const float GrassLeftX = -15.5f, GrassRightX = -11.5f;
 
-        public static Block outskirts;
+        public static Block outskirts, monuments;
 
         // Around the campfire: where the castle stages open the shops and the workshop, wall and tower
         // foundations on both sides, grass by the ruler's start, the banner stand and the shrine outside
         // the walls. A wall foundation and grass in the open land and on the outskirts next to the
-        // centre (walls there are far enough for border banners); a tree to fell at each end of the
-        // woods; the horse rears at the world's ends.
+        // centre (walls there are far enough for border banners); the foundations of the mason's
+        // shrine and of a statue of each deity between the centre and the left outskirts; a tree to
+        // fell at each end of the woods; the horse rears at the world's ends.
         static partial void BuildRuler()
         {
             Add(center, Prefabs.Placeholder("Workshop"), WorkshopX);
@@ -34,6 +35,10 @@ namespace Example
             outskirts = Make("Outskirts", 2, LevelBlockSide.Distribute, 0.2f, 0.3f, 2, 2);
             outskirts.Add(Prefabs.WallFoundation, outskirts.width / 2f);
             Grass(outskirts, 0.5f, outskirts.width / 2f - 1f);
+            monuments = Make("Monuments", 3, LevelBlockSide.Left, 0.15f, 0.15f, 1, 1);
+            monuments.Add(Prefabs.MasonShrineFoundation, 2f);
+            monuments.Add(Prefabs.StatueFoundation(Statue.Deity.Archer), 6f);
+            monuments.Add(Prefabs.StatueFoundation(Statue.Deity.Worker), 10f);
 
             forest.Add(Prefabs.FellableTree, 1f);
             forest.Add(Prefabs.FellableTree, forest.width - 1f);

@@ -7,8 +7,8 @@ namespace Example
         const int BagCoins = 44;
 
         // The chains the ruler buys along (campfire → castle stages, wreck → wall), his crown, Holder's
-        // walls, towers and grass, the pool of leaves felled trees shed, the coins in his bag, and the
-        // layer collisions his things need.
+        // walls, towers and grass, the pools of leaves felled trees shed and of perfect arrows' trails,
+        // the coins in his bag, and the layer collisions his things need.
         static partial void BuildRuler()
         {
             Prefabs.Campfire.nextPrefab = Prefabs.Castle(1).gameObject;
@@ -26,11 +26,16 @@ namespace Example
             _ = Prefabs.FellableTree;
             _ = Prefabs.BannerStand;
             _ = Prefabs.Shrine;
+            _ = Prefabs.MasonShrineFoundation;
+            _ = Prefabs.StatueFoundation(Statue.Deity.Archer);
+            _ = Prefabs.StatueFoundation(Statue.Deity.Worker);
             _ = Prefabs.GrassEdge;
             _ = Prefabs.Edge(Kingdom.Side.Left);
             _ = Prefabs.Edge(Kingdom.Side.Right);
 
             Scenes.Object("Leaves Pool").AddComponent<ObjectPool>().prefab = Prefabs.Leaves;
+            Prefabs.Arrow.trailPrefab = Prefabs.ArrowTrail;
+            Scenes.Object("ArrowTrail Pool").AddComponent<ObjectPool>().prefab = Prefabs.ArrowTrail;
 
             // The bag: stacked coins rest on its bottom, the ones past capacity fall through into the
             // trigger under it and are dropped from the wallet (BagCoin, CoinBag.CoinFell).

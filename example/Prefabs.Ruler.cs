@@ -228,6 +228,34 @@ namespace Example
             return upgrade;
         }
 
+        // Paying raises the mason's shrine (stone building) or a deity's statue (its blessing charged
+        // while it stands: perfect shots for archers, walls reinforced past their maximum by workers).
+        public static PayableUpgrade MasonShrineFoundation => Get("MasonShrineFoundation", () =>
+            Foundation("MasonShrineFoundation", null, 6, Monument<MasonShrine>("MasonShrine", 1.5f, 2f).gameObject));
+
+        public static PayableUpgrade StatueFoundation(Statue.Deity deity) => Get("StatueFoundation" + deity, () =>
+        {
+            var statue = Monument<Statue>("Statue" + deity, 1f, 2.5f);
+            statue.deity = deity;
+            return Foundation("StatueFoundation" + deity, null, 5, statue.gameObject);
+        });
+
+        static T Monument<T>(string name, float width, float height) where T : Component
+        {
+            var go = New(name);
+            Look(go, width, height);
+            Persist(go, "Prefabs/" + name, false);
+            return go.AddComponent<T>();
+        }
+
+        // A perfect shot's trail (Arrow.ShowPerfectShot; an ObjectPool of them is in the game scene).
+        public static GameObject ArrowTrail => Get("ArrowTrail", () =>
+        {
+            var go = New("ArrowTrail");
+            go.AddComponent<PlaygroundParticlesC>().emit = false;
+            return go;
+        });
+
         // Levels 1 to 4 (Holder.wallPrefabs); levels 3 and 4 need stone building.
         public static Wall Wall(int level) => Get("Wall" + level, () =>
         {

@@ -294,7 +294,7 @@ namespace Example
         }
 
         // Day, hour, the ruler's coins and place, citizens by kind, walls (with their hit points),
-        // enemies; once per in-game hour.
+        // enemies, stone building and the charged statues; once per in-game hour.
         static void Status(bool now)
         {
             var director = Controllers.director;
@@ -307,11 +307,22 @@ namespace Example
             _lastHour = hour;
             var player = Controllers.kingdom.player;
             Console.WriteLine(string.Format(CultureInfo.InvariantCulture,
-                "[day {0} {1:00}:00] coins {2} | ruler x {3:0.0}{4} | beggars {5} peasants {6} archers {7} workers {8} farmers {9} knights {10} | walls {11} | enemies {12}",
+                "[day {0} {1:00}:00] coins {2} | ruler x {3:0.0}{4} | beggars {5} peasants {6} archers {7} workers {8} farmers {9} knights {10} | walls {11} | enemies {12}{13}",
                 day + 1, hour, player.GetComponent<Wallet>().coins, player.transform.position.x,
                 player.controlsEnabled ? "" : " (waiting)",
                 Count<Beggar>(), Count<Peasant>(), Count<Archer>(), Count<Worker>(), Count<Farmer>(), Count<Knight>(),
-                Walls(), Count<Enemy>()));
+                Walls(), Count<Enemy>(), Tech()));
+        }
+
+        // e.g. " | stone building | Archer statue" once the mason's shrine and that statue stand.
+        static string Tech()
+        {
+            var tech = Controllers.techUpgrades;
+            string text = tech.stoneBuilding ? " | stone building" : "";
+            foreach (Statue.Deity deity in Enum.GetValues(typeof(Statue.Deity)))
+                if (tech.GetCharged(deity))
+                    text += " | " + deity + " statue";
+            return text;
         }
 
         static int Count<T>() where T : Object => Object.FindObjectsOfType<T>().Length;

@@ -159,6 +159,7 @@ namespace Tests
         {
             StartPlaying();
             NoLooseCoins();
+            purse.coins = 0;
             Controllers.persistentController.Save();
             Assert.True(File.Exists(SaveFile));
 

@@ -253,6 +253,7 @@ namespace Tests
 
             // Each coin the ruler picks up rings where he is, from pooled copies of the sound.
             var wallet = ruler.GetComponent<Wallet>();
+            wallet.coins = 0;
             var pickup = wallet.pickupSound;
             AudioEmitter[] Rings() => All<AudioEmitter>().Where(e => e.name.StartsWith(pickup.name)).ToArray();
             Set("Horizontal", -1f);

@@ -7,7 +7,7 @@ namespace Tests
 {
     // Issue 8: the ruler rides, carries and drops coins, pays, and buys what coins buy (the tools, a
     // shield, a tree's felling, a catapult and the border banner in the tests of those who use them,
-    // the stored banner in RuleTests).
+    // the stored banner in RuleTests), the mason's shrine and the deities' statues among them.
     public class RulerTests : WorldTest
     {
         static float x => ruler.transform.position.x;
@@ -207,6 +207,76 @@ namespace Tests
             Buy(shrine, () => shrine.controller.activeSelf, "the shrine's controller shown");
             Assert.All(shrine.GetComponentsInChildren<Debris>(), d => Assert.False(d.GetComponent<Rigidbody2D>().isKinematic));
             Assert.False(shrine.CanPay());
+        }
+
+        // Buys the foundation that raises the monument (the mason's shrine, a deity's statue).
+        void Raise(GameObject monument)
+        {
+            var foundation = All<PayableUpgrade>().Single(p => p.nextPrefab == monument);
+            Buy(foundation, () => foundation == null, monument.name);
+            Host.Step();
+        }
+
+        // The left wall raised from its foundation to that level, each stage built by a worker.
+        Wall BuildWall(int level)
+        {
+            Spawn<Worker>(Controllers.holder.workerPrefab, -Blocks.WallX + 2f);
+            Payable payable = All<PayableUpgrade>().Single(p => p.transform.position.x == -Blocks.WallX);
+            for (int built = 1; ; built++)
+            {
+                Buy(payable, () => payable == null, "wall level " + built);
+                Wall wall = null;
+                RunUntil(() => (wall = All<Wall>().SingleOrDefault(w => w.level == built)) != null, 60f, "wall level " + built + " built");
+                Host.Step();
+                if (built == level)
+                    return wall;
+                payable = wall.GetComponent<PayableUpgrade>();
+            }
+        }
+
+        [Fact]
+        public void TheMasonsShrineUnlocksStoneWalls()
+        {
+            StartPlaying();
+            EndTutorial();
+            var wall = BuildWall(2);
+            // Its next level is stone: not for sale until the mason's shrine stands.
+            var stone = wall.GetComponent<PayableUpgrade>();
+            Assert.False(stone.CanPay());
+            Raise(Prefabs.MasonShrineFoundation.nextPrefab);
+            Assert.True(Controllers.techUpgrades.stoneBuilding);
+            Buy(stone, () => stone == null, "the stone wall");
+            Host.Step();
+            Assert.Equal(3, Tagged<Scaffolding>("ScaffoldingWall").building.GetComponent<Wall>().level);
+        }
+
+        [Fact]
+        public void TheArchersStatueGivesArchersPerfectShots()
+        {
+            StartPlaying();
+            EndTutorial();
+            Raise(Prefabs.StatueFoundation(Statue.Deity.Archer).nextPrefab);
+            Assert.True(Controllers.techUpgrades.GetCharged(Statue.Deity.Archer));
+            // Half his shots at the deer he hunts are perfect: they fly trailing sparkles.
+            var archer = Spawn<Archer>(Controllers.holder.archerPrefab, kingdom.leftBorder - 2f);
+            Host.Run(1f);
+            for (int i = 0; i < 3; i++)
+                Spawn<Deer>(Prefabs.Deer, archer.transform.position.x + 5f + i);
+            RunUntil(() => All<Arrow>().Any(a => a.archer == archer.gameObject && a.GetComponentInChildren<ParticlePlayground.PlaygroundParticlesC>() is { emit: true }),
+                30f, "a perfect shot");
+        }
+
+        [Fact]
+        public void TheWorkersStatueLetsWorkersReinforceWallsPastTheirMaximum()
+        {
+            StartPlaying();
+            EndTutorial();
+            var wall = BuildWall(1);
+            Host.Run(2f);
+            Assert.Equal(wall.maxHitPoints, wall.hitPoints);
+            // The worker tops it up to its bonus cap.
+            Raise(Prefabs.StatueFoundation(Statue.Deity.Worker).nextPrefab);
+            RunUntil(() => wall.hitPoints == Mathf.FloorToInt(wall.maxHitPoints * wall.bonusHitPointsMultiplier), 60f, "the wall reinforced");
         }
 
         [Fact]
