@@ -32,6 +32,14 @@ namespace Example
             return controller;
         }
 
+        // A state's clip: its events are (time, method) pairs, which the animator runs as animation events.
+        public static AnimationClip Animation(string name, float length, bool loop, params (float time, string method)[] events) =>
+            new AnimationClip
+            {
+                name = name, length = length, isLooping = loop,
+                events = System.Array.ConvertAll(events, e => new AnimationEvent { time = e.time, functionName = e.method })
+            };
+
         public static Material Material(string shader) => new Material(Shader.Find(shader));
 
         public static Font Font(string name) => new Font { name = name };

@@ -99,7 +99,8 @@ namespace Example
 
             // Woods at both ends: their edges bound the open land (Kingdom.leftForest, rightForest).
             forest = Make("Forest", 4, LevelBlockSide.Distribute, 0.6f, 1f, 2, 4);
-            for (float x = 1f; x < forest.width; x += 2f)
+            // A fellable tree stands at each of its ends (BuildRuler), so felling one moves the edge.
+            for (float x = 3f; x < forest.width - 2f; x += 2f)
                 forest.Add(Prefabs.Tree, x, ContentLayers.BackgroundNearLayer);
 
             // Open land between the centre and the woods.

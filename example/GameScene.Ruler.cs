@@ -34,6 +34,7 @@ namespace Example
             _ = Prefabs.Edge(Kingdom.Side.Right);
 
             Scenes.Object("Leaves Pool").AddComponent<ObjectPool>().prefab = Prefabs.Leaves;
+            Scenes.Object("HoofDust Pool").AddComponent<ObjectPool>().prefab = Prefabs.HoofDust;
             Prefabs.Arrow.trailPrefab = Prefabs.ArrowTrail;
             Scenes.Object("ArrowTrail Pool").AddComponent<ObjectPool>().prefab = Prefabs.ArrowTrail;
 

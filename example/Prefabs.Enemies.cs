@@ -103,6 +103,23 @@ namespace Example
         public static Ogre Ogre => Get("Ogre", () =>
         {
             var ogre = Enemy<Ogre>("Ogre", 1.4f, 2.2f, 1.2f, 1.6f);
+            // The bash lands halfway through the swing; the boulder leaves the hand well within the 2.6 s
+            // the throw waits.
+            ogre.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController
+            {
+                name = "Ogre",
+                clips =
+                {
+                    Art.Animation("Walk", 1f, true),
+                    Art.Animation("Bash", 1.2f, false, (0.6f, "BashFromAnimation")),
+                    Art.Animation("Throw", 1.5f, false, (1f, "ReleaseBoulderFromAnimation"))
+                },
+                transitions =
+                {
+                    new AnimatorTransition { to = "Bash", trigger = "Bash" },
+                    new AnimatorTransition { to = "Throw", trigger = "Throw" }
+                }
+            };
             ogre.hand = Child(ogre.gameObject, "Hand", 0.6f, 1.6f).transform;
             var bash = Child(ogre.gameObject, "BashParticles", 0.8f, 0f).AddComponent<ObjectPoolSpawner>();
             bash.prefab = OgreBashParticles;

@@ -173,7 +173,17 @@ namespace Example
             var go = New("Catapult", null, Layers.CollideWithGround);
             go.AddComponent<Rigidbody2D>();
             Box(go, 2f, 1f, false);
-            go.AddComponent<Animator>();
+            // The shot: the cranked arm swings up, the boulder leaves the spoon, the arm hits its stop, and the
+            // catapult reloads.
+            var fire = Art.Animation("Fire", 1.2f, false, (0.3f, "ReleaseProjectileFromAnimation"), (0.35f, "ArmImpactFromAnimation"),
+                (1.2f, "FiringDoneFromAnimation"));
+            fire.SetCurve("Frame/Arm", typeof(Transform), "localEulerAngles.z", new AnimationCurve(new Keyframe(0f, 85f), new Keyframe(0.3f, 0f)));
+            go.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController
+            {
+                name = "Catapult",
+                clips = { Art.Animation("Ready", 1f, true), fire },
+                transitions = { new AnimatorTransition { to = "Fire", trigger = "Fire" } }
+            };
             go.AddComponent<FixedTransform>().z = 0.1f;
             var flippable = Child(go, "Frame");
             Look(flippable, 2.5f, 1.5f);
@@ -182,13 +192,15 @@ namespace Example
             catapult.frontWheel = Wheel(go, 0.8f);
             catapult.rearWheel = Wheel(go, -0.8f);
             catapult.arm = Child(flippable, "Arm", 0.3f, 0.8f).transform;
-            catapult.spoon = Child(catapult.arm.gameObject, "Spoon", -1f, 0f).transform;
+            // The arm stands up at rest; cranked, it lies back with the spoon behind.
+            catapult.spoon = Child(catapult.arm.gameObject, "Spoon", 0f, 1f).transform;
             catapult.rope = Child(flippable, "Rope", -0.5f, 0.5f).transform;
             catapult.crankRate = 0.25f;
             catapult.boulderPrefab = Get("CatapultBoulder", () =>
             {
                 var boulder = New("CatapultBoulder", null, Layers.Projectiles);
-                boulder.AddComponent<Rigidbody2D>();
+                // Heavy enough that a shot lands in the catapult's band (7 to 8 units ahead).
+                boulder.AddComponent<Rigidbody2D>().mass = 1.35f;
                 boulder.AddComponent<CircleCollider2D>().radius = 0.25f;
                 Look(boulder, 0.5f, 0.5f, 0.5f, 0.5f);
                 boulder.AddComponent<SpriteFX>();
@@ -356,7 +368,13 @@ namespace Example
             Box(go, 1f, 2f, true);
             // Its roots reach under the ground, and so does its forest (where the ruler's feet are).
             Look(go, 2.5f, 5.5f, 0.5f, 0.5f / 5.5f);
-            go.AddComponent<Animator>();
+            // The fall sheds the last leaves, then the tree fades away.
+            var falling = Art.Animation("Falling", 2.5f, false, (1.5f, "StopLeaves"), (2f, "FadeOutTree"));
+            go.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController
+            {
+                name = "FellableTree",
+                clips = { Art.Animation("Standing", 1f, true), falling }
+            };
             go.AddComponent<SpriteFX>();
             var moss = Child(go, "Moss", 0f, 0.5f);
             Look(moss, 1f, 0.5f);
@@ -366,7 +384,7 @@ namespace Example
             leaves.prefab = Leaves;
             go.AddComponent<ForestItem>();
             var tree = go.AddComponent<WorkableTree>();
-            tree.fallingAnimation = new AnimationClip { name = "Falling" };
+            tree.fallingAnimation = falling;
             tree.coinYield = new IntRange { min = 2, max = 4 };
             tree.coinDropForce = new Vector2(1.5f, 3f);
             tree.leavesSpawner = leaves;

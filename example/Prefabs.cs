@@ -139,6 +139,24 @@ namespace Example
             steps.clip = Sound("HoofStep", 0.3f);
             var king = Art.Animations("King", steps);
             var queen = Art.Animations("Queen", steps);
+            // The horse stands, walks or runs by the Speed the Mover sets; each step raises dust.
+            var gaits = new[]
+            {
+                Art.Animation("Idle", 1f, true),
+                Art.Animation("Walk", 0.8f, true, (0.1f, "FootstepsFrontFromAnimation"), (0.5f, "FootstepsBackFromAnimation")),
+                Art.Animation("Run", 0.5f, true, (0.05f, "FootstepsFrontFromAnimation"), (0.3f, "FootstepsBackFromAnimation"))
+            };
+            foreach (var controller in new[] { king, queen })
+            {
+                controller.clips.AddRange(gaits);
+                controller.transitions.AddRange(new[]
+                {
+                    new AnimatorTransition { from = "Idle", to = "Walk", parameter = "Speed", threshold = 0.1f },
+                    new AnimatorTransition { from = "Walk", to = "Idle", parameter = "Speed", threshold = 0.1f, below = true },
+                    new AnimatorTransition { from = "Walk", to = "Run", parameter = "Speed", threshold = 2.5f },
+                    new AnimatorTransition { from = "Run", to = "Walk", parameter = "Speed", threshold = 2.5f, below = true }
+                });
+            }
             animator.runtimeAnimatorController = king;
 
             var player = go.AddComponent<Player>();
@@ -177,6 +195,9 @@ namespace Example
             player.puff = Child(go, "Puff", 0.8f, 0.8f).AddComponent<Animator>();
             player.puff.gameObject.SetActive(false);
             player.torch = Child(go, "Torch", 0.3f, 1.5f);
+            player.footstepsFront = Child(go, "FootstepsFront", 0.5f, 0f).AddComponent<ObjectPoolSpawner>();
+            player.footstepsBack = Child(go, "FootstepsBack", -0.5f, 0f).AddComponent<ObjectPoolSpawner>();
+            player.footstepsFront.prefab = player.footstepsBack.prefab = HoofDust;
             player.hoofFront = Child(go, "HoofFront", 0.5f, 0f).AddComponent<PlaygroundParticlesC>();
             player.hoofBack = Child(go, "HoofBack", -0.5f, 0f).AddComponent<PlaygroundParticlesC>();
             player.brakeDust = Child(go, "BrakeDust").AddComponent<PlaygroundParticlesC>();
@@ -323,6 +344,9 @@ namespace Example
             trail.speed = 4f;
             return trail;
         });
+
+        // The dust of the horse's steps (an ObjectPool of it is in the game scene).
+        public static GameObject HoofDust => Particles("HoofDust").gameObject;
 
         public static ParticleSystem Particles(string name) => Get("Particles " + name, () => New(name).AddComponent<ParticleSystem>());
     }

@@ -293,8 +293,9 @@ namespace Example
             return "menu: " + string.Join(" | ", entries);
         }
 
-        // Day, hour, the ruler's coins and place, citizens by kind, walls (with their hit points),
-        // enemies, stone building and the charged statues; once per in-game hour.
+        // Day, hour, the ruler's coins and place, citizens by kind, walls (with their hit points), the
+        // woods' edges, the boulders lying about, enemies, stone building and the charged statues; once
+        // per in-game hour.
         static void Status(bool now)
         {
             var director = Controllers.director;
@@ -307,11 +308,12 @@ namespace Example
             _lastHour = hour;
             var player = Controllers.kingdom.player;
             Console.WriteLine(string.Format(CultureInfo.InvariantCulture,
-                "[day {0} {1:00}:00] coins {2} | ruler x {3:0.0}{4} | beggars {5} peasants {6} archers {7} workers {8} farmers {9} knights {10} | walls {11} | enemies {12}{13}",
+                "[day {0} {1:00}:00] coins {2} | ruler x {3:0.0}{4} | beggars {5} peasants {6} archers {7} workers {8} farmers {9} knights {10} | walls {11} | woods to x {14:0} and {15:0} | boulders landed {16} | enemies {12}{13}",
                 day + 1, hour, player.GetComponent<Wallet>().coins, player.transform.position.x,
                 player.controlsEnabled ? "" : " (waiting)",
                 Count<Beggar>(), Count<Peasant>(), Count<Archer>(), Count<Worker>(), Count<Farmer>(), Count<Knight>(),
-                Walls(), Count<Enemy>(), Tech()));
+                Walls(), Count<Enemy>(), Tech(), Controllers.kingdom.leftForest, Controllers.kingdom.rightForest,
+                Array.FindAll(Object.FindObjectsOfType<Boulder>(), b => b.isStuck).Length));
         }
 
         // e.g. " | stone building | Archer statue" once the mason's shrine and that statue stand.

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Example;
+using NodeCanvas.StateMachines;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -216,8 +217,13 @@ namespace Tests
             Buy(tree, () => felled.IsMarked(), "the tree marked");
             Assert.True(felled.chopMark.gameObject.activeSelf);
             Assert.False(tree.CanPay());
+            bool leftSide = tree.transform.position.x < 0f;
+            float edge = leftSide ? kingdom.leftForest : kingdom.rightForest;
             RunUntil(() => !felled.WorkAvailable(), 30f, "the tree felled");
             Assert.Contains(All<Coin>(), c => c.dropper == tree.gameObject);
+            // It falls and goes, and the forest's edge draws back with it.
+            RunUntil(() => tree == null, 5f, "the felled tree gone");
+            Assert.True(leftSide ? kingdom.leftForest < edge : kingdom.rightForest > edge);
 
             // A catapult bought at the workshop is pushed to the border and cranked.
             var workshop = All<PayableWorkshop>().Single();
@@ -229,6 +235,18 @@ namespace Tests
             Assert.False(workshop.CanPay());
             RunUntil(() => catapult.arm.localEulerAngles.z > 0f, 60f, "the catapult cranked");
             Assert.True(catapult.transform.position.x <= kingdom.leftBorder + 2.5f);
+            // Loaded, with a troll standing in its band, it fires: the boulder flies and hits the troll.
+            // Cranked again, it fires at the next.
+            for (int shot = 1; shot <= 2; shot++)
+            {
+                RunUntil(() => catapult.spoon.childCount > 0, 60f, "the catapult loaded for shot " + shot);
+                var troll = Spawn<Living>(Prefabs.Troll, catapult.transform.position.x - 7.5f);
+                troll.GetComponent<FSMOwner>().enabled = false;
+                GameObject hitter = null;
+                troll.OnReceiveHit += other => hitter = other;
+                RunUntil(() => hitter != null, 60f, "shot " + shot + " hitting the troll");
+                Assert.Equal(catapult.gameObject, hitter);
+            }
             Assert.Empty(exceptions);
         }
 

@@ -184,23 +184,24 @@ namespace Tests
         }
 
         [Fact]
-        public void OgresCloseInOnTheCrownSwingAtWallsAndPickUpStuckBoulders()
+        public void OgresCloseInOnTheCrownSwingAtWallsAndThrowStuckBoulders()
         {
             StartPlaying();
             NoLooseCoins();
             var wall = BuiltWall(2, -14f);
             var ogre = Spawn(EnemyType.Ogre, -30f).GetComponent<Ogre>();
-            var boulder = Object.Instantiate(Prefabs.Catapult.boulderPrefab, new Vector3(-25f, 1f, 0f), Quaternion.identity).GetComponent<Boulder>();
-            RunUntil(() => boulder.isStuck, 3f, "the boulder in the ground");
+            int hitPoints = wall.hitPoints;
 
-            // It takes up the boulder it walks over (the throw itself is an animation event).
-            RunUntil(() => boulder.transform.parent == ogre.hand, 30f, "the boulder in the ogre's hand");
-            Assert.True(ogre.GetComponent<Animator>().GetBool("Throw"));
-
-            // At the wall it stops and swings (the blow is an animation event too).
+            // At the wall it stops and swings: the blow knocks the wall.
             RunUntil(() => State(ogre) == "Attack", 40f, "the ogre's swing");
             Assert.InRange(ogre.transform.position.x, -16.5f, -14f);
-            Assert.True(ogre.GetComponent<Animator>().GetBool("Bash"));
+            RunUntil(() => wall.hitPoints == hitPoints - ogre.hitDamage, 2f, "the blow");
+
+            // A boulder stuck in the ground at its feet it takes up and throws.
+            var boulder = Object.Instantiate(Prefabs.Catapult.boulderPrefab, ogre.transform.position + Vector3.up, Quaternion.identity).GetComponent<Boulder>();
+            RunUntil(() => boulder.transform.parent == ogre.hand, 10f, "the boulder in the ogre's hand");
+            RunUntil(() => boulder.transform.parent != ogre.hand, 3f, "the boulder thrown");
+            Assert.False(boulder.GetComponent<Rigidbody2D>().isKinematic);
             Assert.Empty(exceptions);
         }
 

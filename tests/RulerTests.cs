@@ -26,6 +26,8 @@ namespace Tests
             Hold("Horizontal", 1f, 1f);
             Assert.InRange(x - start, 1f, 1.6f);
             Assert.Equal(1f, ruler.transform.localScale.x);
+            // Each step raises dust.
+            Assert.Contains(All<ParticleSystem>(), p => p.name.StartsWith("HoofDust"));
 
             Press("Horizontal");
             Set("Horizontal", 1f);
