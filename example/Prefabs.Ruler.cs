@@ -446,6 +446,7 @@ namespace Example
         {
             var go = New("Grass");
             go.AddComponent<SpriteRenderer>();
+            go.AddComponent<AffectedByWind>();
             var patch = Child(go, "Patch");
             patch.layer = LayerMask.NameToLayer(Layers.NotGrassable);
             Box(patch, 0.5f, 0.75f, true).offset = new Vector2(0.25f, 0.125f);
@@ -455,6 +456,7 @@ namespace Example
             {
                 var tall = New("TallGrass");
                 Look(tall, 0.5f, 1f);
+                tall.AddComponent<AffectedByWind>();
                 return tall;
             });
             Persist(go, "Prefabs/Grass", false);

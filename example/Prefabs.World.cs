@@ -60,6 +60,7 @@ namespace Example
         public static Flammable Brushwood => Get("Brushwood", () =>
         {
             var brush = Flammable("Brushwood", 1f, 0.6f, 2f);
+            brush.gameObject.AddComponent<AffectedByWind>();
             Persist(brush.gameObject, "Prefabs/World/Brushwood", false);
             return brush;
         });

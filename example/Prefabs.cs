@@ -246,6 +246,8 @@ namespace Example
         {
             var go = New("Tree");
             Look(go, 2.5f, 5f);
+            // The crown sways, the trunk stands.
+            go.AddComponent<AffectedByWind>().fixtureY = 2.5f;
             var tree = go.AddComponent<ForestItem>();
             Persist(go, "Prefabs/Tree", false);
             return tree;

@@ -180,10 +180,10 @@ namespace Tests
             Click("Exit");
             Click("Exit");
             Assert.True(Host.quitRequested);
-            // The program ends: its objects go and the window is kept.
-            Host.Reset();
+            // Quitting destroys the scene, which keeps the window.
             Assert.Equal(0, PlayerPrefs.GetInt("full screen"));
             Assert.Equal(1280, PlayerPrefs.GetInt("WidthInWindowMode"));
+            Host.Reset();
 
             Screen.SetResolution(1920, 1080, true);
             Program.Launch();
@@ -393,6 +393,12 @@ namespace Tests
             Click("Delete Game");
             Assert.False(File.Exists(SaveFile));
             Assert.Empty(exceptions);
+
+            // Without a save, loading throws: the error is logged and the next frame runs.
+            int frame = Time.frameCount;
+            Click("Load Game");
+            Assert.Contains("FileNotFoundException", Assert.Single(exceptions));
+            Assert.Equal(frame + 1, Time.frameCount);
         }
 
         [Fact]

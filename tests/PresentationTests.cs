@@ -325,10 +325,16 @@ namespace Tests
             var flame = fires[0].GetComponentInChildren<Flame>();
             Assert.True(flame.GetComponent<SpriteRenderer>().enabled);
             Assert.Equal(0f, flame.wind);
+            // Grass and trees in the camera's view sway with the wind; those out of it stay still.
+            float view = Camera.main.transform.position.x;
+            var near = All<AffectedByWind>().First(w => Mathf.Abs(w.transform.position.x - view) < 3f).GetComponent<Renderer>().material;
+            var far = All<AffectedByWind>().First(w => Mathf.Abs(w.transform.position.x - view) > 20f).GetComponent<Renderer>().material;
 
             // A storm blows in, as the developer panel's weather buttons push it.
             Controllers.blender.AddState(Resources.Load<BlenderState3>("Blender/Storm"), 1f);
             Host.Run(2f);
+            Assert.NotEqual(0f, near.GetVector("_WindParams").x);
+            Assert.Equal(0f, far.GetVector("_WindParams").x);
             Assert.Equal(1f, Controllers.windController.Wind());
             Assert.True(rain.emit);
             Assert.NotEqual(0f, rain.manipulators[0].property.velocity.x);

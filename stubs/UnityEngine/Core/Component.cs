@@ -11,6 +11,7 @@ namespace UnityEngine
         internal bool _awoken;      // Awake was called (or would have been, for types without it)
         internal bool _startDone;     // Start was called: it may now tick
         internal bool _enableSent;   // OnEnable was called and OnDisable not yet
+        internal bool _inView;       // its renderer was last seen by the main camera (OnBecameVisible sent)
 
         public GameObject gameObject => _gameObject;
         public Transform transform => _gameObject._transform;

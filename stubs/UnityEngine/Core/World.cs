@@ -18,6 +18,7 @@ namespace UnityEngine
         internal readonly Type[] requires;
         internal readonly bool ticks;   // has Start or an update: must be started before it ticks
         internal readonly bool any;     // has any lifecycle message
+        internal readonly bool watchesView;   // has OnBecameVisible or OnBecameInvisible
 
         internal static MessageTable Of(Type t)
         {
@@ -42,7 +43,8 @@ namespace UnityEngine
                 if (r.m_Type0 != null) req.Add(r.m_Type0);
             requires = req.ToArray();
             ticks = start != null || fixedUpdate != null || update != null || lateUpdate != null;
-            any = ticks || awake != null || onEnable != null || onDisable != null || onDestroy != null || onApplicationQuit != null;
+            watchesView = Find(t, "OnBecameVisible", 0) != null || Find(t, "OnBecameInvisible", 0) != null;
+            any = ticks || watchesView || awake != null || onEnable != null || onDisable != null || onDestroy != null || onApplicationQuit != null;
         }
 
         // A method by name with up to `maxArgs` parameters; the most derived declaration wins.
@@ -143,6 +145,7 @@ namespace UnityEngine
         static readonly List<Component> s_update = new List<Component>();
         static readonly List<Component> s_late = new List<Component>();
         static readonly List<Component> s_build = new List<Component>();
+        static readonly List<Component> s_viewers = new List<Component>();  // answer OnBecameVisible/Invisible
         static List<Object> s_destroyNow = new List<Object>();
         static List<Object> s_destroyBatch = new List<Object>();
         static readonly List<(Object obj, double at)> s_destroyLater = new List<(Object, double)>();
@@ -202,6 +205,7 @@ namespace UnityEngine
                 if (t.fixedUpdate != null) s_fixed.Add(c);
                 if (t.update != null) s_update.Add(c);
                 if (t.lateUpdate != null) s_late.Add(c);
+                if (t.watchesView) s_viewers.Add(c);
                 if (t.awake != null) Call(t.awake, c);
                 if (c._destroyed || !c._gameObject._active) return;
             }
@@ -369,6 +373,7 @@ namespace UnityEngine
             s_fixed.RemoveAll(s_deadComponent);
             s_update.RemoveAll(s_deadComponent);
             s_late.RemoveAll(s_deadComponent);
+            s_viewers.RemoveAll(s_deadComponent);
         }
 
         static void RunStarts()
@@ -398,8 +403,31 @@ namespace UnityEngine
             }
         }
 
+        // As the frame is drawn: a started script whose renderer's bounds came into the main camera's view, or
+        // left it (or its object went inactive), gets OnBecameVisible / OnBecameInvisible, even when disabled.
+        static void SendVisibility()
+        {
+            var cam = Camera.main;
+            Vector3 lo = default, hi = default;
+            if (cam != null) { lo = cam.ViewportToWorldPoint(Vector3.zero); hi = cam.ViewportToWorldPoint(Vector3.one); }
+            int n = s_viewers.Count;
+            for (int i = 0; i < n; i++)
+            {
+                var c = s_viewers[i];
+                if (c._destroyed || !c._startDone) continue;
+                var r = c._gameObject.GetComponent<Renderer>();
+                Bounds b = r != null ? r.bounds : default;
+                bool seen = cam != null && r != null && r.enabled && c._gameObject._active
+                    && b.max.x >= lo.x && b.min.x <= hi.x && b.max.y >= lo.y && b.min.y <= hi.y;
+                if (seen == c._inView) continue;
+                c._inView = seen;
+                try { c._table.Message(seen ? "OnBecameVisible" : "OnBecameInvisible")?.Invoke(c, null); }
+                catch (Exception e) { Fail(e); }
+            }
+        }
+
         // Starts, fixed steps (each followed by physics), Update, coroutines and Invoke, LateUpdate,
-        // end-of-frame destroys, then pending scene loads.
+        // end-of-frame destroys, visibility, then pending scene loads.
         internal static void Frame(float dt)
         {
             Time.Advance(dt);
@@ -420,6 +448,7 @@ namespace UnityEngine
                 Invokes.Run();
                 Tick(s_late, 2);
                 ProcessDestroys();
+                SendVisibility();
                 Scenes.ProcessPending();
                 if (s_quitPending) SendQuit();
                 if (s_dirty) Compact();
@@ -447,13 +476,14 @@ namespace UnityEngine
                 foreach (var c in go._components.ToArray())
                     if (c._awoken && c._table.onApplicationQuit != null) Call(c._table.onApplicationQuit, c);
             }
+            DestroyScene(true);
         }
 
-        // Destroys every scene root not marked DontDestroyOnLoad (a non-additive scene load).
-        internal static void DestroyScene()
+        // Destroys every scene root not marked DontDestroyOnLoad (a non-additive scene load), or all of them (quitting).
+        internal static void DestroyScene(bool all = false)
         {
             foreach (var go in gameObjects.ToArray())
-                if (!go._destroyed && !go._isAsset && go._transform._parent == null && !go._dontDestroy) DestroyNow(go);
+                if (!go._destroyed && !go._isAsset && go._transform._parent == null && (all || !go._dontDestroy)) DestroyNow(go);
         }
 
         internal static void Reset()
@@ -476,6 +506,7 @@ namespace UnityEngine
             s_update.Clear();
             s_late.Clear();
             s_build.Clear();
+            s_viewers.Clear();
             s_destroyNow.Clear();
             s_destroyLater.Clear();
             s_dirty = false;
