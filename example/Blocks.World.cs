@@ -4,14 +4,15 @@ namespace Example
 {
     public static partial class Blocks
     {
-        // The forests' and the castle's ambience, a woodcutter's beacon in each wood, and the title.
+        // The forests' and the castle's ambience, a woodcutter's beacon in each wood, and the title (right
+        // of the campfire, out of its scan's reach of the ruler's start and of the beggars' camps).
         static partial void BuildWorld()
         {
             Across(forest, Prefabs.ForestAmbience);
             Across(center, Prefabs.CastleAmbience);
             forest.Add(Prefabs.Woodpile, forest.width / 2f - 1f);
             forest.Add(Prefabs.Brushwood, forest.width / 2f + 0.6f);
-            center.Add(Prefabs.Title, center.Local(GameScene.IntroTargetX + 1f));
+            center.Add(Prefabs.Title, center.Local(5f));
         }
 
         // A region over the whole block: one unit wide, stretched by its scale (which a saved game

@@ -59,7 +59,7 @@ namespace Example
             k.attackOgreRange = 1.2f;
         }));
 
-        // Characters stand Feet above the ground (BeggarCamp and MerchantSpawner place them that high),
+        // Characters stand Feet above the ground (their prefabs, and the spawners, place them that high),
         // so their scans (from y 0.5 up to half a unit above them) cover what lies on the ground or
         // hangs in a shop.
         const float Feet = 0.875f;
@@ -77,6 +77,7 @@ namespace Example
         static T Citizen<T>(string kind, string layer, float walk, float run, System.Action<T> setup) where T : Component
         {
             var go = New(kind, kind, layer);
+            go.transform.localPosition = new Vector3(0f, Feet, 0f);
             go.AddComponent<Rigidbody2D>();
             Body(go, 0.6f, 1.4f, true);
             Body(Physical(go), 0.4f, 1.2f, false);

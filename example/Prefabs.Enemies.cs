@@ -44,6 +44,7 @@ namespace Example
         static T Enemy<T>(string kind, float width, float height, float walk, float run) where T : Component
         {
             var go = New(kind, null, Layers.Enemies);
+            go.transform.localPosition = new Vector3(0f, Feet, 0f);
             go.AddComponent<Rigidbody2D>();
             Box(go, width, height, true);
             var physical = Physical(go, Layers.CollideWithObstacles);

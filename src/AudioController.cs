@@ -48,8 +48,7 @@ public class AudioController : Controller
     }
 
     public override void OnLevelLoaded(Storage storage = null) {
-        // Only the field is read here; the mixer keeps its value until soundVolume is set.
-        _soundVolume = PlayerPrefs.GetFloat("soundVolume", 1f);
+        soundVolume = PlayerPrefs.GetFloat("soundVolume", 1f);
         AudioListener.pause = false;
         defaultSnapshot.TransitionTo(3f);
     }

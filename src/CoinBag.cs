@@ -67,7 +67,8 @@ public class CoinBag : MonoBehaviour
     }
 
     /// <summary>
-    /// Coins taken away leave from the top; with no free BagCoin left, no more are shown.
+    /// Coins taken away leave from the top; with no free BagCoin left, the rest are shown as fallen
+    /// ones are put away.
     /// </summary>
     public void ShowCoins(int count)
     {
@@ -107,5 +108,6 @@ public class CoinBag : MonoBehaviour
     {
         yield return new WaitForSeconds(0.5f);
         coin.gameObject.SetActive(false);
+        player.GetComponent<Wallet>().ShowCoinBag();
     }
 }

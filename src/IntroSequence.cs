@@ -96,6 +96,9 @@ public class IntroSequence : MonoBehaviour
         Controllers.kingdom.player.controlsEnabled = true;
 
         Controllers.game.gameState = Game.GameState.Game;
+        Controllers.tutorialController.CompleteStep(TutorialController.Step.SkipIntro);
+        Controllers.tutorialController.CompleteStep(TutorialController.Step.Move);
+        Controllers.tutorialController.CompleteStep(TutorialController.Step.Introduction);
 
         Controllers.audioController.FadeCurrentTrack();
     }

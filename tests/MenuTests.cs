@@ -343,9 +343,11 @@ namespace Tests
             Assert.NotEqual(color, coat.primaryColor);
             Assert.Equal(coat.primaryColor, ruler.GetComponent<SpriteFX>().recolorA);
 
-            // The title crumbled as the ruler came by; resetting stands it up again.
+            // The title stands until the ruler rides to it; resetting stands it up again.
             var title = One<Title>().GetComponent<Animator>();
-            Assert.True(title.GetCurrentAnimatorStateInfo(0).IsName("Crumble"));
+            Assert.False(title.GetCurrentAnimatorStateInfo(0).IsName("Crumble"));
+            RideTo(title.transform.position.x - 10f);
+            RunUntil(() => title.GetCurrentAnimatorStateInfo(0).IsName("Crumble"), 1.5f, "the title crumbling");
             Click("Reset Title");
             Assert.True(title.GetCurrentAnimatorStateInfo(0).IsName("Static"));
 
@@ -425,6 +427,15 @@ namespace Tests
             Click("Lock On Spawn");
             Host.Run(3f);
             Assert.Equal(deer.transform.position.x, Camera.main.transform.position.x, 0);
+
+            // A peasant spawned beside a shop's bow takes it.
+            Click("Lock On Player");
+            Controllers.tutorialController.CompleteTutorial();
+            UpgradeCastleTo(CastleLevel.Castle1);
+            Buy(Blocks.ShopBowX, Prefabs.ShopBow.price, () => All<DroppableTool>().Any(t => t.CompareTag("Bow")), "a bow");
+            Click("Spawn Distance", "0");
+            Click("Spawn Peasant Button");
+            RunUntil(() => All<Archer>().Length == 1, 30f, "the peasant to take the bow");
         }
     }
 }

@@ -159,6 +159,9 @@ namespace Tests
             Host.Run(10f);
             var intro = new[] { Hint.Introduction, Hint.SkipIntro, Hint.Move };
             Assert.All(All<HintText>(), h => Assert.Equal(intro.Contains(h.hint), h.GetComponentInChildren<Text>().shownAlpha > 0f));
+            // Skipped, the intro takes its hints away.
+            Hold("Pay", 1f, Controllers.game.introSequence.skipButtonHoldDuration + 0.2f);
+            RunUntil(() => All<HintText>().All(h => h.GetComponentInChildren<Text>().shownAlpha == 0f), 3f, "the intro's hints gone");
             Assert.Empty(exceptions);
         }
 
@@ -274,6 +277,11 @@ namespace Tests
             Assert.Same(audio.mutedSnapshot, audio.mainMixer.currentSnapshot);
             RunUntil(Program.InIntro, 30f, "the new game");
             Assert.Equal(0.5f, Controllers.audioController.soundVolume);
+
+            // Started again, the mixer takes the remembered volume before the slider is touched.
+            StartAgain();
+            Assert.True(Controllers.audioController.mainMixer.GetFloat("MasterVol", out db));
+            Assert.Equal(20f * Mathf.Log10(0.5001f), db, 3);
             Assert.Empty(exceptions);
         }
 

@@ -95,7 +95,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AFullBagSpillsACoin()
+        public void AFullBagSpillsEveryCoinPastItsCapacity()
         {
             StartPlaying();
             var bag = One<CoinBag>();
@@ -104,6 +104,10 @@ namespace Tests
             Assert.Single(All<Coin>(), c => c.droppedByPlayer);
             Host.Run(3f);
             Assert.Equal(bag.capacity, purse.coins);
+
+            // More than the bag has coins to show spill too.
+            purse.coins = bag.capacity + 10;
+            RunUntil(() => purse.coins == bag.capacity, 10f, "the coins past the bag's capacity fallen out");
         }
 
         [Fact]
