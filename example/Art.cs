@@ -25,12 +25,7 @@ namespace Example
         public static AudioClip Clip(string name, float length) =>
             AudioClip.Create(name, Mathf.Max(1, Mathf.RoundToInt(length * 44100)), 1, 44100, false);
 
-        public static RuntimeAnimatorController Animations(string name, params StateMachineBehaviour[] behaviours)
-        {
-            var controller = new RuntimeAnimatorController { name = name };
-            controller.behaviours.AddRange(behaviours);
-            return controller;
-        }
+        public static RuntimeAnimatorController Animations(string name) => new RuntimeAnimatorController { name = name };
 
         // A state's clip: its events are (time, method) pairs, which the animator runs as animation events.
         public static AnimationClip Animation(string name, float length, bool loop, params (float time, string method)[] events) =>

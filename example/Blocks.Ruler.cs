@@ -40,8 +40,8 @@ namespace Example
             monuments.Add(Prefabs.StatueFoundation(Statue.Deity.Archer), 6f);
             monuments.Add(Prefabs.StatueFoundation(Statue.Deity.Worker), 10f);
 
-            forest.Add(Prefabs.FellableTree, 1f);
-            forest.Add(Prefabs.FellableTree, forest.width - 1f);
+            for (float x = 1f; x < forest.width; x += 2f)
+                forest.Add(Prefabs.FellableTree, x);
 
             foreach (var side in new[] { Kingdom.Side.Left, Kingdom.Side.Right })
             {

@@ -98,10 +98,8 @@ namespace Example
             center.Add(Prefabs.StartTrigger, center.Local(StartTriggerX));
 
             // Woods at both ends: their edges bound the open land (Kingdom.leftForest, rightForest).
+            // Its trees are fellable (BuildRuler): felling the edge tree moves the edge to the next.
             forest = Make("Forest", 4, LevelBlockSide.Distribute, 0.6f, 1f, 2, 4);
-            // A fellable tree stands at each of its ends (BuildRuler), so felling one moves the edge.
-            for (float x = 3f; x < forest.width - 2f; x += 2f)
-                forest.Add(Prefabs.Tree, x, ContentLayers.BackgroundNearLayer);
 
             // Open land between the centre and the woods.
             plains = Make("Plains", 2, LevelBlockSide.Any, 0.1f, 0.5f);

@@ -76,7 +76,8 @@ namespace Example
         {
             var go = game.menu;
             go.AddComponent<RectTransform>();
-            go.AddComponent<Canvas>().worldCamera = Camera.main;
+            // The scene's own camera (Camera.main finds it only once the built scene is enabled).
+            go.AddComponent<Canvas>().worldCamera = camera;
             var menu = go.AddComponent<Menu>();
             menu.lightIntensityCurve = new AnimationCurve(new Keyframe(0f, 0.4f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0.4f));
             menu.selectSound = Prefabs.Sound("MenuSelect", 0.2f);

@@ -30,6 +30,7 @@ namespace Example
         public static EnemyController enemyController;
         public static TutorialController tutorial;
         public static Transform overlay;
+        public static Camera camera;
 
         static partial void BuildDays();
         static partial void BuildRuler();
@@ -191,7 +192,8 @@ namespace Example
         {
             var go = Scenes.Object("Main Camera", null, 0f, 2f, "MainCamera");
             go.transform.position = new Vector3(0f, 2f, -10f);
-            go.AddComponent<Camera>().orthographicSize = 4f;
+            camera = go.AddComponent<Camera>();
+            camera.orthographicSize = 4f;
             go.AddComponent<CameraDolly>();
             go.AddComponent<ScreenManager>().inMainScene = true;
             Scenes.Object("ScreenQuad", go.transform, 0f, 0f, "ScreenQuad").AddComponent<MeshFilter>();

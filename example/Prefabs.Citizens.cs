@@ -37,6 +37,22 @@ namespace Example
         public static Worker Worker => Get("Worker", () => Citizen<Worker>("Worker", "Citizens", 0.8f, 1.8f, w =>
         {
             w.buildingSound = Sound("Hammering", 0.5f);
+            // Each strike of the hammer sounds; Work and Push (Workable.workAnimation) last until Done, and
+            // a new step in the same work carries on.
+            w.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController
+            {
+                name = "Worker",
+                clips = { Art.Animation("Idle", 1f, true), Art.Animation("Work", 0.5f, true, (0.25f, "PlayBuildingSound")), Art.Animation("Push", 1f, true) },
+                transitions =
+                {
+                    new AnimatorTransition { from = "Work", to = "Work", trigger = "Work" },
+                    new AnimatorTransition { from = "Push", to = "Push", trigger = "Push" },
+                    new AnimatorTransition { to = "Work", trigger = "Work" },
+                    new AnimatorTransition { to = "Push", trigger = "Push" },
+                    new AnimatorTransition { from = "Work", to = "Idle", trigger = "Done" },
+                    new AnimatorTransition { from = "Push", to = "Idle", trigger = "Done" }
+                }
+            };
         }));
 
         public static Farmer Farmer => Get("Farmer", () => Citizen<Farmer>("Farmer", "Citizens", 0.8f, 1.6f, f =>

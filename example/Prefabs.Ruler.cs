@@ -361,13 +361,15 @@ namespace Example
             return go;
         }
 
-        // A tree at a forest's end: paying marks it for a worker to fell (PayableTree, WorkableTree).
+        // A tree of the woods: paying marks one near the edge for a worker to fell (PayableTree, WorkableTree).
         public static PayableTree FellableTree => Get("FellableTree", () =>
         {
             var go = New("FellableTree", null, Layers.Payable);
             Box(go, 1f, 2f, true);
             // Its roots reach under the ground, and so does its forest (where the ruler's feet are).
             Look(go, 2.5f, 5.5f, 0.5f, 0.5f / 5.5f);
+            // The crown sways, the trunk stands.
+            go.AddComponent<AffectedByWind>().fixtureY = 2.5f;
             // The fall sheds the last leaves, then the tree fades away.
             var falling = Art.Animation("Falling", 2.5f, false, (1.5f, "StopLeaves"), (2f, "FadeOutTree"));
             go.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController

@@ -11,7 +11,15 @@ namespace Example
         public static Title Title => Get("Title", () =>
         {
             var go = DebrisInto(New("Title"), 3f, 1.5f);
-            go.AddComponent<Animator>();
+            // From 2.2 s, as its sound starts (Title.Crumble), the pieces fall a quarter at a time (DebrisGroup).
+            var crumble = Art.Animation("Crumble", 3.2f, false);
+            crumble.events = System.Array.ConvertAll(new[] { 0.25f, 0.5f, 0.75f, 1f },
+                p => new AnimationEvent { time = 2.2f + (p - 0.25f) * 1.2f, functionName = "CrumblePercentage", floatParameter = p });
+            go.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController
+            {
+                name = "Title",
+                clips = { Art.Animation("Static", 1f, true), crumble }
+            };
             var title = go.AddComponent<Title>();
             title.crumblingSound = Sound("TitleCrumbles", 3f);
             Persist(go, "Prefabs/World/Title", false);

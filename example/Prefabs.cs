@@ -56,7 +56,6 @@ namespace Example
             _ = Coin;
             _ = Campfire;
             _ = Tile;
-            _ = Tree;
         }
 
         public static SpriteRenderer Look(GameObject go, float width, float height, float pivotX = 0.5f, float pivotY = 0f)
@@ -120,7 +119,6 @@ namespace Example
         public static Coin Coin => Get("Coin", BuildCoin);
         public static PayableUpgrade Campfire => Get("Campfire", BuildCampfire);
         public static Tile Tile => Get("Tile", BuildTile);
-        public static ForestItem Tree => Get("Tree", BuildTree);
 
         static Player BuildPlayer()
         {
@@ -135,10 +133,12 @@ namespace Example
             go.AddComponent<Bumpable>();
             Wallet(go, 1.5f).showCoinBag = true;
 
+            // A hoof step sounds with each loop of the walk or the run, none while the horse stands.
             var steps = ScriptableObject.CreateInstance<SoundBehaviour>();
             steps.clip = Sound("HoofStep", 0.3f);
-            var king = Art.Animations("King", steps);
-            var queen = Art.Animations("Queen", steps);
+            steps.syncToAnimation = true;
+            var king = Art.Animations("King");
+            var queen = Art.Animations("Queen");
             // The horse stands, walks or runs by the Speed the Mover sets; each step raises dust.
             var gaits = new[]
             {
@@ -149,6 +149,7 @@ namespace Example
             foreach (var controller in new[] { king, queen })
             {
                 controller.clips.AddRange(gaits);
+                controller.AddBehaviour(steps, "Walk", "Run");
                 controller.transitions.AddRange(new[]
                 {
                     new AnimatorTransition { from = "Idle", to = "Walk", parameter = "Speed", threshold = 0.1f },
@@ -260,18 +261,6 @@ namespace Example
             tile.noGroundSprite = Art.Sprite(Blocks.TileWidth, 1f, 0f, 1f);
             Persist(go, "Prefabs/Tile");
             return tile;
-        }
-
-        // Trees that stand together make a forest (Level.GenerateForests).
-        static ForestItem BuildTree()
-        {
-            var go = New("Tree");
-            Look(go, 2.5f, 5f);
-            // The crown sways, the trunk stands.
-            go.AddComponent<AffectedByWind>().fixtureY = 2.5f;
-            var tree = go.AddComponent<ForestItem>();
-            Persist(go, "Prefabs/Tree", false);
-            return tree;
         }
 
         // Level.GenerateForests clones it over each run of trees; its box tells the ruler he rides in forest.

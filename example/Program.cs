@@ -36,6 +36,7 @@ namespace Example
         static string _scene;
         static int _lastDay = -1, _lastHour = -1;
         static string _menuState = "menu closed";
+        static Selectable _pointerOn;   // the menu entry the pointer was last moved onto
 
         public static int Main(string[] args)
         {
@@ -218,6 +219,13 @@ namespace Example
         public static bool Click(string name, string value = null)
         {
             var target = FindSelectable(name);
+            // The pointer moves onto another menu entry first, and the menu hears it enter (the scene's
+            // pointer-enter trigger on each entry), which takes back a pending "Are you sure?".
+            if (target != null && target != _pointerOn && target.GetComponent<MenuButton>() != null && target.gameObject.activeInHierarchy)
+            {
+                _pointerOn = target;
+                Controllers.game.menu.GetComponent<Menu>().OnPointerEnter();
+            }
             if (target == null || !Clickable(target))
             {
                 Say(target == null ? "no button '" + name + "'" : "'" + name + "' is not shown or not enabled");

@@ -87,6 +87,8 @@ public class CoinBag : MonoBehaviour
             int n = _inBag.Count;
             coin.transform.position = transform.position + new Vector3(UnityEngine.Random.Range(-0.1f, 0.1f), dropHeight, 0f);
             coin.gameObject.SetActive(true);
+            // It drops in from rest, not with the speed it last fell at.
+            coin.GetComponent<Rigidbody2D>().velocity = Vector2.zero;
             // A coin that fell out before comes back with its collider off and faded out.
             coin.GetComponentInChildren<Collider2D>(true).enabled = true;
             coin.GetComponent<SpriteFX>().alpha = 1f;

@@ -224,6 +224,13 @@ namespace Tests
             // It falls and goes, and the forest's edge draws back with it.
             RunUntil(() => tree == null, 5f, "the felled tree gone");
             Assert.True(leftSide ? kingdom.leftForest < edge : kingdom.rightForest > edge);
+            // The tree behind it is now at the edge: felled too, it moves the edge again.
+            edge = leftSide ? kingdom.leftForest : kingdom.rightForest;
+            var next = All<PayableTree>().Where(t => leftSide ? t.transform.position.x < edge + 1f : t.transform.position.x > edge - 1f)
+                .OrderBy(t => Mathf.Abs(t.transform.position.x)).First();
+            Buy(next, () => next.GetComponent<WorkableTree>().IsMarked(), "the next tree marked");
+            RunUntil(() => next == null, 40f, "the next tree felled and gone");
+            Assert.True(leftSide ? kingdom.leftForest < edge : kingdom.rightForest > edge);
 
             // A catapult bought at the workshop is pushed to the border and cranked.
             var workshop = All<PayableWorkshop>().Single();

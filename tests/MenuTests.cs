@@ -84,13 +84,18 @@ namespace Tests
             // Buttons and the toggle; Menu.SetInteractable leaves the sound slider alone.
             Assert.All(menu.GetComponentsInChildren<MenuButton>().Where(b => b.button != Menu.Buttons.Restart && b.button != Menu.Buttons.Sound),
                 b => Assert.False(b.GetComponent<Selectable>().interactable, b.name));
-            Assert.False(Program.Click("Resume"));
             // The UI's cancel, as the entries' event triggers pass it on.
             menu.OnCancel();
             Assert.Equal(texts.menuRestart, Label(Menu.Buttons.Restart));
             Assert.True(Entry(Menu.Buttons.Resume).interactable);
             Assert.True(Controllers.game.menu.activeSelf);
 
+            // The pointer entering another entry takes Clear's question back, so Resume closes the menu.
+            Click("Clear");
+            Assert.Equal(texts.menuConfirm, Label(Menu.Buttons.Clear));
+            Click("Resume");
+            Assert.False(Controllers.game.menu.activeSelf);
+            OpenMenu();
             Click("Clear");
             Assert.True(kingdom.coatOfArms.stored);
             Click("Clear");
@@ -343,13 +348,19 @@ namespace Tests
             Assert.NotEqual(color, coat.primaryColor);
             Assert.Equal(coat.primaryColor, ruler.GetComponent<SpriteFX>().recolorA);
 
-            // The title stands until the ruler rides to it; resetting stands it up again.
+            // The title stands until the ruler rides to it, then falls apart; resetting stands it up again.
             var title = One<Title>().GetComponent<Animator>();
+            var pieces = title.GetComponentsInChildren<Debris>();
+            var places = pieces.Select(p => p.transform.localPosition).ToArray();
             Assert.False(title.GetCurrentAnimatorStateInfo(0).IsName("Crumble"));
             RideTo(title.transform.position.x - 10f);
             RunUntil(() => title.GetCurrentAnimatorStateInfo(0).IsName("Crumble"), 1.5f, "the title crumbling");
+            RunUntil(() => pieces.All(p => !p.GetComponent<Rigidbody2D>().isKinematic), 4f, "the title's pieces falling");
+            Host.Run(1f);
+            Assert.Contains(pieces, p => p.transform.localPosition.y < places[System.Array.IndexOf(pieces, p)].y - 0.3f);
             Click("Reset Title");
             Assert.True(title.GetCurrentAnimatorStateInfo(0).IsName("Static"));
+            Assert.Equal(places, pieces.Select(p => p.transform.localPosition));
 
             int steps = log.Count(l => l.StartsWith("Starting Step"));
             Click("Complete Step");

@@ -106,6 +106,13 @@ namespace Tests
             Assert.Single(All<Coin>(), c => c.droppedByPlayer);
             Host.Run(3f);
             Assert.Equal(bag.capacity, purse.coins);
+            // A coin picked up drops into the bag from rest, however fast its bag coin last fell (spilling
+            // again and again), and spills too.
+            foreach (var fallen in bag.GetComponentsInChildren<BagCoin>(true).Where(c => !c.gameObject.activeSelf))
+                fallen.GetComponent<Rigidbody2D>().velocity = new Vector2(0f, -30f);
+            var coin = Spawn<Coin>(Prefabs.Coin, ruler.transform.position.x);
+            RunUntil(() => coin == null || coin.pickedUp, 5f, "the coin picked up");
+            RunUntil(() => purse.coins == bag.capacity, 3f, "the picked-up coin fallen out");
 
             // More than the bag has coins to show spill too.
             purse.coins = bag.capacity + 10;
