@@ -69,7 +69,7 @@ public class Archer : MonoBehaviour, IPersistent
     /// <summary>
     /// Hunting area toward which the archer should move.
     /// </summary>
-    private float _startingHuntPosition;
+    private float _startingHuntPosition = float.PositiveInfinity;
 
     /// <summary>
     /// Game object that is currently being targeted for shooting.
@@ -491,11 +491,9 @@ public class Archer : MonoBehaviour, IPersistent
     /// </summary>
     private void EnterGuardSlot(GuardSlot slot)
     {
-        // Set even when the slot is gone, before the null check.
-        inGuardSlot = true;
-
         if (slot != null)
         {
+            inGuardSlot = true;
             // Face inwards the kingdom
             _mover.SetSpeed(0, transform.position.x > Controllers.kingdom.campfirePosition ? 1 : -1);
             transform.position = slot.transform.position; // move to the slot immediatly

@@ -36,12 +36,13 @@ public class Arrow : MonoBehaviour
 
     /// <summary>
     /// Pooled instances come back with the state HitObject left them in, so physics, collider and
-    /// orientation are restored on each spawn.
+    /// orientation are restored, and the last flight's trail let go, on each spawn.
     /// </summary>
     void OnEnable() {
         _rigidBody.isKinematic = false;
         _collider.enabled = true;
         orientToVelocity = true;
+        _trail = null;
     }
 
     public void DropInWater() {
@@ -112,10 +113,6 @@ public class Arrow : MonoBehaviour
         var living = target.GetComponentInParent<Living>();
         var wall = target.GetComponentInParent<Wall>();
 
-        if (_trail != null) {
-            _trail.transform.SetParent(null, true);
-            _trail.GetComponent<ParticlePlayground.PlaygroundParticlesC>().Emit(false);
-        }
         if (living != null) {
             living.ReceiveHit(hitDamage, archer);
             // Arrows in living targets vanish quickly (0.2 s) rather than staying stuck for 2 s.
@@ -134,6 +131,11 @@ public class Arrow : MonoBehaviour
         }
         else {
             return;
+        }
+
+        if (_trail != null) {
+            _trail.transform.SetParent(null, true);
+            _trail.GetComponent<ParticlePlayground.PlaygroundParticlesC>().Emit(false);
         }
 
         // Freezing the body makes the arrow stay stuck where it hit.

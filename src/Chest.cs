@@ -46,13 +46,14 @@ public class Chest : MonoBehaviour {
   }
 
   /// <summary>
-  /// The collider is turned off once the opening wait ends, after which coins spill one every 0.1s.
+  /// The collider is turned off at once, so only one spill runs; coins spill one every 0.1s after
+  /// the opening wait.
   /// The chest fades after 10 seconds and is destroyed only if destroyAfterOpen is set.
   /// </summary>
   IEnumerator SpillCoins() {
     _animator.SetTrigger("Open");
-    yield return new WaitForSeconds(0.4f);
     _collider.enabled = false;
+    yield return new WaitForSeconds(0.4f);
     dropCoinSound.Play(transform.position);
     while (coins > 0) {
       var force = new Vector2(spillRange.Random(), 3f);

@@ -50,7 +50,7 @@ public class Debris : MonoBehaviour
         _originalColliderEnabled = _collider.enabled;
     }
 
-    void Onvalidate()
+    void OnValidate()
     {
         if (!(LayerMask.LayerToName(gameObject.layer).StartsWith("Debris")))
             Debug.LogWarning("Not in DebrisX layer.", this);
@@ -66,6 +66,8 @@ public class Debris : MonoBehaviour
         transform.rotation = Quaternion.identity;
         _collider.enabled = _originalColliderEnabled;
         _rigidbody.isKinematic = true;
+        _rigidbody.velocity = Vector2.zero;
+        _rigidbody.angularVelocity = 0f;
         _spriteFX.alpha = 1;
     }
 

@@ -75,8 +75,8 @@ public class Farmer : MonoBehaviour
             
             yield return new WaitForSeconds(farmTime * 0.5f);
             
-            // The field can be unassigned or destroyed during the first half of the work.
-            if (_farmland != null)
+            // The field can be unassigned, reassigned or destroyed during the first half of the work.
+            if (_farmland != null && _farmland == originalFarmland)
             {
                 _farmland.ReceiveFarming();
                 

@@ -215,9 +215,9 @@ public class Ogre : MonoBehaviour {
 	public bool ShouldThrowBoulder() {
 		if (collidingBoulder != null
             && collidingBoulder.isStuck && !_isAttacking) {
-            // Only the x offset relative to the hand is checked, so any stuck boulder at or behind
-            // the hand qualifies.
-            if (collidingBoulder.transform.position.x - hand.position.x < 0.0625f) {
+            // Only the x offset relative to the hand, along the facing, is checked, so any stuck
+            // boulder at or behind the hand qualifies.
+            if ((collidingBoulder.transform.position.x - hand.position.x) * transform.localScale.x < 0.0625f) {
                 return true;
             }
 		}

@@ -499,18 +499,20 @@ public class Player : MonoBehaviour, IPersistent {
 				_payTimer += Time.deltaTime;
 				if(_payTimer > keyDownThreshold) {
 					SetPayState(PayState.Transaction);
-					_selectedPayable.Select();
+					if(_selectedPayable != null) {
+						_selectedPayable.Select();
+					}
 				}
 			}
 		} else if(_payState == PayState.Transaction) {
 			// Cancelling only changes the state; the rest of this block still runs this frame, so
-			// one more coin may be launched.
+			// one more coin may be launched while the payable is there.
 			if(!payKeyIsDown || _selectedPayable == null) {
 				CancelTransaction();
 			}
 			_payTimer += Time.deltaTime;
 			// The first coin launches at once; later ones every timeBetweenCoins seconds.
-			if(_payTimer > timeBetweenCoins || _floatingCoins.Count == 0) {
+			if(_selectedPayable != null && (_payTimer > timeBetweenCoins || _floatingCoins.Count == 0)) {
 				if(_wallet.coins == 0) {
 					CancelTransaction();
 				} else {
@@ -543,7 +545,7 @@ public class Player : MonoBehaviour, IPersistent {
 			_payTimer += Time.deltaTime;
 			if(_payTimer > timeBeforeTransaction) {
 				if(_completingPayable == null) {
-					CancelTransaction();
+					SetPayState(PayState.Cancelling);
 				} else {
 					_completingPayable.TransactionComplete();
 					_completingPayable = null;

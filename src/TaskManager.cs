@@ -31,7 +31,7 @@ public class TaskManager : MonoBehaviour
 		_task = task;
 		_interacting = false;
 
-		if (logToConsole)
+		if (logToConsole && task != null)
 		{
 			Debug.LogFormat(this, "{0} doing {1}", this, task.info);
 		}
@@ -39,8 +39,7 @@ public class TaskManager : MonoBehaviour
 
 	public void DoNextTask()
 	{
-		// With nothing queued, this clears the current task, and then the log line dereferences a
-		// null task.
+		// With nothing queued, this clears the current task.
 		DoTask(_nextTask);
 		_nextTask = null;
 	}

@@ -137,12 +137,12 @@ public class Wall : Workable, IPersistent {
 	public void ReceiveHit(int damage) {
 		if (_destroyed) return;
 
+		hitPoints -= damage;
 		// Repair work is only offered while the kingdom is safe; otherwise HandleOnBecameSafe
 		// re-adds it later.
 		if (Controllers.kingdom.isSafe && WorkAvailable()) {
 			Controllers.kingdom.AddWork(this);
 		}
-		hitPoints -= damage;
 		UpdateSparkles();
 		if (hitPoints < maxHitPoints) {
 			_spriteRenderer.enabled = false;

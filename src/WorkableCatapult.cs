@@ -136,7 +136,8 @@ public class WorkableCatapult : Workable, IPersistent {
 
 			payableWorkshop.catapult = this;
 
-			SetState(_data.state);
+			// A catapult saved mid-fire comes back Ready, with a fresh boulder on its spoon.
+			SetState(_data.state == State.Firing ? State.Ready : _data.state);
 		}
 		else {
 			SetState(State.Moving);

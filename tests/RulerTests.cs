@@ -165,6 +165,37 @@ namespace Tests
             Assert.DoesNotContain(All<Coin>(), c => c.droppedByPlayer && !c.pickedUp);
         }
 
+        // Issue 25: a payable destroyed as paying starts takes no coin; one destroyed once every coin
+        // floats gives them back.
+        [Fact]
+        public void APayableGoneAsPayingStartsTakesNoCoin()
+        {
+            StartPlaying();
+            var campfire = Tagged<PayableUpgrade>("Campfire");
+            RideTo(Blocks.CampfireX);
+            purse.coins = 3;
+            Set("Pay", 1f);
+            Host.Step();
+            Object.Destroy(campfire.gameObject);
+            Host.Run(ruler.keyDownThreshold + 0.1f);
+            Assert.Equal(3, purse.coins);
+            Assert.DoesNotContain(log, line => line.StartsWith("Exception:") || line.StartsWith("Error:"));
+        }
+
+        [Fact]
+        public void APayableGoneBeforeItsPaymentEndsGivesTheCoinsBack()
+        {
+            StartPlaying();
+            var campfire = Tagged<PayableUpgrade>("Campfire");
+            RideTo(Blocks.CampfireX);
+            purse.coins = 3;
+            Set("Pay", 1f);
+            RunUntil(() => purse.coins == 0, 2f, "every coin floating");
+            Object.Destroy(campfire.gameObject);
+            Set("Pay", 0f);
+            RunUntil(() => purse.coins == 3, 5f, "the coins back in the purse");
+        }
+
         [Fact]
         public void TheCampfireGrowsThroughTheCastleStages()
         {
