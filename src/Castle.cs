@@ -199,6 +199,9 @@ public class Castle : MonoBehaviour, IPersistent {
   /// what gets replaced. towerPrefabs index 0 is level 2, so level must be at least 2.
   /// </summary>
   void UpgradeTowerToLevel(GameObject currentTower, int level) {
+    if (currentTower == null) {
+      return;
+    }
     var towerComponent = currentTower.GetComponent<Tower>();
     if (towerComponent == null) {
       var scaffolding = currentTower.GetComponent<Scaffolding>();

@@ -30,6 +30,7 @@ public class Crown : MonoBehaviour
     
     private bool _hovering;
     private IEnumerator _hoverCoroutine;
+    private Coroutine _slowDown;
 
     void Awake()
     {
@@ -48,7 +49,7 @@ public class Crown : MonoBehaviour
     void Start()
     {
         _dolly.SetTarget(gameObject, false, false);
-        StartCoroutine(TweenTimescale(endValue: finalTimescale, duration: transitionDuration));
+        _slowDown = StartCoroutine(TweenTimescale(endValue: finalTimescale, duration: transitionDuration));
     }
 
     // ReSharper disable once RedundantAssignment
@@ -72,7 +73,9 @@ public class Crown : MonoBehaviour
 
     IEnumerator Hover()
     {
-        // Restores normal speed over the same 0.2 s used for the move to the head.
+        // Restores normal speed over the same 0.2 s used for the move to the head, ending the
+        // slow-down first if it is still running, so it cannot set the slow value again.
+        StopCoroutine(_slowDown);
         StartCoroutine(TweenTimescale(endValue: 1f, duration: MoveToHeadTime)); // undo slow-mo
 
         _hovering = true;

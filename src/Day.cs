@@ -195,9 +195,9 @@ public class Day : ScriptableObject
         if (startTime < 0)
             startTime += 24;
 
-        // Start times of 24 or more move the event to later days; Time24 keeps the hour within the
-        // day.
-        int daysToAdd = Mathf.FloorToInt(startTime / 24);
+        // Start times before midnight move the event to the day before, those of 24 or more to
+        // later days; Time24 keeps the hour within the day.
+        int daysToAdd = Mathf.FloorToInt((track.anchorTime - inGameStartTimeOffset) / 24);
         
         var go = new GameObject();
         var e = go.AddComponent<TimelineEventPlayTrack>();

@@ -9,6 +9,8 @@ class FarmlandData
     public float decayCountdown;
     public bool hasDecayed;
     public int stage;
+    public bool isFarmed;
+    public int frame;
 }
 
 /// <summary>
@@ -333,12 +335,17 @@ public class Farmland : MonoBehaviour, IPersistent
     {
         FarmlandData farmlandData = (FarmlandData)data;
 
-        // Replays farming to rebuild stage and sprite; the saved countdown then overrides what the
-        // replay set.
-        for (int i = 0; i < farmlandData.stage; i++)
+        // Replays farming to rebuild stage and sprite, at least once for a field farmed before, so
+        // one back at stage zero after a payout or decay shows again; the saved stage, frame and
+        // countdown then override what the replay set.
+        for (int i = 0; i < Mathf.Max(farmlandData.stage, farmlandData.isFarmed ? 1 : 0); i++)
         {
             ReceiveFarming();
         }
+
+        stage = farmlandData.stage;
+
+        SetFrame(farmlandData.frame);
 
         _decayCountdown = farmlandData.decayCountdown;
 
@@ -351,7 +358,9 @@ public class Farmland : MonoBehaviour, IPersistent
         {
             decayCountdown = _decayCountdown,
             hasDecayed = this._hasDecayed,
-            stage = this.stage
+            stage = this.stage,
+            isFarmed = _isFarmed,
+            frame = frames.IndexOf(_renderer.sprite)
         };
     }
 

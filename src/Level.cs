@@ -307,7 +307,7 @@ public class Level : MonoBehaviour {
         Rect overlapRegion = GetOverlapRegion(instance);
 
         foreach(GameObject g in overlappable) {
-          if(g.transform.root != transform) {
+          if(g == instance || g.transform.root != transform) {
             continue;
           }
 
@@ -325,7 +325,7 @@ public class Level : MonoBehaviour {
 
       if(isOverlapping) {
         DestroyImmediate(instance);
-        break;
+        continue;
       }
 
       x = newX;

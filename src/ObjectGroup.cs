@@ -13,9 +13,10 @@ public class ObjectGroup : MonoBehaviour {
 		if (objectGroups == null) {
 			objectGroups = new Dictionary<string, ObjectGroup>();
 		}
-		// Group names must be unique across every loaded group, since lookups go by name alone.
-		if (!objectGroups.ContainsKey(transform.name)) {
-			objectGroups.Add(transform.name, this);
+		// Group names must be unique across every loaded group, since lookups go by name alone; a
+		// destroyed group (its scene unloaded) gives its name to the group loaded after it.
+		if (!objectGroups.ContainsKey(transform.name) || objectGroups[transform.name] == null) {
+			objectGroups[transform.name] = this;
 		} else {
 			KingdomException.Throw("Duplicate ObjectGroup name (" + transform.name + ")", gameObject);
 		}

@@ -34,9 +34,11 @@ public class PayableBorder : Payable
         if (kamikazeCount == _knights.Count)
             return false;
 
+        // Pay sends only a knight that is not charging yet, has archers and is in range.
         var hasArchers = false;
         foreach (var knight in _knights)
-            if (knight.numberOfArchers > 0)
+            if (knight.numberOfArchers > 0 && !knight.inKamikazeMode
+                && Mathf.Abs(knight.transform.position.x - this.transform.position.x) <= this.knightRange)
             {
                 hasArchers = true;
                 break;

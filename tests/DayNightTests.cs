@@ -210,5 +210,17 @@ namespace Tests
                 Assert.InRange(wave.startTime, 12f, 24f);
             }
         }
+
+        // A track whose start falls before its anchor day's midnight plays in the evening before.
+        [Fact]
+        public void ATrackStartingBeforeMidnightPlaysTheEveningBefore()
+        {
+            StartPlaying();
+            var day = ScriptableObject.CreateInstance<Day>();
+            day.tracks = new List<Day.TrackPlay> { new Day.TrackPlay { anchorTime = 1f, trackAnchorInSeconds = 2f * director.secondsPerInGameHour,
+                track = Controllers.holder.namedClips[0].clip } };
+            var track = day.GenerateEvents(5).OfType<TimelineEventPlayTrack>().Single();
+            Assert.Equal(4 * 24 + 23f, track.date, 3);
+        }
     }
 }

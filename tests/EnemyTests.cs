@@ -230,6 +230,10 @@ namespace Tests
             RunUntil(() => knight.inKamikazeMode, 10f, "the knight's charge");
             Set("Pay", 0f);
             Assert.Equal("Kamikaze", State(knight));
+            // A second knight, with no archers, is none the banner could send.
+            Spawn<Knight>(Controllers.holder.knightPrefab, banner.transform.position.x);
+            Host.Step();
+            Assert.False(banner.CanPay());
             // The ruler rides home, out of the way of the portal's last trolls.
             RideTo(Blocks.CampfireX);
             RunUntil(() => portal.GetComponent<Living>().isDead, 120f, "the portal down");

@@ -66,6 +66,35 @@ namespace Tests
             Assert.Equal(new[] { -1, 1 }, sides[LevelBlockSide.Any].OrderBy(x => x));
         }
 
+        // Level.Scatter: hills kept from overlapping hills are still scattered (a fresh one is not
+        // in its own way).
+        [Fact]
+        public void ScatteredObjectsAvoidingTheirOwnKindAreStillPlaced()
+        {
+            StartNewGame();
+            var level = One<Level>();
+            var hills = level.GetLayer(ContentLayers.BackdropFarLayer).transform;
+            foreach (var hill in hills.Cast<Transform>().ToList())
+                Object.DestroyImmediate(hill.gameObject);
+            var prefab = Prefabs.BackdropFar;
+            prefab.tag = "Hill";
+            prefab.avoidOverlapWith.Add("Hill");
+            level.scatterableObjects = new List<ScatteredObject> { prefab };
+            level.Scatter();
+            Assert.NotEqual(0, hills.childCount);
+        }
+
+        // ObjectGroup: a group whose scene is loaded again is found by name, without a duplicate error.
+        [Fact]
+        public void AGroupLoadedAgainReplacesTheGoneOne()
+        {
+            StartNewGame();
+            Object.Destroy(new GameObject("Group").AddComponent<ObjectGroup>().gameObject);
+            Host.Step();
+            var again = new GameObject("Group").AddComponent<ObjectGroup>();
+            Assert.Same(again, ObjectGroup.Get("Group"));
+        }
+
         // Issue 4, the blender: the Director's first lighting preset in full at load, the next one
         // fading in over its transition, the forest preset the AmbientController holds weighted on top.
         [Fact]

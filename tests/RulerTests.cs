@@ -192,6 +192,19 @@ namespace Tests
             Assert.Empty(exceptions);
         }
 
+        // With no tower near it on one side, the fifth stage raises the other side's.
+        [Fact]
+        public void TheFifthStageRaisesTheOneTowerNearIt()
+        {
+            StartPlaying();
+            UpgradeCastleTo(CastleLevel.Castle4);
+            Object.Destroy(All<Tower>().Single(t => t.transform.position.x == -Blocks.TowerX).gameObject);
+            UpgradeCastleTo(CastleLevel.Castle5);
+            var tower = Assert.Single(GameObject.FindGameObjectsWithTag("ScaffoldingTower"));
+            Assert.Equal(2, tower.GetComponent<Scaffolding>().building.GetComponent<Tower>().level);
+            Assert.Empty(exceptions);
+        }
+
         [Fact]
         public void PayingAFoundationRaisesAWallOrATowerForWorkersToBuild()
         {
@@ -331,6 +344,19 @@ namespace Tests
             Assert.Null(kingdom.droppedCrown);
             Host.Run(1f);
             Assert.True(crown == null);
+        }
+
+        // A crown that lands while time is still slowing down brings back normal speed all the same.
+        [Fact]
+        public void ACrownLandingBeforeTheSlowDownEndsBringsBackNormalSpeed()
+        {
+            StartPlaying();
+            ruler.LoseCrown(Vector2.zero);
+            var crown = kingdom.droppedCrown;
+            crown.transitionDuration = 3f;
+            RunUntil(() => crown.GetComponent<Collider2D>().enabled, 3f, "the crown landed");
+            Host.Run(3f);
+            Assert.Equal(1f, Time.timeScale);
         }
 
         [Fact]

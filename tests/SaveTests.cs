@@ -163,6 +163,27 @@ namespace Tests
             Assert.Empty(exceptions);
         }
 
+        // A field farmed through to its payout (back at stage zero) is continued as shown, not hidden.
+        [Fact]
+        public void AFieldBackAtStageZeroAfterItsPayoutIsContinuedAsShown()
+        {
+            StartPlaying();
+            RunUntil(() => All<Farmland>().Length == 2, 6f, "the farmhouse's seeds");
+            var field = All<Farmland>()[0];
+            for (int i = 0; i < field.farmPoints; i++)
+                field.ReceiveFarming();
+            float x = field.transform.position.x;
+            int frame = field.frames.IndexOf(field.GetComponent<SpriteRenderer>().sprite);
+            OpenMenu();
+            Click("Save");
+
+            StartAgain();
+            var continued = All<Farmland>().Single(f => f.transform.position.x == x);
+            Assert.True(continued.GetComponent<SpriteRenderer>().enabled);
+            Assert.Equal(frame, continued.frames.IndexOf(continued.GetComponent<SpriteRenderer>().sprite));
+            Assert.Empty(exceptions);
+        }
+
         [Fact]
         public void ContinuedArchersManTheirTowerTheCatapultKnowsItsWorkshopAndTheKeepItsShields()
         {
