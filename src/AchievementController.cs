@@ -84,10 +84,10 @@ public class AchievementController : Controller
         {
             AchievementControllerData achievementsStorage = (AchievementControllerData)storage.achievementControllerData;
 
-            // Sizes come from the save, not the enums, so the array lengths match whatever the
-            // save held.
-            _counters = new int[achievementsStorage.counters.Length];
-            _flags    = new bool[achievementsStorage.flags.Length];
+            // Sized for the enums as well, so a save made before a value was appended still
+            // has a slot for it.
+            _counters = new int[Math.Max(achievementsStorage.counters.Length, Enum.GetValues(typeof(Counter)).Length)];
+            _flags    = new bool[Math.Max(achievementsStorage.flags.Length, Enum.GetValues(typeof(Flag)).Length)];
 
             achievementsStorage.counters.CopyTo(_counters, 0);
             achievementsStorage.flags.CopyTo(_flags, 0);

@@ -17,6 +17,7 @@ public class AmbientController : Controller
     public AudioSource[] ambientEmitters;
 
     float[] _weights;
+    bool[] _reported;
     bool _weightUpdated = false;
 
     BlenderStateFader _forestFader;
@@ -25,6 +26,7 @@ public class AmbientController : Controller
     {
         // Initialize region weights
         _weights = new float[System.Enum.GetNames(typeof(Region)).Length];
+        _reported = new bool[_weights.Length];
 
         _forestFader = Controllers.blender.AddState(forestState, 0, 1, 1);
 
@@ -41,8 +43,9 @@ public class AmbientController : Controller
     public void SetRegionWeight(Region region, float weight)
     {
         // Keeps the largest weight reported since the last LateUpdate, so overlapping regions of
-        // the same kind do not override each other.
-        _weights[(int) region] = Mathf.Max(_weights[(int) region], weight);
+        // the same kind do not override each other; a kind not reported since keeps its weight.
+        _weights[(int) region] = _reported[(int) region] ? Mathf.Max(_weights[(int) region], weight) : weight;
+        _reported[(int) region] = true;
         _weightUpdated = true;
     }
 
@@ -69,8 +72,9 @@ public class AmbientController : Controller
             // A transition time of 0 applies the blend at once.
             ambientMixer.TransitionToSnapshots(snapshots, _weights, 0);
             _forestFader.weight = _weights[1];
-            // Forest and Castle are cleared so the next reports build up from zero again.
-            _weights[1] = _weights[2] = 0;
+            // Regions report only on change, so Forest and Castle keep their weights until the
+            // next report of their kind, from which they build up again.
+            _reported[1] = _reported[2] = false;
             _weightUpdated = false;
         }
     }

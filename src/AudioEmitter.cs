@@ -62,12 +62,11 @@ public class AudioEmitter : MonoBehaviour
 
         if (!source.loop) {
             if (usePool) {
-                // The lifetime comes from a fresh read of clip, so with random on it can be
-                // another clip's length than the one playing.
-                LeanPool.Despawn(tempGO, clip.length);
+                // The lifetime is the length of the clip playing.
+                LeanPool.Despawn(tempGO, source.clip.length);
             }
             else {
-                Destroy(tempGO, clip.length);
+                Destroy(tempGO, source.clip.length);
             }
         }
         // Looping sounds are never removed automatically; the caller must call Stop on the

@@ -9,6 +9,7 @@ public class AudioPlayer : MonoBehaviour
 
     AudioEmitter _emitter;
     AudioSource _audioSource;
+    float _endTime;
 
     void Start() {
         StartPlaying();
@@ -17,7 +18,11 @@ public class AudioPlayer : MonoBehaviour
     void StartPlaying() {
         _emitter = sound.Play(transform.position);
         _audioSource = _emitter.GetComponent<AudioSource>();
-        // From() fades in from silence to the current volume.
+        // A non-looping copy removes itself at the clip's end.
+        _endTime = _audioSource.loop ? float.MaxValue : Time.time + _audioSource.clip.length;
+        // A pooled copy may come back faded out, so it starts from the sound's own volume.
+        _audioSource.volume = sound.GetComponent<AudioSource>().volume;
+        // From() fades in from silence to that volume.
         _audioSource.DOFade(0f, fadeDuration).From();
     }
 
@@ -26,7 +31,8 @@ public class AudioPlayer : MonoBehaviour
     }
 
     void OnDestroy() {
-        if (_emitter != null && stopWhenDestroyed) {
+        // After its end, a pooled copy may already play for another player.
+        if (_emitter != null && stopWhenDestroyed && Time.time < _endTime) {
             _emitter.Stop();
         }
     }

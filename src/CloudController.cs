@@ -96,7 +96,7 @@ public class CloudController : MonoBehaviour {
 
   void OnDrawGizmos() {
     Gizmos.color = new Color( 0f, 0.2f, 0.9f, 1f);
-    float minY = Mathf.Min( yCurve.Evaluate(0), yCurve.Evaluate(depth));
+    float minY = Mathf.Min( yCurve.Evaluate(0), yCurve.Evaluate(1));
     Gizmos.DrawWireCube( transform.position + new Vector3(0f, minY/2, depth / 2), new Vector3(width, minY, depth));
   }
 }

@@ -42,6 +42,7 @@ public class DevPanelCamera : MonoBehaviour {
 		get { return _locked; }
 		set {
 			if (value) {
+				autoPan = false;
 				Camera.main.GetComponent<CameraDolly>().SetTarget(Controllers.kingdom.player.gameObject, false, true);
 			}
 			else {

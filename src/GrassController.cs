@@ -18,6 +18,11 @@ public class GrassController : MonoBehaviour
 		Grass.OnTallGrassSpawned += HandleOnTallGrassSpawned;
 	}
 
+	void OnDestroy()
+	{
+		Grass.OnTallGrassSpawned -= HandleOnTallGrassSpawned;
+	}
+
     private void HandleOnTallGrassRemoved(Grass grass)
     {
 		// Unsubscribes so that a patch which regrows tall grass does not get a second handler.

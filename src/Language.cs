@@ -118,9 +118,14 @@ public class Language : Controller {
   }
 
   public override void OnLevelLoaded(Storage storage = null) {
-    // Subscribes on every level load with no matching unsubscribe, so repeated loads add duplicate
-    // handlers.
+    // Subscribes on every level load, once: a load in the same scene replaces the handler, and
+    // OnDestroy removes it.
+    ReInput.ControllerConnectedEvent -= HandleControllerConnectedEvent;
     ReInput.ControllerConnectedEvent += HandleControllerConnectedEvent;
+  }
+
+  void OnDestroy() {
+    ReInput.ControllerConnectedEvent -= HandleControllerConnectedEvent;
   }
 
   void Update() {

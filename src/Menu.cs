@@ -192,7 +192,7 @@ public class Menu : MonoBehaviour
 
     /// <summary>
     /// Does nothing unless a confirm is pending; otherwise it restores every label and re-enables
-    /// every button, including Resume and Save even if they were disabled on open.
+    /// every button, except Resume, Save and Clear where the menu's opening rules disable them.
     /// </summary>
     public void CancelConfirm()
     {
@@ -204,6 +204,9 @@ public class Menu : MonoBehaviour
                 button.SetText();
                 SetInteractable(button, true);
             }
+            _resumeButton.GetComponent<Button>().interactable = Controllers.game.gameState != Game.GameState.GameOver;
+            FindButton(Buttons.Save).GetComponent<Button>().interactable = Controllers.kingdom.isSafe;
+            UpdateShieldButton();
         }
     }
 

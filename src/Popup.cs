@@ -15,9 +15,8 @@ public class Popup : MonoBehaviour {
 		if(delayMultipliedByX) delay *= Mathf.Abs(transform.localPosition.x);
 		var sequence = DOTween.Sequence();
 		sequence.PrependInterval(delay);
-		// From() makes it start startAt units off and move back; it uses the local y as a world
-		// target.
-		var tween = transform.DOMoveY(transform.localPosition.y + startAt, duration).From();
+		// From() makes it start startAt units off and move back.
+		var tween = transform.DOMoveY(transform.position.y + startAt, duration).From();
 		tween.SetEase(curve);
 		sequence.Append(tween);
 	}

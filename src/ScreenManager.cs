@@ -40,8 +40,9 @@ public class ScreenManager : MonoBehaviour {
           }
         }
       } else {
-        // otherwise check the player prefs for the previously saved state
-        if (PlayerPrefs.GetInt(ScreenWidth) < 1024 || PlayerPrefs.GetInt(ScreenHeight) < 768) {
+        // otherwise check the player prefs for the previously saved state; a low or missing
+        // fullscreen size is replaced only in fullscreen mode, as storing it marks that mode
+        if (PlayerPrefs.GetInt(FullScreen, 1) == 1 && (PlayerPrefs.GetInt(ScreenWidth) < 1024 || PlayerPrefs.GetInt(ScreenHeight) < 768)) {
           StoreNativeResolution();
         }
         // Either screen or window mode.

@@ -14,9 +14,9 @@ public class TimelineEventPlayTrack : TimelineEvent
 
 	/// <summary>
 	/// Converts the clip length in seconds to in-game hours, e.g. 120 s at 60 s per hour is 2
-	/// hours. This throws when the track is null.
+	/// hours. An empty track has no duration.
 	/// </summary>
-	public override float duration => track.length/Controllers.director.secondsPerInGameHour;
+	public override float duration => track != null ? track.length/Controllers.director.secondsPerInGameHour : 0f;
 
 	public override void ExecuteEvent(float currentSecondsPerInGameHour)
 	{

@@ -184,13 +184,13 @@ public class TutorialController : Controller
                 break;
             case Step.BuyBow:
                 // The shop may not exist yet, so the hint waits in EnableShop until it does.
-                StartCoroutine(EnableShop("ShopBow", _hintBuyBow));
+                StartCoroutine(EnableShop(step, "ShopBow", _hintBuyBow));
                 break;
             case Step.PeasantBecameArcher:
                 Controllers.payableController.SetTagEnabled("ShopBow", false);
                 break;
             case Step.BuyHammer:
-                StartCoroutine(EnableShop("ShopHammer", _hintBuyHammer));
+                StartCoroutine(EnableShop(step, "ShopHammer", _hintBuyHammer));
                 break;
             case Step.PeasantBecameWorker:
                 Controllers.payableController.SetTagEnabled("ShopHammer", false);
@@ -318,12 +318,13 @@ public class TutorialController : Controller
         }
     }
 
-    IEnumerator EnableShop(string shopTag, HintText text)
+    IEnumerator EnableShop(Step step, string shopTag, HintText text)
     {
         Controllers.payableController.SetTagEnabled(shopTag, true);
 
-        // Polls once a second because the shop object appears only after being bought or built.
-        while (true)
+        // Polls once a second because the shop object appears only after being bought or built,
+        // until the step is completed.
+        while (_inProgress.Contains(step))
         {
             var shop = GameObject.FindGameObjectWithTag(shopTag);
             if (shop != null && shop.GetComponent<PayableShop>() != null)

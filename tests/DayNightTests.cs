@@ -102,6 +102,11 @@ namespace Tests
             Host.Step();
             var pending = director.GetComponentsInChildren<TimelineEvent>().Select(e => e.date).ToList();
             Assert.Equal(pending.OrderBy(d => d), pending);
+
+            // A track event without its clip shows no end.
+            var track = new GameObject().AddComponent<TimelineEventPlayTrack>();
+            track.startTime = 6f;
+            Assert.Equal(HelperFunctions.TimeToString(6f) + "-->", track.TimeSpan());
             Assert.Empty(exceptions);
         }
 

@@ -66,6 +66,12 @@ namespace Tests
             OpenMenu();
             Assert.False(Entry(Menu.Buttons.Resume).interactable);
             Assert.True(Entry(Menu.Buttons.Restart).interactable);
+            // A question taken back leaves them as the menu opened.
+            Click("Restart");
+            menu.OnCancel();
+            Assert.False(Entry(Menu.Buttons.Resume).interactable);
+            Assert.False(Entry(Menu.Buttons.Save).interactable);
+            Assert.False(Entry(Menu.Buttons.Clear).interactable);
             Assert.Empty(exceptions);
         }
 
@@ -195,6 +201,17 @@ namespace Tests
             Assert.False(Screen.fullScreen);
             Assert.Equal(1280, Screen.width);
             Assert.Equal(720, Screen.height);
+        }
+
+        [Fact]
+        public void AGameLeftInAWindowWithNoFullScreenSizeKeptStartsInTheWindowAgain()
+        {
+            Screen.SetResolution(1280, 720, false);
+            Program.Launch();
+            Host.Reset();
+            Program.Launch();
+            Assert.False(Screen.fullScreen);
+            Assert.Equal(1280, Screen.width);
         }
 
         [Fact]

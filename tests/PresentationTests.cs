@@ -189,6 +189,13 @@ namespace Tests
             Controllers.persistentController.Save();
             StartAgain();
             Assert.True(Controllers.achievementController.flags[(int)AchievementController.Flag.Galloped]);
+
+            // A save from before the last counter and flag were appended still takes them.
+            achievements = Controllers.achievementController;
+            achievements.OnLevelLoaded(new Storage { achievementControllerData = new AchievementControllerData { counters = new int[2], flags = new bool[2] } });
+            achievements.IncrementCounter(AchievementController.Counter.ClearedLand);
+            achievements.SetFlag(AchievementController.Flag.CoinFellOut);
+            Assert.True(achievements.flags[(int)AchievementController.Flag.CoinFellOut]);
             Assert.Empty(exceptions);
         }
 
@@ -286,6 +293,49 @@ namespace Tests
         }
 
         [Fact]
+        public void ASoundLastsItsOwnClipAndAPooledPlayerLeavesItsCopyAsItFoundIt()
+        {
+            StartPlaying();
+            // The second clip outlasts the first.
+            var emitter = Prefabs.Sound("Two");
+            emitter.clips = new[] { Art.Clip("Short", 0.2f), Art.Clip("Long", 1f) };
+            var copy = emitter.Play(Vector3.zero, 1);
+            Host.Run(0.5f);
+            Assert.True(copy != null && copy.GetComponent<AudioSource>().isPlaying);
+
+            // A pooled sound, faded out and back in the pool, then played again by another player.
+            var sound = Prefabs.Sound("CoinPickup");
+            AudioPlayer Play()
+            {
+                var player = new GameObject("Hum").AddComponent<AudioPlayer>();
+                player.sound = sound;
+                return player;
+            }
+            AudioSource Playing() => All<AudioEmitter>().Single(e => e.name.StartsWith(sound.name)).GetComponent<AudioSource>();
+            var first = Play();
+            Host.Step();
+            first.FadeOut(0.1f);
+            Host.Run(0.2f);
+            Object.Destroy(first.gameObject);
+            Host.Step();
+            Play();
+            Host.Run(0.1f);
+            Assert.Equal(1f, Playing().volume);
+
+            // Its player gone after the clip ended, a copy playing for another one plays on.
+            Host.Run(sound.clip.length + 0.1f);
+            var ended = Play();
+            Host.Step();
+            Host.Run(sound.clip.length + 0.1f);
+            Play();
+            Host.Step();
+            Object.Destroy(ended.gameObject);
+            Host.Step();
+            Assert.True(Playing().isPlaying);
+            Assert.Empty(exceptions);
+        }
+
+        [Fact]
         public void TheForestFadesInWithTheCameraAndTheLayersFollowIt()
         {
             StartPlaying();
@@ -306,6 +356,11 @@ namespace Tests
             Assert.Same(ambient.snapshots[(int)AmbientController.Region.Forest], ambient.ambientMixer.currentSnapshot);
             Host.Step();
             Assert.Equal(0.9f * (camera.position.x - camera0), backdrop.position.x - backdrop0, 1);
+            // A castle region's report keeps the forest the camera is still in.
+            ambient.SetRegionWeight(AmbientController.Region.Castle, 0f);
+            Host.Run(1f);
+            Assert.Same(ambient.snapshots[(int)AmbientController.Region.Forest], ambient.ambientMixer.currentSnapshot);
+            Assert.Equal(forest, Controllers.blender.state.ambientColor.value);
             Assert.Empty(exceptions);
         }
 
