@@ -170,11 +170,7 @@ namespace Tests
         [Fact]
         public void APayableGoneAsPayingStartsTakesNoCoin()
         {
-            StartPlaying();
-            var campfire = Tagged<PayableUpgrade>("Campfire");
-            RideTo(Blocks.CampfireX);
-            purse.coins = 3;
-            Set("Pay", 1f);
+            var campfire = StartPayingTheCampfireWith(3);
             Host.Step();
             Object.Destroy(campfire.gameObject);
             Host.Run(ruler.keyDownThreshold + 0.1f);
@@ -185,15 +181,22 @@ namespace Tests
         [Fact]
         public void APayableGoneBeforeItsPaymentEndsGivesTheCoinsBack()
         {
-            StartPlaying();
-            var campfire = Tagged<PayableUpgrade>("Campfire");
-            RideTo(Blocks.CampfireX);
-            purse.coins = 3;
-            Set("Pay", 1f);
+            var campfire = StartPayingTheCampfireWith(3);
             RunUntil(() => purse.coins == 0, 2f, "every coin floating");
             Object.Destroy(campfire.gameObject);
             Set("Pay", 0f);
             RunUntil(() => purse.coins == 3, 5f, "the coins back in the purse");
+        }
+
+        // Starts a game and holds Pay at the campfire with that many coins in the purse.
+        PayableUpgrade StartPayingTheCampfireWith(int coins)
+        {
+            StartPlaying();
+            var campfire = Tagged<PayableUpgrade>("Campfire");
+            RideTo(Blocks.CampfireX);
+            purse.coins = coins;
+            Set("Pay", 1f);
+            return campfire;
         }
 
         [Fact]
