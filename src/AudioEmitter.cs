@@ -50,7 +50,7 @@ public class AudioEmitter : MonoBehaviour
             tempGO = LeanPool.SpawnGO(gameObject, position, Quaternion.identity, null, false, false);
         }
         else {
-            tempGO = (GameObject)Instantiate(gameObject, position, Quaternion.identity);
+            tempGO = Instantiate(gameObject, position, Quaternion.identity);
         }
 
         var source = Require.Component<AudioSource>(tempGO);

@@ -310,12 +310,12 @@ public class Farmland : MonoBehaviour, IPersistent
         Farmland newFarmland = null;
 
         // add a new farmland
-        Collider2D overlap = Physics2D.OverlapArea(min, max, LayerMask.GetMask("NotFarmable"));
+        Collider2D overlap = Physics2D.OverlapArea(min, max, LayerMask.GetMask(Layers.NotFarmable));
 
         if (overlap == null)
         {
             // instantiate a farmland and link it.
-            newFarmland = (Farmland)Instantiate(farmlandPrefab);
+            newFarmland = Instantiate(farmlandPrefab);
             
             newFarmland.transform.position = newPosition;
             

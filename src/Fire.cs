@@ -214,7 +214,7 @@ public class Fire : MonoBehaviour
         }
 
         // spawn a flame with no energy.
-        Flame flame = Instantiate(closest) as Flame;
+        Flame flame = Instantiate(closest);
         flame.transform.parent = transform;
         flame.transform.localPosition = Vector3.zero;
 
@@ -279,7 +279,7 @@ public class Fire : MonoBehaviour
         Vector2 pointA = (Vector2) transform.position - size * 0.75f;
         Vector2 pointB = (Vector2) transform.position + size * 0.75f;
 
-        Collider2D[] colliders = Physics2D.OverlapAreaAll(pointA, pointB, LayerMask.GetMask("Flammable"));
+        Collider2D[] colliders = Physics2D.OverlapAreaAll(pointA, pointB, LayerMask.GetMask(Layers.Flammable));
         
         foreach(Collider2D c in colliders)
         {

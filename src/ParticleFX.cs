@@ -15,7 +15,7 @@ public class ParticleFX : MonoBehaviour {
 	public void BuildingDust(GameObject building)
 	{
 		// Every effect is a new instance that is destroyed once it has played, not a pooled one.
-		ParticleSystem effect = (ParticleSystem) Instantiate(buildingDust); 
+		ParticleSystem effect = Instantiate(buildingDust); 
 		// Place it slightly in front of the shop's camera position so it can be seen easily.
 		Vector3 position = building.transform.position;
 		position.z -= 0.2f;
@@ -26,7 +26,7 @@ public class ParticleFX : MonoBehaviour {
 	}
 	
 	public void TransformSparkles(GameObject citizen) {
-		ParticleSystem effect = (ParticleSystem) Instantiate(transformSparkles); 
+		ParticleSystem effect = Instantiate(transformSparkles); 
 		// Place it slightly in front of the shop's camera position so it can be seen easily.
 		Vector3 position = citizen.transform.position;
 		position.z -= 0.1f; // camera farther than tool
@@ -38,7 +38,7 @@ public class ParticleFX : MonoBehaviour {
 	}
 	
 	public void TrollPunch(GameObject troll) {
-		ParticleSystem effect = (ParticleSystem) Instantiate(trollPunch); 
+		ParticleSystem effect = Instantiate(trollPunch); 
 		// Place it slightly in front of the shop's camera position so it can be seen easily.
 		Vector3 position = troll.transform.position;
 		// Sets an absolute depth in front of the scene instead of an offset from the troll.

@@ -83,7 +83,7 @@ public class PayableShop : Payable, IPersistent
 
     Droppable CreateItem(bool blink = true)
     {
-        Droppable item = Instantiate(itemPrefab) as Droppable;
+        Droppable item = Instantiate(itemPrefab);
         item.transform.parent = transform.parent;
         item.dropper = gameObject;
         item.GetComponent<Rigidbody2D>().isKinematic = true;

@@ -27,7 +27,7 @@ public class PayableUpgrade : Payable, IPersistent
         if (requiresStoneTech && !Controllers.techUpgrades.stoneBuilding) return false;
         if (onlyInBuildableRegion)
         {
-            var overlap = Physics2D.OverlapPoint((Vector2)transform.position + new Vector2(0, 0.5f), LayerMask.GetMask("NotBuildable"));
+            var overlap = Physics2D.OverlapPoint((Vector2)transform.position + new Vector2(0, 0.5f), LayerMask.GetMask(Layers.NotBuildable));
             if (overlap != null) return false;
         }
 		return true;
@@ -50,7 +50,7 @@ public class PayableUpgrade : Payable, IPersistent
 
     public GameObject Upgrade()
     {
-        GameObject upgraded = Instantiate(nextPrefab) as GameObject;
+        GameObject upgraded = Instantiate(nextPrefab);
 
         float zPos = upgraded.transform.position.z;
         upgraded.transform.parent = this.transform.parent;

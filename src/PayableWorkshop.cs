@@ -18,7 +18,7 @@ public class PayableWorkshop : Payable {
 
         var posX = side == Kingdom.Side.Left ? -1.2f : 1.2f;
 
-        _catapult = Instantiate(catapultPrefab) as WorkableCatapult;
+        _catapult = Instantiate(catapultPrefab);
         _catapult.side = side;
         _catapult.transform.parent = transform.parent.parent;
         _catapult.transform.position = new Vector3(transform.position.x + posX, 1.0f, _catapult.GetComponent<FixedTransform>().z);

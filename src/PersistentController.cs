@@ -243,7 +243,7 @@ public class PersistentController : Controller
         if (resource == null)
             KingdomException.Throw("PersistentController: couldn't load resource named: " + objectData.prefabPath, null);
 
-        var instance = Instantiate(resource) as GameObject;
+        var instance = Instantiate(resource);
         instance.name = objectData.name;
         if (instance.GetComponent<Persistent>() != null)
             instance.GetComponent<Persistent>().uniqueID = objectData.uniqueID;

@@ -40,7 +40,7 @@ public class Wall : Workable, IPersistent {
 	}
 
 	void Start () {
-		_debrisGroup = (DebrisGroup) Object.Instantiate(debrisPrefab, transform.position, Quaternion.identity);
+		_debrisGroup = Object.Instantiate(debrisPrefab, transform.position, Quaternion.identity);
 		_debrisGroup.transform.localScale = transform.localScale;
 		_debrisGroup.gameObject.SetActive(false);
 		Controllers.kingdom.AddWall(this);
@@ -56,7 +56,7 @@ public class Wall : Workable, IPersistent {
 			_debrisGroup.CrumblePercentage(1 - hitPoints / (float) maxHitPoints);
 		}
 
-		_sparkles = (ParticlePlayground.PlaygroundParticlesC) Object.Instantiate(sparklesPrefab);
+		_sparkles = Object.Instantiate(sparklesPrefab);
 		_sparkles.transform.parent = transform;
 		_sparkles.transform.localPosition = new Vector3(0f, 0.875f, -0.001f);
 		UpdateSparkles();
@@ -154,7 +154,7 @@ public class Wall : Workable, IPersistent {
 			// The debris outlives the wall by a delay so the crumble can play after the wall
 			// itself is destroyed.
 			Object.Destroy(_debrisGroup.gameObject, 8f);
-			GameObject wreck = (GameObject) Object.Instantiate(wreckPrefab);
+			GameObject wreck = Object.Instantiate(wreckPrefab);
 			float wreckZ = wreck.transform.position.z;
 			wreck.transform.parent = transform.parent;
 			// The wreck keeps its prefab's own z so its draw depth is not taken from the wall.

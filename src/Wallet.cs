@@ -105,7 +105,7 @@ public class Wallet : MonoBehaviour, IPersistent {
 	public Coin MoveCoin (Vector3 target) {
 		// Mirrors the local coin offset on x when the character is flipped by a negative x scale.
 		Vector3 xFlippedPosition = new Vector3 (transform.localScale.x * position.x, position.y);
-		Coin coin = (Coin) Lean.LeanPool.Spawn(Controllers.holder.coinPrefab);
+		Coin coin = Lean.LeanPool.Spawn(Controllers.holder.coinPrefab);
 		coin.transform.parent = transform.parent;
 		coin.transform.position = transform.position + xFlippedPosition;
 		coin.fake = true;
@@ -121,7 +121,7 @@ public class Wallet : MonoBehaviour, IPersistent {
 
 	public Coin DropCoin (Vector2 force, Droppable.PickUpPolicy policy, GameObject receiver = null, float nobodyCooldown = -1) {
 		if (coins > 0) {
-			Coin coin = (Coin) Lean.LeanPool.Spawn(Controllers.holder.coinPrefab);
+			Coin coin = Lean.LeanPool.Spawn(Controllers.holder.coinPrefab);
 			coin.Drop(gameObject, force, position, policy);
 			coin.goodReceiver = receiver;
 			// A negative cooldown keeps the coin's own nobodyCooldown.
