@@ -675,7 +675,7 @@ public class Archer : MonoBehaviour, IPersistent
 
         float defenseRange = shootRange;
         // Sets _target as a side effect; ShootArrows then uses it.
-        _target = Scanner.ScanClosest(transform, defenseRange, LayerMask.GetMask("Enemies"), null, defenseRange, 4f);
+        _target = Scanner.ScanClosest(transform, defenseRange, LayerMask.GetMask(Layers.Enemies), null, defenseRange, 4f);
         if (_target == null)
         {
             return false;
@@ -696,7 +696,7 @@ public class Archer : MonoBehaviour, IPersistent
         if (!canShoot) return false;
         if (_isShooting) return false;
         float huntingRange = shootRange;
-        _target = Scanner.ScanClosest(transform, huntingRange, LayerMask.GetMask("Wildlife"), null, -1f, 0.5f);
+        _target = Scanner.ScanClosest(transform, huntingRange, LayerMask.GetMask(Layers.Wildlife), null, -1f, 0.5f);
         if (_target != null)
         {
             // Remembered so Hunt can chase the animal even when it is out of reach.
@@ -711,7 +711,7 @@ public class Archer : MonoBehaviour, IPersistent
 
     public bool ShouldPickupCoin()
     {
-        List<GameObject> coins = Scanner.ScanAll(transform, coinPickupRange, LayerMask.GetMask("Coins"), null, -1f, 0.5f);
+        List<GameObject> coins = Scanner.ScanAll(transform, coinPickupRange, LayerMask.GetMask(Layers.Coins), null, -1f, 0.5f);
 
         foreach (GameObject coin in coins)
         {
@@ -829,8 +829,7 @@ public class Archer : MonoBehaviour, IPersistent
 
             // Five straight segments approximate the arc; thin obstacles between samples can be
             // missed.
-            int num = Physics2D.LinecastNonAlloc(previous, current, results, layerMask);
-            if (num > 0) return true;
+            if (Physics2D.LinecastNonAlloc(previous, current, results, layerMask) > 0) return true;
 
             lastPoint = point;
         }
@@ -871,7 +870,7 @@ public class Archer : MonoBehaviour, IPersistent
         }
 
         // The flat shot is preferred unless an obstacle blocks its arc, then the lob is used.
-        if (!ParabolaCast(lowShot * maxForce, arrowPosition, relativeTarget, LayerMask.GetMask("Obstacles")))
+        if (!ParabolaCast(lowShot * maxForce, arrowPosition, relativeTarget, LayerMask.GetMask(Layers.Obstacles)))
         {
             return lowShot * maxForce;
         }

@@ -39,19 +39,19 @@ public class BagCoin : MonoBehaviour
 
         float brightness;
         if (!stack) {
-            _collider.gameObject.layer = LayerMask.NameToLayer("CollideWithGround");
+            _collider.gameObject.layer = LayerMask.NameToLayer(Layers.CollideWithGround);
             brightness = 0.8f;
             newPosition.z += 0.02f;
         }
         else {
             if (backLayer) {
-                _collider.gameObject.layer = LayerMask.NameToLayer("Debris1");
+                _collider.gameObject.layer = LayerMask.NameToLayer(Layers.Debris1);
                 brightness = 0.9f;
                 newPosition.z += 0.01f;
             }
             else {
                 brightness = 1f;
-                _collider.gameObject.layer = LayerMask.NameToLayer("Debris2");
+                _collider.gameObject.layer = LayerMask.NameToLayer(Layers.Debris2);
             }
         }
 
@@ -103,10 +103,10 @@ public class BagCoin : MonoBehaviour
         yield return new WaitForSeconds(delay);
 
         const float blinkDuration = 0.2f;
-        var _elapsed = 0f;
-        while (_elapsed < blinkDuration) {
-            _elapsed += Time.deltaTime;
-            _spriteFX.overlayAlpha = (_elapsed / blinkDuration);
+        var elapsed = 0f;
+        while (elapsed < blinkDuration) {
+            elapsed += Time.deltaTime;
+            _spriteFX.overlayAlpha = (elapsed / blinkDuration);
             yield return null;
         }
 

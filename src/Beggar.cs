@@ -88,7 +88,7 @@ public class Beggar : MonoBehaviour, IPersistent
 
     public bool SeesCoin() {
         _targetCoin = null;
-        var coinMask = LayerMask.GetMask("Coins");
+        var coinMask = LayerMask.GetMask(Layers.Coins);
         var coins = Scanner.ScanAll(transform, coinSpotRange, coinMask);
         foreach (var coin in coins) {
             var droppable = coin.GetComponent<Droppable>();
@@ -105,12 +105,11 @@ public class Beggar : MonoBehaviour, IPersistent
     }
 
     public bool ShouldDuck() {
-        var answer = true;
-        return (!_ducking && SeesEnemy() == answer);
+        return (!_ducking && SeesEnemy());
     }
 
     public bool SeesEnemy() {
-        var enemyMask = LayerMask.GetMask("Enemies");
+        var enemyMask = LayerMask.GetMask(Layers.Enemies);
         var enemy = Scanner.ScanAny(transform, 5f, enemyMask);
         // Spawn points sit on the enemy layer but do not count as threats.
         return (enemy != null && enemy.tag != "EnemySpawn");

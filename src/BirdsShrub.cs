@@ -26,7 +26,7 @@ public class BirdsShrub : MonoBehaviour
     IEnumerator SlowUpdate() {
         while (true) {
             yield return new WaitForSeconds(scanInterval);
-            var threatMask = LayerMask.GetMask("Player", "Wildlife");
+            var threatMask = LayerMask.GetMask(Layers.Player, Layers.Wildlife);
             // Only a player with controls or a fleeing deer scares birds; other wildlife does not.
             var threat = Scanner.ScanAny(transform, 5f, threatMask, -1f, 2f);
             if (threat != null) {

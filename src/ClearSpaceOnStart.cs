@@ -23,8 +23,8 @@ public class ClearSpaceOnStart : MonoBehaviour {
     if (clearGrass) {
       // Finds overlapping colliders on the marker layer and removes the whole Grass object they
       // belong to.
-      var coliders = Physics2D.OverlapAreaAll(region.min, region.max, LayerMask.GetMask("NotGrassable"));
-      foreach (var collider in coliders) {
+      var colliders = Physics2D.OverlapAreaAll(region.min, region.max, LayerMask.GetMask(Layers.NotGrassable));
+      foreach (var collider in colliders) {
         var grass = collider.GetComponentInParent<Grass>();
         if (grass != null) {
           Destroy(grass.gameObject);
@@ -32,8 +32,8 @@ public class ClearSpaceOnStart : MonoBehaviour {
       }
     }
     if (clearFarms) {
-      var coliders = Physics2D.OverlapAreaAll(region.min, region.max, LayerMask.GetMask("NotFarmable"));
-      foreach (var collider in coliders) {
+      var colliders = Physics2D.OverlapAreaAll(region.min, region.max, LayerMask.GetMask(Layers.NotFarmable));
+      foreach (var collider in colliders) {
         var farmland = collider.GetComponentInParent<Farmland>();
         if (farmland != null) {
           Destroy(farmland.gameObject);

@@ -113,7 +113,7 @@ public class Debris : MonoBehaviour
             if (collision.gameObject.tag == "Ground")
             {
                 if (disableColliderOnGround)
-                    gameObject.layer = LayerMask.NameToLayer("CollideWithGround");
+                    gameObject.layer = LayerMask.NameToLayer(Layers.CollideWithGround);
 
                 if (shakeCameraOnGround)
                     _cameraDolly.Shake(transform.position);

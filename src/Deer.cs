@@ -40,7 +40,7 @@ public class Deer : Wildlife {
 		_mover = Require.Component<Mover>(this);
 		_animator = Require.Component<Animator>(this);
 
-		_threatLayers = LayerMask.GetMask("Player", "Citizens");
+		_threatLayers = LayerMask.GetMask(Layers.Player, Layers.Citizens);
 
 		_living.OnReceiveHit += HandleOnReceiveHit;
 		_living.OnDeath += HandleOnDeath;

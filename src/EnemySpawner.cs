@@ -115,7 +115,7 @@ public class EnemySpawner : MonoBehaviour, IPersistent
 
     public bool CharacterNear()
     {
-        return Scanner.ScanAny(transform, spawnTriggerRange, LayerMask.GetMask("Player", "Citizens")) != null;
+        return Scanner.ScanAny(transform, spawnTriggerRange, LayerMask.GetMask(Layers.Player, Layers.Citizens)) != null;
     }
 
     public void Open()

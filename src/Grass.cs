@@ -156,7 +156,7 @@ public class Grass : MonoBehaviour
 		// colliders.
 		Vector2 p0 = new Vector2(transform.localPosition.x + offset + spacing * 0.25f, transform.localPosition.y);
         Vector2 p1 = p0 + new Vector2(spacing * 0.5f, 1);
-        var collider = Physics2D.OverlapArea(p0, p1, LayerMask.GetMask("NotGrassable"));
+        var collider = Physics2D.OverlapArea(p0, p1, LayerMask.GetMask(Layers.NotGrassable));
         Grass grass;
 
         if (collider == null)

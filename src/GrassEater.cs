@@ -29,7 +29,7 @@ public class GrassEater : MonoBehaviour
 			// Multiplying by localScale.x mirrors the offset when the sprite is flipped.
 			float xOffset = offset.x * transform.localScale.x;
 			Vector2 point = new Vector2(transform.position.x + xOffset, transform.position.y + offset.y);
-			if (!needsGrass || Physics2D.OverlapPointNonAlloc(point, _pointColliders, LayerMask.GetMask("NotGrassable")) > 0)
+			if (!needsGrass || Physics2D.OverlapPointNonAlloc(point, _pointColliders, LayerMask.GetMask(Layers.NotGrassable)) > 0)
             {
 				Grass grass = needsGrass ? _pointColliders[0].transform.GetComponentInParent<Grass>() : null;
 				if (canEat(grass))

@@ -131,7 +131,7 @@ public class Living : MonoBehaviour, IPersistent
 
 		GetComponent<Collider2D>().enabled = false;
 		isDead = true;
-        gameObject.layer = LayerMask.NameToLayer("CollideWithGround");
+        gameObject.layer = LayerMask.NameToLayer(Layers.CollideWithGround);
         var graphOwner = GetComponent<NodeCanvas.Framework.GraphOwner>();
 
 		if (graphOwner != null)

@@ -27,7 +27,7 @@ public class Merchant : Payable
 		_taskManager = Require.Component<TaskManager>(this);
 		_mover = Require.Component<Mover>(this);
 		_spriteFX = Require.Component<SpriteFX>(this);
-		_layerPlayer = LayerMask.GetMask("Player");
+		_layerPlayer = LayerMask.GetMask(Layers.Player);
 		_spriteFX.recolorB = ColorFunctions.RandomSkinColor();
 
 		if(spawner == null)

@@ -45,7 +45,7 @@ public class Ogre : MonoBehaviour {
 		_mover = Require.Component<Mover>(this);
 		_camera = Require.Component<CameraDolly>(Camera.main);
 		_living = Require.Component<Living>(this);
-		_attackLayers = LayerMask.GetMask("Player", "Citizens", "Obstacles", "Tools");
+		_attackLayers = LayerMask.GetMask(Layers.Player, Layers.Citizens, Layers.Obstacles, Layers.Tools);
 	}
 
     private void OnEnable() {
@@ -142,8 +142,7 @@ public class Ogre : MonoBehaviour {
 	
 	public void BashFromAnimation() {
 		// Get objects in an area
-		float hitHeight = bashHeight;
-		List<GameObject> objects = Scanner.ScanAll(transform, bashEffectRange, _attackLayers, height: hitHeight);
+		List<GameObject> objects = Scanner.ScanAll(transform, bashEffectRange, _attackLayers, height: bashHeight);
 		
 		foreach (GameObject o in objects) {
 			// Decide how to knock stuff back:

@@ -45,7 +45,7 @@ public class Peasant : MonoBehaviour
 
     public bool SeesTool()
     {
-        _target = Scanner.ScanAny(transform, toolSpotRange, LayerMask.GetMask("Tools"), -1f, 0.5f);
+        _target = Scanner.ScanAny(transform, toolSpotRange, LayerMask.GetMask(Layers.Tools), -1f, 0.5f);
         return _target != null && !_target.GetComponent<DroppableTool>().pickedUp && _target.tag != "Crown";
     }
 

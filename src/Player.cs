@@ -174,11 +174,11 @@ public class Player : MonoBehaviour, IPersistent {
 		_coinBag.player = this;
 		_floatingCoins = new List<Coin>();
 		_payState = PayState.None;
-		_payableLayer = LayerMask.GetMask("Payable");
+		_payableLayer = LayerMask.GetMask(Layers.Payable);
 		// Grass is detected by hitting this layer and then checking the hit's parent for a Grass
 		// component.
-		_grassLayer = LayerMask.GetMask("NotGrassable"); // not grassable is set to everything except grass at the moment
-		_forestLayer = LayerMask.GetMask("Forest");
+		_grassLayer = LayerMask.GetMask(Layers.NotGrassable); // not grassable is set to everything except grass at the moment
+		_forestLayer = LayerMask.GetMask(Layers.Forest);
 
 		_rewired = ReInput.players.GetPlayer(0);
 		coinDroppingEnabled = true;
@@ -607,8 +607,7 @@ public class Player : MonoBehaviour, IPersistent {
 	}
 
 	public void SpawnFootstepDust(ObjectPoolSpawner spawner) {
-		var spawn = spawner.Spawn();
-		spawn.SetActive(true);
+		spawner.Spawn().SetActive(true);
 	}
 
 	// Coins

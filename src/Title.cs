@@ -35,7 +35,7 @@ public class Title : MonoBehaviour
 			{
 				// Checks once a second within 10 units for beggars or the player, and is skipped
 				// while crumbling.
-				var found = Scanner.ScanAny(transform, 10.0f, LayerMask.GetMask("Beggars", "Player"));
+				var found = Scanner.ScanAny(transform, 10.0f, LayerMask.GetMask(Layers.Beggars, Layers.Player));
 
 				if (found != null)
 				{

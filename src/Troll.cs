@@ -83,7 +83,7 @@ public class Troll : MonoBehaviour
         // bigMaskSprites branch in MaskUpdate needs a value above 3 set elsewhere.
         _living.maxHitPoints = Random.Range(1, 4);
         _targetTagsLowPriority = new string[] { "Peasant", "Player", "Farmer", "Worker" };
-        _targetMaskLowPriority = LayerMask.GetMask("Player", "Citizens");
+        _targetMaskLowPriority = LayerMask.GetMask(Layers.Player, Layers.Citizens);
     }
 
     public void Start()
@@ -238,11 +238,10 @@ public class Troll : MonoBehaviour
         _enemy.AbandonHorde();
         _retreating = true;
         var portal = Controllers.kingdom.ClosestSpawnerOnSameSideOfCampfire(transform, true);
-        var target = portal.gameObject;
         // Retreating trolls collide only with ground so walls and units cannot block them on the
         // way to the portal.
-        _physicalCollider.gameObject.layer = LayerMask.NameToLayer("CollideWithGround");
-        _taskManager.DoTask(new TaskInteract(target, RetreatTaskInteraction, true, true));
+        _physicalCollider.gameObject.layer = LayerMask.NameToLayer(Layers.CollideWithGround);
+        _taskManager.DoTask(new TaskInteract(portal.gameObject, RetreatTaskInteraction, true, true));
     }
 
     public IEnumerator RetreatTaskInteraction(TaskManager agent, TaskInteract task)
@@ -420,7 +419,7 @@ public class Troll : MonoBehaviour
 
     public bool SeesHighPriorityTarget()
     {
-        var maybeTarget = Scanner.ScanClosest(transform, chargeRange, LayerMask.GetMask("Citizens"), new string[] { "Archer", "Knight" });
+        var maybeTarget = Scanner.ScanClosest(transform, chargeRange, LayerMask.GetMask(Layers.Citizens), new string[] { "Archer", "Knight" });
         if (maybeTarget != null)
         {
             _attackTarget = maybeTarget;
@@ -428,7 +427,7 @@ public class Troll : MonoBehaviour
         }
 
         // Wall colliders are children; the attack target is their parent object.
-        var maybeWall = Scanner.ScanAny(transform, chargeRange, LayerMask.GetMask("Obstacles"), new string[] { "Wall" }, 0f, 0.5f);
+        var maybeWall = Scanner.ScanAny(transform, chargeRange, LayerMask.GetMask(Layers.Obstacles), new string[] { "Wall" }, 0f, 0.5f);
         if (maybeWall != null)
         {
             _attackTarget = maybeWall.transform.parent.gameObject;
@@ -440,7 +439,7 @@ public class Troll : MonoBehaviour
 
     public bool SeesLoot()
     {
-        GameObject[] maybeLoot = Scanner.ScanAll(transform, lootRange, LayerMask.GetMask("Coins", "Tools")).ToArray();
+        GameObject[] maybeLoot = Scanner.ScanAll(transform, lootRange, LayerMask.GetMask(Layers.Coins, Layers.Tools)).ToArray();
         foreach (var maybe in maybeLoot)
         {
             var droppable = maybe.GetComponent<Droppable>();

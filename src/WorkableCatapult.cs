@@ -108,7 +108,7 @@ public class WorkableCatapult : Workable, IPersistent {
 	}
 
 	void Awake() {
-		_enemyLayers = LayerMask.GetMask("Enemies");
+		_enemyLayers = LayerMask.GetMask(Layers.Enemies);
 		_animator = Require.Component<Animator>(this);
 		_rigidbody = Require.Component<Rigidbody2D>(this);
 		_rigidbody.centerOfMass = frontWheel.transform.localPosition;
@@ -132,9 +132,7 @@ public class WorkableCatapult : Workable, IPersistent {
 			}
 
 			// Throws if no object carries the workshop tag for this side.
-			PayableWorkshop payableWorkshop = workshop.GetComponent<PayableWorkshop>();
-
-			payableWorkshop.catapult = this;
+			workshop.GetComponent<PayableWorkshop>().catapult = this;
 
 			// A catapult saved mid-fire comes back Ready, with a fresh boulder on its spoon.
 			SetState(_data.state == State.Firing ? State.Ready : _data.state);
@@ -307,7 +305,7 @@ public class WorkableCatapult : Workable, IPersistent {
 
 		rope.eulerAngles = new Vector3(0, 0, ropeAngle);
 		// Length in pixels at 32 per unit, divided by 4; a 1-unit rope gets an x scale of 8.
-		rope.localScale = new Vector3(ropeDirection.magnitude * 32  / 4, 1, 1);
+		rope.localScale = new Vector3(ropeDirection.magnitude * Dejiggler.pixelsPerUnit  / 4, 1, 1);
 	}
 
 	void CreateProjectile() {
