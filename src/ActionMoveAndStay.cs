@@ -78,8 +78,7 @@ public class ActionMoveAndStay : ActionTask<TaskManager>
                 break;
         }
 
-		TaskMoveAndStay move = new TaskMoveAndStay(destX, stayDuration.Random(), false, false);
-        agent.DoTask(move);
+        agent.DoTask(new TaskMoveAndStay(destX, stayDuration.Random(), false, false));
     }
 
     protected override void OnUpdate()

@@ -4,8 +4,7 @@ using UnityEngine;
 
 public class Cloner {
   public static GameObject Clone(GameObject original) {
-    var clone = UnityEngine.Object.Instantiate(original);
-    return clone;
+    return UnityEngine.Object.Instantiate(original);
   }
   /// <summary>
   /// Returns the component of type T on the copy, or null if the copy lacks it.

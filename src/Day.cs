@@ -186,9 +186,7 @@ public class Day : ScriptableObject
 
     private TimelineEventPlayTrack EventPlayTrack(TrackPlay track)
     {
-        Director director = Controllers.director;
-
-        float inGameStartTimeOffset = track.trackAnchorInSeconds / director.secondsPerInGameHour;
+        float inGameStartTimeOffset = track.trackAnchorInSeconds / Controllers.director.secondsPerInGameHour;
         float startTime = track.anchorTime - inGameStartTimeOffset;
 
         // A start before midnight wraps back into the previous evening, e.g. -1 becomes 23.

@@ -140,8 +140,7 @@ public class DevPanelOther : MonoBehaviour {
 	}
 
 	public void ResetTitle() {
-		var title = FindObjectOfType<Title>();
-		title.Reset();
+		FindObjectOfType<Title>().Reset();
 	}
 
 	public void Retreat() {

@@ -79,9 +79,7 @@ public class JobAssigner
         // Run rewrites cost in place, so cost no longer holds the original values afterwards.
         Run(); // do the deed
 
-        var assignment = GetAssignments();
-
-        return assignment;
+        return GetAssignments();
     }
 
     private void Run()
@@ -91,11 +89,11 @@ public class JobAssigner
         StarZeros();
 
         // Finished once every row has a star. nCols is never less than nRows, so this is nRows.
-        int dyingSwansCount = Math.Min(nRows, nCols);
+        int requiredStarCount = Math.Min(nRows, nCols);
 
         while (true)
         {
-            if (CoverStarColumns() >= dyingSwansCount)
+            if (CoverStarColumns() >= requiredStarCount)
             { 
                 break;
             }

@@ -316,8 +316,8 @@ public class Kingdom : Controller
         ReassignArchers();
     }
 
-    public void RemoveGuardSlot(GuardSlot position) {
-        _guardSlots.Remove(position);
+    public void RemoveGuardSlot(GuardSlot slot) {
+        _guardSlots.Remove(slot);
     }
 
     void FindEnemySpawners() {
@@ -483,8 +483,7 @@ public class Kingdom : Controller
         else {
             enemySpawners = _enemySpawners.Where(spawner => !spawner.outerSpawner);
         }
-        var targetX = target.position.x;
-        return HelperFunctions.FindClosestObjectOnSameSide<EnemySpawner>(targetX, enemySpawners, campfirePosition);
+        return HelperFunctions.FindClosestObjectOnSameSide<EnemySpawner>(target.position.x, enemySpawners, campfirePosition);
     }
 
     /// <summary>
@@ -633,9 +632,7 @@ public class Kingdom : Controller
             int j = assignments[i];
             // Worker is actually assigned to a job
             if (j < numJobs) {
-                var job = _workJobs[j];
-                var workable = job.workable;
-                var work = new TaskWork(workable, true);
+                var work = new TaskWork(_workJobs[j].workable, true);
                 var worker = _availableWorkersCache[i];
                 worker.GetComponent<TaskManager>().PushTask(work);
             }
@@ -745,8 +742,8 @@ public class Kingdom : Controller
             int[] assignments = _jobAssigner.Compute(numArchers, numJobs, delegate (int i, int j) {
                 var archer = _availableArchersCache[i];
                 var border = guardObjects[j % numBorders];
-                var numBordersPassed = Mathf.FloorToInt((float)j / numBorders);
-                return archer.GetGuardObjectCost(border, numBordersPassed);
+                var teamSize = Mathf.FloorToInt((float)j / numBorders);
+                return archer.GetGuardObjectCost(border, teamSize);
             });
 
             for(int i = 0; i < _availableArchersCache.Count; i++) {

@@ -4,7 +4,6 @@ public class KingdomException {
     /// Always throws; the context argument is accepted but not used.
     /// </summary>
     public static void Throw(string message, UnityEngine.Object context = null) {
-        var ex = new System.Exception(message);
-        throw ex;
+        throw new System.Exception(message);
     }
 }

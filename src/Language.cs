@@ -56,15 +56,13 @@ public class Language : Controller {
     if (Controllers.language != null) {
       return Controllers.language.current;
     }
-    var allTexts = Resources.FindObjectsOfTypeAll<Texts>();
-    foreach (var textSet in allTexts) {
+    foreach (var textSet in Resources.FindObjectsOfTypeAll<Texts>()) {
       if (textSet.name == "English") {
-        var controlTexts = Resources.FindObjectsOfTypeAll<ControlTexts>();
-        foreach (var controlSet in controlTexts) {
+        foreach (var controlSet in Resources.FindObjectsOfTypeAll<ControlTexts>()) {
           if (controlSet.name == "XBOX") {
-            var _current = ScriptableObject.CreateInstance<Texts>();
-            InsertControls(_current, textSet, controlSet);
-            return _current;
+            var result = ScriptableObject.CreateInstance<Texts>();
+            InsertControls(result, textSet, controlSet);
+            return result;
           }
         }
       }
@@ -178,8 +176,7 @@ public class Language : Controller {
   /// templates. Outside play mode the gender is Female.
   /// </summary>
   static void InsertControls(Texts final, Texts language, ControlTexts controls, Gender gender = Gender.Female) {
-    var fields = typeof(Texts).GetFields();
-    foreach (var field in fields) {
+    foreach (var field in typeof(Texts).GetFields()) {
       if (field.FieldType == typeof(string)) {
         string value = (string)field.GetValue(language);
         // Matches are found on the original string, and Replace changes every copy of the same
@@ -198,10 +195,10 @@ public class Language : Controller {
 
         foreach (Match match in templateRegex.Matches(value)) {
           string key = match.Groups[0].Value;
-          string controlField = match.Groups[1].Value;
-          var controlField_ = typeof(ControlTexts).GetField(controlField);
-          if (controlField_ != null) {
-            string control = (string)controlField_.GetValue(controls);
+          string controlName = match.Groups[1].Value;
+          var controlField = typeof(ControlTexts).GetField(controlName);
+          if (controlField != null) {
+            string control = (string)controlField.GetValue(controls);
             value = value.Replace(key, control);
           }
         }
@@ -211,10 +208,10 @@ public class Language : Controller {
     }
   }
 
-  void HandleControllerConnectedEvent(ControllerStatusChangedEventArgs obj) {
+  void HandleControllerConnectedEvent(ControllerStatusChangedEventArgs args) {
     // Only the first connect event after start sets the hints.
     if (!_inputDeviceIdentified) {
-      var controller = ReInput.controllers.GetController(obj.controllerType, obj.controllerId);
+      var controller = ReInput.controllers.GetController(args.controllerType, args.controllerId);
       AssignControlTexts(controller.hardwareName);
       _inputDeviceIdentified = true;
     }

@@ -44,8 +44,7 @@ public class LevelLayout {
   }
 
   LevelBlock Pick(List<LevelBlock> options) {
-    int roll = UnityEngine.Random.Range(0, options.Count);
-    return options[roll];
+    return options[UnityEngine.Random.Range(0, options.Count)];
   }
 
   /// <summary>
@@ -81,10 +80,10 @@ public class LevelLayout {
       if(similarInLevel.Count() > 0) {
         for(int i=0; i < 10; i++) {
           float candidate = UnityEngine.Random.Range(block.minDistance, block.maxDistance) * sign;
-          float error = similarInLevel.Min(p => Mathf.Abs(p.position - candidate));
-          if(error > bestFitness) {
+          float fitness = similarInLevel.Min(p => Mathf.Abs(p.position - candidate));
+          if(fitness > bestFitness) {
             roll = candidate;
-            bestFitness = error;
+            bestFitness = fitness;
           }
         }
       }
@@ -98,8 +97,7 @@ public class LevelLayout {
       pool.currentCount++;
     }
 
-    LevelBlockPlacement placement = new LevelBlockPlacement(block, roll);
-    layout.Add(placement);
+    layout.Add(new LevelBlockPlacement(block, roll));
   }
 
   public bool Generate(int minLevelWidth) {

@@ -107,8 +107,7 @@ public abstract class Payable : MonoBehaviour
         // Centres the row on 0 and bends it with the cosine, e.g. 3 coins at 0.4 spacing sit at x
         // -0.4, 0, 0.4, with the outer two slightly lower.
         float x = -0.5f * length + index * floatingCoinSpacing;
-        Vector3 offset = new Vector3(x, 0.3f * (Mathf.Cos(x) - 1), -0.01f);
-        return offset;
+        return new Vector3(x, 0.3f * (Mathf.Cos(x) - 1), -0.01f);
     }
 
     public void Select() {

@@ -12,14 +12,12 @@ public class RandomizeTree : MonoBehaviour,IRandomizer {
 		// Equal chance of front or back; back trees are tinted and pushed deeper.
 		if(Random.value < 0.5f) {
 			pos.z = zFront;
-			var renderers = GetComponentsInChildren<SpriteRenderer>();
-			foreach(var renderer in renderers) {
+			foreach(var renderer in GetComponentsInChildren<SpriteRenderer>()) {
 				renderer.color = Color.white;
 			}
 		} else {
 			pos.z = zBack;
-			var renderers = GetComponentsInChildren<SpriteRenderer>();
-			foreach(var renderer in renderers) {
+			foreach(var renderer in GetComponentsInChildren<SpriteRenderer>()) {
 				renderer.color = backColor;
 			}
 		}

@@ -29,8 +29,7 @@ public class TimelineEventPushBlenderState : TimelineEvent
 
 	public override string Info()
 	{
-		string name = state != null ? state.name : "None";
-		return string.Format("Blend '{0}'", name);
+		return string.Format("Blend '{0}'", state != null ? state.name : "None");
 	}
 
 	public override void ApplyData(object data)
