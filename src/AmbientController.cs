@@ -52,29 +52,29 @@ public class AmbientController : Controller
     void LateUpdate()
     {
         // Apply Wind
-        float amount1 = 1f - 0.5f * (1 - Mathf.Abs(Controllers.windController.WindSpeedCapped()));
+        float windAmount = 1f - 0.5f * (1 - Mathf.Abs(Controllers.windController.WindSpeedCapped()));
         // Linear amount to decibels; the 0.0001 floor keeps Log10 finite (about -80 dB at zero).
         // Example: 0.5 gives about -6 dB.
-        float volume = 20 * Mathf.Log10(amount1 + 0.0001f);
+        float volume = 20 * Mathf.Log10(windAmount + 0.0001f);
         ambientMixer.SetFloat("WindVol", volume);
         ambientMixer.SetFloat("ForestWindVol", volume);
 
         // Apply Rain
-        float amount2 = Controllers.blender.state.rain.value;
-        volume = 20 * Mathf.Log10(amount2 + 0.0001f);
+        float rainAmount = Controllers.blender.state.rain.value;
+        volume = 20 * Mathf.Log10(rainAmount + 0.0001f);
         ambientMixer.SetFloat("RainVol", volume);
 
         // Change mixer snapshot if needed
         if (_weightUpdated)
         {
             // Default takes the remainder so the three snapshot weights add up to 1.
-            _weights[0] = 1 - _weights[1] - _weights[2];
+            _weights[(int) Region.Default] = 1 - _weights[(int) Region.Forest] - _weights[(int) Region.Castle];
             // A transition time of 0 applies the blend at once.
             ambientMixer.TransitionToSnapshots(snapshots, _weights, 0);
-            _forestFader.weight = _weights[1];
+            _forestFader.weight = _weights[(int) Region.Forest];
             // Regions report only on change, so Forest and Castle keep their weights until the
             // next report of their kind, from which they build up again.
-            _reported[1] = _reported[2] = false;
+            _reported[(int) Region.Forest] = _reported[(int) Region.Castle] = false;
             _weightUpdated = false;
         }
     }

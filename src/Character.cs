@@ -16,7 +16,7 @@ public class Character : MonoBehaviour {
   SpriteFX _spriteFX;
 
   /// <summary>
-  /// Not read in the code shown.
+  /// Never read.
   /// </summary>
   bool hasPickedColors;
   public Color skinColor {

@@ -29,7 +29,7 @@ public class CloudController : MonoBehaviour {
     // few, which revives dead clouds first and then creates new ones.
     int delta = _numCloudsAlive - (int)(maxClouds * density.GetValue());
     // The camera movement since the last frame feeds the parallax shift, scaled by depth ratio.
-    var delta2 = (transform.localPosition - _cameraLastPosition);
+    var cameraDelta = (transform.localPosition - _cameraLastPosition);
     _cameraLastPosition = transform.localPosition;
     if (useHighlight) {
       // This writes to the shared material, so the highlight color affects every cloud.
@@ -55,9 +55,9 @@ public class CloudController : MonoBehaviour {
       var localPosition = cloud.rawLocalPosition;
       // Relative depth from 0 to 1 drives parallax and scale.
       var t = localPosition.z / depth;
-      var z = parallaxRatioCurve.Evaluate(t);
-      localPosition.x += windMultiplier * Controllers.windController.Wind() * Time.deltaTime * z * 0.75f;
-      localPosition.x -= z * delta2.x;
+      var parallaxRatio = parallaxRatioCurve.Evaluate(t);
+      localPosition.x += windMultiplier * Controllers.windController.Wind() * Time.deltaTime * parallaxRatio * 0.75f;
+      localPosition.x -= parallaxRatio * cameraDelta.x;
       // Wraps positions within ±width so clouds loop around.
       if (localPosition.x < -width) {
         localPosition.x += 2*width;

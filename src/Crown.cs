@@ -100,7 +100,7 @@ public class Crown : MonoBehaviour
             transform.position = p;
             
             // Glow alpha oscillates between 0.1 and 0.5.
-            glow.alpha = 0.3f + MoveToHeadTime * Mathf.Sin(t * 1.7f);
+            glow.alpha = 0.3f + 0.2f * Mathf.Sin(t * 1.7f);
             
             yield return null;
         }

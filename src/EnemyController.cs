@@ -118,8 +118,8 @@ public class EnemyController : MonoBehaviour {
 		if (force || !_ignoreRetreat) {
             // Works on a copy because disbanding removes hordes from _hordes during the loop.
             var hordes = _hordes.ToList();
-			foreach (var hord in hordes) {
-				hord.RetreatAndDisband();
+			foreach (var horde in hordes) {
+				horde.RetreatAndDisband();
 			}
 		}
     }

@@ -88,8 +88,8 @@ public class HintText : MonoBehaviour {
                 }
                 // The target alpha follows the ambient brightness, so the hint appears dimmer in
                 // dark lighting.
-                float basalGrayscale = Controllers.blender.state.ambientColor.value.grayscale;
-                _label.CrossFadeAlpha(basalGrayscale, 0.8f, false);
+                float ambientGrayscale = Controllers.blender.state.ambientColor.value.grayscale;
+                _label.CrossFadeAlpha(ambientGrayscale, 0.8f, false);
 
                 if (selfDestruction)
                 {
@@ -169,8 +169,8 @@ public class HintText : MonoBehaviour {
                 }
                 else
                 {
-                    string[] index = { Language.GetCurrent().introductionRetry, Language.GetCurrent().introductionRetry2 };
-                    _label.text = index[GlobalState.numberOfPlaythroughsInCurrentSession % index.Length];
+                    string[] retryLines = { Language.GetCurrent().introductionRetry, Language.GetCurrent().introductionRetry2 };
+                    _label.text = retryLines[GlobalState.numberOfPlaythroughsInCurrentSession % retryLines.Length];
                 }
                 break;
 

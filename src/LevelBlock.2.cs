@@ -125,12 +125,12 @@ public class LevelBlock : MonoBehaviour
 
             var containerGO = level.GetLayer(layer.transform.name);
 
-            foreach (Transform layerTransform in layer)
+            foreach (Transform child in layer)
             {
-                if (!layerTransform.gameObject.activeSelf) continue;
+                if (!child.gameObject.activeSelf) continue;
 
-                var pos = layerTransform.transform.localPosition;
-                var clone = Cloner.Clone(layerTransform);
+                var pos = child.transform.localPosition;
+                var clone = Cloner.Clone(child);
 
                 var prefabHolder = clone.GetComponent<PrefabPlaceholder>();
                 if (prefabHolder != null && !prefabHolder.doNotSwap)

@@ -45,9 +45,9 @@ public class ObjectGroup : MonoBehaviour {
                         Vector3 localPosition = child.localPosition;
 
                         Transform clone = Cloner.Clone(child);
-                        PrefabPlaceholder ph = clone.GetComponent<PrefabPlaceholder>();
-                        if (ph != null && !ph.doNotSwap) {
-                            clone = ph.Swap().transform;
+                        PrefabPlaceholder placeholder = clone.GetComponent<PrefabPlaceholder>();
+                        if (placeholder != null && !placeholder.doNotSwap) {
+                            clone = placeholder.Swap().transform;
                         }
 
                         // Parenting keeps the world position, and the local position is then

@@ -38,7 +38,7 @@ public class ObjectPool : MonoBehaviour {
 			_poolCache = new Dictionary<GameObject, ObjectPool>();
 		} else {
 			ObjectPool p;
-			// The cache is only ever read here and nothing shown adds to it, so every lookup falls
+			// The cache is only ever read here and nothing adds to it, so every lookup falls
 			// through to the scene search.
 			if (_poolCache.TryGetValue(forPrefab, out p)) {
 				return p;

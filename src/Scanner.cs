@@ -37,11 +37,11 @@ public static class Scanner {
 
     // At most 50 colliders fit the shared buffer, and further overlaps are dropped before the tag
     // filter runs.
-    int cols = Physics2D.OverlapAreaNonAlloc(_pointA, _pointB, _colliders, layers);
+    int count = Physics2D.OverlapAreaNonAlloc(_pointA, _pointB, _colliders, layers);
 
     GameObject foundObject = null;
     float minDistance = float.PositiveInfinity;
-    for (int i = 0; i < cols; i++) {
+    for (int i = 0; i < count; i++) {
       if (tags == null || System.Array.IndexOf(tags, _colliders[i].gameObject.tag) >= 0) {
         // Distance is measured between transform positions, not collider edges, so a large object
         // can lose to a smaller one whose pivot is nearer.
@@ -69,9 +69,9 @@ public static class Scanner {
                         float height=0.5f) {
     ComputeCorners(observer, range, rangeBehind, height);
 
-    int cols = Physics2D.OverlapAreaNonAlloc(_pointA, _pointB, _colliders, layers);
+    int count = Physics2D.OverlapAreaNonAlloc(_pointA, _pointB, _colliders, layers);
 
-    for (int i = 0; i < cols; ++i) {
+    for (int i = 0; i < count; ++i) {
       // tags must not be null here, because Array.IndexOf throws on a null array. This returns the
       // first match in overlap order, not the closest.
       if (System.Array.IndexOf(tags, _colliders[i].gameObject.tag) >= 0) {

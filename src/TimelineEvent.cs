@@ -44,8 +44,7 @@ public abstract class TimelineEvent : MonoBehaviour, IPersistent
     }
     
     /// <summary>
-    /// Event subclasses name this parameter differently, but each override receives the same
-    /// argument.
+    /// Receives how many real seconds one in-game hour takes at the current clock speed.
     /// </summary>
     public abstract void ExecuteEvent(float currentSecondsPerInGameHour);
 

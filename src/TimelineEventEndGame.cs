@@ -5,7 +5,7 @@ public class TimelineEventEndGame : TimelineEvent
 	/// <summary>
 	/// Executing this does nothing here; it serves as a marker on the timeline.
 	/// </summary>
-	public override void ExecuteEvent(float actualTransitionDuration)
+	public override void ExecuteEvent(float currentSecondsPerInGameHour)
 	{
 	}
 

@@ -11,7 +11,7 @@ public class TimelineEventModifyClockSpeed : TimelineEvent
 {
 	public float clockSpeed = 1.0f;
 	
-	public override void ExecuteEvent(float actualTransitionDuration)
+	public override void ExecuteEvent(float currentSecondsPerInGameHour)
 	{
 		// Sets the modifier outright rather than multiplying it, so the most recent event wins.
 		Controllers.director.clockSpeedModifier = clockSpeed;

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class TimelineEventRetreatTrolls : TimelineEvent
 {
-	public override void ExecuteEvent(float actualTransitionDuration)
+	public override void ExecuteEvent(float currentSecondsPerInGameHour)
 	{
 		Controllers.enemyController.Retreat(false);
 	}

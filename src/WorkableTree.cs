@@ -65,11 +65,11 @@ public class WorkableTree : Workable {
 				int amount = (int)coinYield.Random();
 				for (int i = 0; i < amount; i++) {
 					Vector2 force = new Vector2(Random.Range(-coinDropForce.x, coinDropForce.x), coinDropForce.y);
-					Vector2 torque = new Vector2(0, 1);
+					Vector2 dropOffset = new Vector2(0, 1);
 					Coin coin = LeanPool.Spawn(Controllers.holder.coinPrefab);
 					coin.nobodyCooldown = 0.8f;
 					// Coins cannot be picked up at first; nobodyCooldown is 0.8 seconds.
-					coin.Drop(gameObject, force, torque, Droppable.PickUpPolicy.Nobody);
+					coin.Drop(gameObject, force, dropOffset, Droppable.PickUpPolicy.Nobody);
 				}
 
 				Controllers.kingdom.RemoveWork(this);

@@ -50,7 +50,7 @@ public class Worker : MonoBehaviour {
 
         // Offset from the target, rounded to pixels; it is kept while the target moves so pushers
         // ride along.
-        float currentWorkPosition = Dejiggler.RoundToPixels(transform.position.x - workable.transform.position.x);
+        float offsetFromWorkable = Dejiggler.RoundToPixels(transform.position.x - workable.transform.position.x);
 
         while (workable != null && workable.WorkAvailable()) {
             // Every 2 or 3 steps the worker picks a new position offset, which changes the side
@@ -84,7 +84,7 @@ public class Worker : MonoBehaviour {
                 float diff = workable.transform.position.x - workablePreviousPosition;
                 if (diff != 0) {
                     Vector3 pos = transform.position;
-                    pos.x = workable.transform.position.x + currentWorkPosition;
+                    pos.x = workable.transform.position.x + offsetFromWorkable;
                     transform.position = pos;
                 }
                 // Tracks the previous position by adding the difference, so it equals the current
