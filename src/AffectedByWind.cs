@@ -6,7 +6,7 @@ public class AffectedByWind : MonoBehaviour
     /// <summary>
     /// Offsets snap to multiples of 1/64. For example, 0.1 becomes Round(6.4)/64 = 0.09375.
     /// </summary>
-    private const float StepIncrement = 2f * 32f;
+    private const float StepIncrement = 2f * Dejiggler.pixelsPerUnit;
 
     /// <summary>
     /// This is 0.1875 at full capped wind speed.

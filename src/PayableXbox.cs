@@ -44,7 +44,7 @@ public class PayableXbox : Payable
         {
             e += Time.deltaTime;
             var pos = controller.transform.position;
-            pos.y = Mathf.Sin(e * 1.5f) * 3f / 32f;
+            pos.y = Mathf.Sin(e * 1.5f) * 3f / Dejiggler.pixelsPerUnit;
             controller.transform.position = pos;
             yield return null;
         }
